@@ -253,8 +253,8 @@ namespace Norbevik.Core.CTI
                 parms.Add("Extension", extension);
                 parms.Add("RefID", refID);
                 if (base.ProcessRequest("CtLineAdd", parms,
-                    Norbevik.Core.DataManager.DataMain.DataReturn.NonQueryOnly,
-                    String.Empty, out slRet, out dmmethodRetVal) == false)
+                    Norbevik.Core.DataManager.DataMain.DataReturn.AsNonQuery,
+                    String.Empty, ref slRet, out dmmethodRetVal) == false)
                 {
                     // check return value
                     if (slRet.Contains("RETURN_VALUE"))
@@ -343,8 +343,8 @@ namespace Norbevik.Core.CTI
                 }
                 parms.Add("IVRLine", iVRLine);
                 if (base.ProcessRequest("CtLineGet", parms,
-                    Norbevik.Core.DataManager.DataMain.DataReturn.ReturnDataSet,
-                    "CtLines", out slRet, out dmmethodRetVal) == false)
+                    Norbevik.Core.DataManager.DataMain.DataReturn.AsDataSet,
+                    "CtLines", ref slRet, out dmmethodRetVal) == false)
                 {
                     _log.LogEvent("GetLine Failed ", out logmethodRetVal);
                     base.Disconnect(out dmmethodRetVal);
@@ -424,8 +424,8 @@ namespace Norbevik.Core.CTI
                 // DeleteFailed is set only when the request itself fails. No RETURN_VALUE code is
                 // read for this procedure.
                 if (base.ProcessRequest("CtLineDelete", parms,
-                    Norbevik.Core.DataManager.DataMain.DataReturn.ReturnDataSet,
-                    "CtLines", out slRet, out dmmethodRetVal) == false)
+                    Norbevik.Core.DataManager.DataMain.DataReturn.AsDataSet,
+                    "CtLines", ref slRet, out dmmethodRetVal) == false)
                 {
                     _log.LogEvent("DeleteLine Failed ", out logmethodRetVal);
                     base.Disconnect(out dmmethodRetVal);
@@ -485,8 +485,8 @@ namespace Norbevik.Core.CTI
 				parms.Add("Extension", extension);
 				parms.Add("RefID", refID);
 				if (base.ProcessRequest("CtLineUpdateRefID", parms,
-								Norbevik.Core.DataManager.DataMain.DataReturn.NonQueryOnly,
-								String.Empty, out slRet, out dmmethodRetVal) == false)
+								Norbevik.Core.DataManager.DataMain.DataReturn.AsNonQuery,
+								String.Empty, ref slRet, out dmmethodRetVal) == false)
 				{
 					// check return value
 					if (slRet.Contains("RETURN_VALUE"))
@@ -612,8 +612,8 @@ namespace Norbevik.Core.CTI
 				parms.Add("Data8", callData.Data8);
 				//*********************
 				if (base.ProcessRequest("CtCallsAdd", parms,
-									Norbevik.Core.DataManager.DataMain.DataReturn.NonQueryOnly,
-									String.Empty, out slRet, out dmmethodRetVal) == false)
+									Norbevik.Core.DataManager.DataMain.DataReturn.AsNonQuery,
+									String.Empty, ref slRet, out dmmethodRetVal) == false)
 				{
 					// check return value
 					if (slRet.Contains("RETURN_VALUE"))
@@ -700,8 +700,8 @@ namespace Norbevik.Core.CTI
 				parms.Add("RefID", newRefID);
 				parms.Add("OldRefID", oldRefID);
 				if (base.ProcessRequest("CtCallsUpdateRefID", parms,
-								Norbevik.Core.DataManager.DataMain.DataReturn.NonQueryOnly,
-								String.Empty, out slRet, out dmmethodRetVal) == false)
+								Norbevik.Core.DataManager.DataMain.DataReturn.AsNonQuery,
+								String.Empty, ref slRet, out dmmethodRetVal) == false)
 				{
 					// check return value
 					if (slRet.Contains("RETURN_VALUE"))
@@ -795,8 +795,8 @@ namespace Norbevik.Core.CTI
 				parms.Add("RefID", refID);
 				parms.Add("Extension", extNo);
 				if (base.ProcessRequest("CtCallsGet", parms,
-									Norbevik.Core.DataManager.DataMain.DataReturn.ReturnDataSet,
-									"CtCall", out slRet, out dmmethodRetVal) == false)
+									Norbevik.Core.DataManager.DataMain.DataReturn.AsDataSet,
+									"CtCall", ref slRet, out dmmethodRetVal) == false)
 				{
 					// check return value
 					if (slRet.Contains("RETURN_VALUE"))

@@ -33,7 +33,7 @@ namespace Norbevik.Core.Customer
 					this.mSessionID = sessionID;
 
 					// Create so other methods can be used.
-					this.mLog =  new Norbevik.Core.DataManager.Log(ref this.mLogRet);
+					this.mLog =  new Norbevik.Core.DataManager.Log(out this.mLogRet);
 
 					// Every log entry from this object is tagged with this session and source.
 					this.mLog.SessionID   = this.mSessionID;
@@ -113,7 +113,7 @@ namespace Norbevik.Core.Customer
 				else
 				{
 					// Connect to server.
-					gResetOK = base.Connect(ref dmConnectRetVal);
+					gResetOK = base.Connect(out dmConnectRetVal);
 					if (!gResetOK)
 					{
 						retVal   = enumReturn.ConnectFailed; 
@@ -136,10 +136,10 @@ namespace Norbevik.Core.Customer
 						// Set up before call.
 						lngRet = base.ProcessRequest("CustomerGetItem",
 						                             sendSL,
-							                         DataReturn.drDataSetWithFields,
+							                         DataReturn.AsDataSet,
 						                             null,
 						                             ref responseSL,
-						                             ref dmConnectRetVal);
+						                             out dmConnectRetVal);
 
 						// Now check return processing.
 						if (lngRet == false)
@@ -197,7 +197,7 @@ namespace Norbevik.Core.Customer
 			{
 				// mLog is only set by the session-ID constructor. This object must be built that
 				// way for this handler to log.
-				this.mLog.LogDebug(ex, ref this.mLogRet);
+				this.mLog.LogDebug(ex, out this.mLogRet);
 				retVal = enumReturn.Unknown;
 				gResetOK = false;
 			}
@@ -205,7 +205,7 @@ namespace Norbevik.Core.Customer
 			{
 				// Runs even when Connect was never called or failed. A failed disconnect replaces
 				// whatever status was set earlier with DisconnectFailed and returns false.
-				if (!base.Disconnect(ref dmConnectRetVal))
+				if (!base.Disconnect(out dmConnectRetVal))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					gResetOK = false;
@@ -270,7 +270,7 @@ namespace Norbevik.Core.Customer
 				else
 				{
 					// Connect to server.
-					gResetOK = base.Connect(ref dmConnectRetVal);
+					gResetOK = base.Connect(out dmConnectRetVal);
 					if (!gResetOK)
 					{
 						retVal   = enumReturn.ConnectFailed; 
@@ -293,10 +293,10 @@ namespace Norbevik.Core.Customer
 						// Set up before call.
 						lngRet = base.ProcessRequest("CustomerUpdateItem",
 							sendSL,
-							DataReturn.drResultOrReturnOnly,
+							DataReturn.AsNonQuery,
 							null,
 							ref responseSL,
-							ref dmConnectRetVal);
+							out dmConnectRetVal);
 
 						// Now check return processing.
 						if (lngRet == false)
@@ -353,13 +353,13 @@ namespace Norbevik.Core.Customer
 			}
 			catch (Exception ex)
 			{
-				this.mLog.LogDebug(ex, ref this.mLogRet);
+				this.mLog.LogDebug(ex, out this.mLogRet);
 				retVal = enumReturn.Unknown;
 				gResetOK = false;
 			}
 			finally
 			{
-				if (!base.Disconnect(ref dmConnectRetVal))
+				if (!base.Disconnect(out dmConnectRetVal))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					gResetOK = false;
@@ -394,7 +394,7 @@ namespace Norbevik.Core.Customer
 				else
 				{
 					// Connect to server.
-					gResetOK = base.Connect(ref dmConnectRetVal);
+					gResetOK = base.Connect(out dmConnectRetVal);
 					if (!gResetOK)
 					{
 						retVal   = enumReturn.ConnectFailed; 
@@ -413,10 +413,10 @@ namespace Norbevik.Core.Customer
 						// Set up before call.
 						lngRet = base.ProcessRequest("CustomerDeleteItem",
 							sendSL,
-							DataReturn.drResultOrReturnOnly,
+							DataReturn.AsNonQuery,
 							null,
 							ref responseSL,
-							ref dmConnectRetVal);
+							out dmConnectRetVal);
 
 						// Now check return processing.
 						if (lngRet == false)
@@ -468,13 +468,13 @@ namespace Norbevik.Core.Customer
 			}
 			catch (Exception ex)
 			{
-				this.mLog.LogDebug(ex, ref this.mLogRet);
+				this.mLog.LogDebug(ex, out this.mLogRet);
 				retVal = enumReturn.Unknown;
 				gResetOK = false;
 			}
 			finally
 			{
-				if (!base.Disconnect(ref dmConnectRetVal))
+				if (!base.Disconnect(out dmConnectRetVal))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					gResetOK = false;

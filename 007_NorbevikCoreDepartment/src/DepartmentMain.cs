@@ -37,7 +37,7 @@ namespace Norbevik.Core.Department
 
                 mSessionID = sessionID;
 
-                mLog = new Norbevik.Core.DataManager.Log(ref mLogRet);
+                mLog = new Norbevik.Core.DataManager.Log(out mLogRet);
                 mLog.SessionID = this.mSessionID;
                 mLog.Source = "obveVio";
                 mLog.ServiceType = "Core";
@@ -98,7 +98,7 @@ namespace Norbevik.Core.Department
 					return false;
                 }
 
-                if (!base.Connect(ref dmRet))
+                if (!base.Connect(out dmRet))
 				{
 					ret = false;
 					retVal = enumReturn.ConnectFailed;
@@ -111,7 +111,7 @@ namespace Norbevik.Core.Department
 
                 SortedList dBResults = new SortedList(new CaseInsensitiveComparer());
 
-                if (!base.ProcessRequest("DepartmentGetItem", parms, DataReturn.datDataSet, null, ref dBResults, ref dmRet))
+                if (!base.ProcessRequest("DepartmentGetItem", parms, DataReturn.AsDataSet, null, ref dBResults, out dmRet))
 				{
 					retVal = enumReturn.ProcessRequestFailed;
 					ret = false;
@@ -131,14 +131,14 @@ namespace Norbevik.Core.Department
 			}
 			catch (Exception ex)
 			{
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 				retVal = enumReturn.Unknown;
 				ret = false;
 				return ret;
 			}
 			finally
 			{
-				if (!base.Disconnect(ref dmRet))
+				if (!base.Disconnect(out dmRet))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					ret = false;
@@ -172,7 +172,7 @@ namespace Norbevik.Core.Department
 					return false;
                 }
 
-                if (!base.Connect(ref dmRet))
+                if (!base.Connect(out dmRet))
 				{
 					ret = false;
 					retVal = enumReturn.ConnectFailed;
@@ -203,7 +203,7 @@ namespace Norbevik.Core.Department
 
                 SortedList dBResults = new SortedList(new CaseInsensitiveComparer());
 
-                if (!base.ProcessRequest("DepartmentGetList", parms, DataReturn.datDataSet, null, ref dBResults, ref dmRet))
+                if (!base.ProcessRequest("DepartmentGetList", parms, DataReturn.AsDataSet, null, ref dBResults, out dmRet))
 				{
 					retVal = enumReturn.ProcessRequestFailed;
 					ret = false;
@@ -221,14 +221,14 @@ namespace Norbevik.Core.Department
 			}
 			catch (Exception ex)
 			{
-                mLog.LogDebug(ex, ref mLogRet);
+                mLog.LogDebug(ex, out mLogRet);
                 retVal = enumReturn.Unknown;
 				ret = false;
 				return ret;
 			}
 			finally
 			{
-				if (!base.Disconnect(ref dmRet))
+				if (!base.Disconnect(out dmRet))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					ret = false;
@@ -249,7 +249,7 @@ namespace Norbevik.Core.Department
 
 			try
 			{
-				if (!base.Connect(ref dmRet))
+				if (!base.Connect(out dmRet))
 				{
 					ret = false;
 					retVal = enumReturn.ConnectFailed;
@@ -261,7 +261,7 @@ namespace Norbevik.Core.Department
 
 				SortedList dBResults = new SortedList(new CaseInsensitiveComparer());
 
-				if (!base.ProcessRequest("DepartmentGetServiceTypes", parms, DataReturn.datDataSet, null, ref dBResults, ref dmRet))
+				if (!base.ProcessRequest("DepartmentGetServiceTypes", parms, DataReturn.AsDataSet, null, ref dBResults, out dmRet))
 				{
 					retVal = enumReturn.ProcessRequestFailed;
 					ret = false;
@@ -278,14 +278,14 @@ namespace Norbevik.Core.Department
             }
 			catch (Exception ex)
 			{
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 				retVal = enumReturn.Unknown;
 				ret = false;
 				return ret;
 			}
 			finally
 			{
-				if (!base.Disconnect(ref dmRet))
+				if (!base.Disconnect(out dmRet))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					ret = false;
@@ -306,7 +306,7 @@ namespace Norbevik.Core.Department
 
 			try
 			{
-				if (!base.Connect(ref dmRet))
+				if (!base.Connect(out dmRet))
 				{
 					ret = false;
 					retVal = enumReturn.ConnectFailed;
@@ -322,7 +322,7 @@ namespace Norbevik.Core.Department
 
                 // A failed list request does not return early; the user lookup still runs and may
                 // reset the result to success state, leaving an empty list.
-                if (!base.ProcessRequest("DepartmentGetList", parms, DataReturn.datDataSet, null, ref dBResults, ref dmRet))
+                if (!base.ProcessRequest("DepartmentGetList", parms, DataReturn.AsDataSet, null, ref dBResults, out dmRet))
 				{
                     retVal = enumReturn.ProcessRequestFailed;
 					ret = false;
@@ -349,7 +349,7 @@ namespace Norbevik.Core.Department
 
 				dBResults = new SortedList(new CaseInsensitiveComparer());
 
-				if (!base.ProcessRequest("UserGetDepartments", parms, DataReturn.datDataSet, null, ref dBResults, ref dmRet))
+				if (!base.ProcessRequest("UserGetDepartments", parms, DataReturn.AsDataSet, null, ref dBResults, out dmRet))
 				{
 					retVal = enumReturn.ProcessRequestFailed;
 					ret = false;
@@ -365,14 +365,14 @@ namespace Norbevik.Core.Department
 			}
 			catch (Exception ex)
 			{
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 				retVal = enumReturn.Unknown;
 				ret = false;
 				return ret;
 			}
 			finally
 			{
-				if (!base.Disconnect(ref dmRet))
+				if (!base.Disconnect(out dmRet))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					ret = false;
@@ -410,7 +410,7 @@ namespace Norbevik.Core.Department
 
             try
 			{
-                if (!base.Connect(ref dmRet))
+                if (!base.Connect(out dmRet))
 				{
 					ret = false;
 					retVal = enumReturn.ConnectFailed;
@@ -470,7 +470,7 @@ namespace Norbevik.Core.Department
 
                 SortedList dBResults = new SortedList(new CaseInsensitiveComparer());
 
-                if (!base.ProcessRequest("DepartmentAddItem", parms, DataReturn.datNone, null, ref dBResults, ref dmRet))
+                if (!base.ProcessRequest("DepartmentAddItem", parms, DataReturn.AsNonQuery, null, ref dBResults, out dmRet))
 				{
 					retVal = enumReturn.ProcessRequestFailed;
 					ret = false;
@@ -504,14 +504,14 @@ namespace Norbevik.Core.Department
             }
 			catch (Exception ex)
 			{
-                mLog.LogDebug(ex, ref mLogRet);
+                mLog.LogDebug(ex, out mLogRet);
                 retVal = enumReturn.Unknown;
 				ret = false;
 				return ret;
 			}
 			finally
 			{
-				if (!base.Disconnect(ref dmRet))
+				if (!base.Disconnect(out dmRet))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					ret = false;
@@ -535,7 +535,7 @@ namespace Norbevik.Core.Department
 			SortedList dBResults = new SortedList(new CaseInsensitiveComparer());
 			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet = 0;
 
-			if (!base.ProcessRequest("DepartmentUpdateServiceType", parms, DataReturn.datNone, null, ref dBResults, ref dmRet))
+			if (!base.ProcessRequest("DepartmentUpdateServiceType", parms, DataReturn.AsNonQuery, null, ref dBResults, out dmRet))
 			{
 				return;
 			}
@@ -557,7 +557,7 @@ namespace Norbevik.Core.Department
 
 			SortedList dBResults = new SortedList(new CaseInsensitiveComparer());
 
-			if (!base.ProcessRequest("DepartmentDeleteServiceTypes", parms, DataReturn.datNone, null, ref dBResults, ref dmRet))
+			if (!base.ProcessRequest("DepartmentDeleteServiceTypes", parms, DataReturn.AsNonQuery, null, ref dBResults, out dmRet))
 			{
 				return;
 			}
@@ -583,7 +583,7 @@ namespace Norbevik.Core.Department
 					return false;
 				}
 
-				if (!base.Connect(ref dmRet))
+				if (!base.Connect(out dmRet))
 				{
 					ret = false;
 					retVal = enumReturn.ConnectFailed;
@@ -596,7 +596,7 @@ namespace Norbevik.Core.Department
 
                 SortedList dBResults = new SortedList(new CaseInsensitiveComparer());
 
-                if (!base.ProcessRequest("DepartmentDeleteItem", parms, DataReturn.datNone, null, ref dBResults, ref dmRet))
+                if (!base.ProcessRequest("DepartmentDeleteItem", parms, DataReturn.AsNonQuery, null, ref dBResults, out dmRet))
 				{
 					retVal = enumReturn.ProcessRequestFailed;
 					ret = false;
@@ -620,14 +620,14 @@ namespace Norbevik.Core.Department
             }
 			catch (Exception ex)
 			{
-                mLog.LogDebug(ex, ref mLogRet);
+                mLog.LogDebug(ex, out mLogRet);
                 retVal = enumReturn.Unknown;
 				ret = false;
 				return ret;
 			}
 			finally
 			{
-				if (!base.Disconnect(ref dmRet))
+				if (!base.Disconnect(out dmRet))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					ret = false;
@@ -656,7 +656,7 @@ namespace Norbevik.Core.Department
 					return false;
                 }
 
-                if (!base.Connect(ref dmRet))
+                if (!base.Connect(out dmRet))
 				{
 					ret = false;
 					retVal = enumReturn.ConnectFailed;
@@ -671,7 +671,7 @@ namespace Norbevik.Core.Department
 
                 SortedList dBResults = new SortedList(new CaseInsensitiveComparer());
 
-                if (!base.ProcessRequest("GetHoursByDate", parms, DataReturn.datDataSet, null, ref dBResults, ref dmRet))
+                if (!base.ProcessRequest("GetHoursByDate", parms, DataReturn.AsDataSet, null, ref dBResults, out dmRet))
 				{
 					retVal = enumReturn.ProcessRequestFailed;
 					ret = false;
@@ -710,14 +710,14 @@ namespace Norbevik.Core.Department
             }
 			catch (Exception ex)
 			{
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 				retVal = enumReturn.Unknown;
 				ret = false;
 				return ret;
 			}
 			finally
 			{
-				if (!base.Disconnect(ref dmRet))
+				if (!base.Disconnect(out dmRet))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					ret = false;
@@ -739,9 +739,9 @@ namespace Norbevik.Core.Department
 			parms.Add("userID", userID);
 
 			SortedList dBResults = new SortedList(new CaseInsensitiveComparer());
-            base.Connect(ref dmRet);
+            base.Connect(out dmRet);
 
-			if (!base.ProcessRequest("DepartmentDeleteUsers", parms, DataReturn.datNone, null, ref dBResults, ref dmRet))
+			if (!base.ProcessRequest("DepartmentDeleteUsers", parms, DataReturn.AsNonQuery, null, ref dBResults, out dmRet))
 			{
 				return false;
 			}
@@ -772,7 +772,7 @@ namespace Norbevik.Core.Department
 
 					SortedList dBResults = new SortedList(new CaseInsensitiveComparer());
 
-					if (!base.ProcessRequest("DepartmentUpdateUsers", parms, DataReturn.datNone, null, ref dBResults, ref dmRet))
+					if (!base.ProcessRequest("DepartmentUpdateUsers", parms, DataReturn.AsNonQuery, null, ref dBResults, out dmRet))
 					{
 						ret = false;
 					}

@@ -104,7 +104,7 @@ namespace Norbevik.Core.StaffDirectory
             retVal = enumReturn.NoError;
             try
             {
-                if (!Connect(ref mRetValDM))
+                if (!Connect(out mRetValDM))
                 {
                     bRet = false;
                     retVal = enumReturn.ConnectFailed;
@@ -115,8 +115,8 @@ namespace Norbevik.Core.StaffDirectory
                     SortedList siRequestParameters = new SortedList(new CaseInsensitiveComparer());
                     SortedList siReturnParameters = new SortedList(new CaseInsensitiveComparer());
 
-                    if (!ProcessRequest("InspectorStaffGetItem", siRequestParameters, DataReturn.DataSet,
-                        "StaffList", out siReturnParameters, out mRetValDM))
+                    if (!ProcessRequest("InspectorStaffGetItem", siRequestParameters, DataReturn.AsDataSet,
+                        "StaffList", ref siReturnParameters, out mRetValDM))
                     {
                         retVal = enumReturn.ProcessRequestFailed;
                         bRet = false;
@@ -139,7 +139,7 @@ namespace Norbevik.Core.StaffDirectory
             }
             finally
             {
-                if (!Disconnect(ref mRetValDM))
+                if (!Disconnect(out mRetValDM))
                 {
                     retVal = enumReturn.DisconnectFailed;
                     bRet = false;
@@ -163,7 +163,7 @@ namespace Norbevik.Core.StaffDirectory
                 // is not set, the variable is null and the path becomes relative to the root of
                 // the current drive.
                 string strfullname=System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("systemroot")+@"\", System.IO.Path.GetFileName("DataManagerConfigIHH.xml"));
-                if (!Connect(strfullname,ref mRetValDM))
+                if (!Connect(strfullname,out mRetValDM))
                 {
                     bRet = false;
                     retVal = enumReturn.ConnectFailed;
@@ -178,7 +178,7 @@ namespace Norbevik.Core.StaffDirectory
 
                     // The result is returned to the caller and never cached; on failure the caller
                     // gets an empty DataSet.
-                    if (!ProcessSQLRequest(qryText, DataReturn.DataSet,
+                    if (!ProcessSQLRequest(qryText, DataReturn.AsDataSet,
                         "Subsetlist", out mRetValDM))
                     {
                         retVal = enumReturn.ProcessRequestFailed;
@@ -201,7 +201,7 @@ namespace Norbevik.Core.StaffDirectory
             }
             finally
             {
-                if (!Disconnect(ref mRetValDM))
+                if (!Disconnect(out mRetValDM))
                 {
                     retVal = enumReturn.DisconnectFailed;
                     bRet = false;
@@ -219,7 +219,7 @@ namespace Norbevik.Core.StaffDirectory
             retVal = enumReturn.NoError;
             try
             {
-                if (!Connect(ref mRetValDM))
+                if (!Connect(out mRetValDM))
                 {
                     bRet = false;
                     retVal = enumReturn.ConnectFailed;
@@ -237,10 +237,10 @@ namespace Norbevik.Core.StaffDirectory
                     siRequestParameters.Add("subset", staffMember.Subset);
                     siRequestParameters.Add("staffID", staffMember.StaffID);
 
-                    // DataReturn.None asks for no result set, yet DataSetOut still overwrites the
+                    // DataReturn.AsDataSet asks for no result set, yet DataSetOut still overwrites the
                     // cache after success; what it then holds depends on DataMain.
-                    if (!ProcessRequest("InspectorStaffAddItem", siRequestParameters, DataReturn.None,
-                        "StaffList", out siReturnParameters, out mRetValDM))
+                    if (!ProcessRequest("InspectorStaffAddItem", siRequestParameters, DataReturn.AsDataSet,
+                        "StaffList", ref siReturnParameters, out mRetValDM))
                     {
                         retVal = enumReturn.ProcessRequestFailed;
                         // Second, resolve the return code.
@@ -282,7 +282,7 @@ namespace Norbevik.Core.StaffDirectory
             }
             finally
             {
-                if (!Disconnect(ref mRetValDM))
+                if (!Disconnect(out mRetValDM))
                 {
                     retVal = enumReturn.DisconnectFailed;
                     bRet = false;
@@ -303,7 +303,7 @@ namespace Norbevik.Core.StaffDirectory
 	
             try
             {
-                if (!Connect(ref mRetValDM))
+                if (!Connect(out mRetValDM))
                 {
                     bRet = false;
                     retVal = enumReturn.ConnectFailed;
@@ -311,8 +311,8 @@ namespace Norbevik.Core.StaffDirectory
                 else
                 {
                     siRequestParameters.Add("staffID", staffID);
-                    if (!ProcessRequest("InspectorStaffDeleteItem", siRequestParameters, DataReturn.DataSet,
-                        "StaffList", out siReturnParameters, out mRetValDM))
+                    if (!ProcessRequest("InspectorStaffDeleteItem", siRequestParameters, DataReturn.AsDataSet,
+                        "StaffList", ref siReturnParameters, out mRetValDM))
                     {
                         retVal = enumReturn.ProcessRequestFailed;
                         // Second, resolve the return code.
@@ -352,7 +352,7 @@ namespace Norbevik.Core.StaffDirectory
             }
             finally
             {
-                if (!Disconnect(ref mRetValDM))
+                if (!Disconnect(out mRetValDM))
                 {
                     retVal = enumReturn.DisconnectFailed;
                     bRet = false;

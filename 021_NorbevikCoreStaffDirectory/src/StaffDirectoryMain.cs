@@ -135,7 +135,7 @@ namespace Norbevik.Core.StaffDirectory
             {
                 // Every path that opens a connection ends in Disconnect in the finally block, and
                 // a failed disconnect overrides any earlier result with DisconnectFailed.
-                if (!Connect(ref mRetValDM))
+                if (!Connect(out mRetValDM))
                 {
                     bRet = false;
                     retVal = enumReturn.ConnectFailed;
@@ -146,8 +146,8 @@ namespace Norbevik.Core.StaffDirectory
                     // separately by InspectorStaffMain.
                     siRequestParameters.Add("employeeType", "Staff");
 
-                    if (!ProcessRequest("StaffGetItem", siRequestParameters, DataReturn.DataSet,
-                        "StaffList", out siReturnParameters, out mRetValDM))
+                    if (!ProcessRequest("StaffGetItem", siRequestParameters, DataReturn.AsDataSet,
+                        "StaffList", ref siReturnParameters, out mRetValDM))
                     {
                         retVal = enumReturn.ProcessRequestFailed;
                         bRet = false;
@@ -181,7 +181,7 @@ namespace Norbevik.Core.StaffDirectory
             }
             finally
             {
-                if (!Disconnect(ref mRetValDM))
+                if (!Disconnect(out mRetValDM))
                 {
                     retVal = enumReturn.DisconnectFailed;
                     bRet = false;
@@ -202,7 +202,7 @@ namespace Norbevik.Core.StaffDirectory
 	
             try
             {
-                if (!Connect(ref mRetValDM))
+                if (!Connect(out mRetValDM))
                 {
                     bRet = false;
                     retVal = enumReturn.ConnectFailed;
@@ -229,8 +229,8 @@ namespace Norbevik.Core.StaffDirectory
                     siRequestParameters.Add("productXRefIdentifier", staffMember.ProductXRefIdentifier);
                     siRequestParameters.Add("staffID", staffMember.StaffID);
 
-                    if (!ProcessRequest("StaffAddItem", siRequestParameters, DataReturn.DataSet,
-                        "StaffList", out siReturnParameters, out mRetValDM))
+                    if (!ProcessRequest("StaffAddItem", siRequestParameters, DataReturn.AsDataSet,
+                        "StaffList", ref siReturnParameters, out mRetValDM))
                     {
                         retVal = enumReturn.ProcessRequestFailed;
                         // Second, resolve the return code.
@@ -274,7 +274,7 @@ namespace Norbevik.Core.StaffDirectory
             }
             finally
             {
-                if (!Disconnect(ref mRetValDM))
+                if (!Disconnect(out mRetValDM))
                 {
                     retVal = enumReturn.DisconnectFailed;
                     bRet = false;
@@ -295,7 +295,7 @@ namespace Norbevik.Core.StaffDirectory
 	
             try
             {
-                if (!Connect(ref mRetValDM))
+                if (!Connect(out mRetValDM))
                 {
                     bRet = false;
                     retVal = enumReturn.ConnectFailed;
@@ -303,8 +303,8 @@ namespace Norbevik.Core.StaffDirectory
                 else
                 {
                     siRequestParameters.Add("staffID", staffID);
-                    if (!ProcessRequest("StaffDeleteItem", siRequestParameters, DataReturn.DataSet,
-                        "StaffList", out siReturnParameters, out mRetValDM))
+                    if (!ProcessRequest("StaffDeleteItem", siRequestParameters, DataReturn.AsDataSet,
+                        "StaffList", ref siReturnParameters, out mRetValDM))
                     {
                         retVal = enumReturn.ProcessRequestFailed;
                         // Second, resolve the return code.
@@ -347,7 +347,7 @@ namespace Norbevik.Core.StaffDirectory
             }
             finally
             {
-                if (!Disconnect(ref mRetValDM))
+                if (!Disconnect(out mRetValDM))
                 {
                     retVal = enumReturn.DisconnectFailed;
                     bRet = false;
