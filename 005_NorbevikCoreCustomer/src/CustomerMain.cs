@@ -162,9 +162,9 @@ namespace Norbevik.Core.Customer
 										gResetOK = false;
 										break;
 									default:
-										// customerSL is still null at this point, because it is
-										// only assigned on the success branch.
-										if (customerSL.Count == 0)
+										// customerSL is only assigned on the success branch, so any
+										// other code means no record came back.
+										if (customerSL == null)
 										{
 											retVal = enumReturn.NoItems;
 											gResetOK = false;
@@ -197,7 +197,7 @@ namespace Norbevik.Core.Customer
 			{
 				// mLog is only set by the session-ID constructor. This object must be built that
 				// way for this handler to log.
-				this.mLog.LogDebug(ex, out this.mLogRet);
+				this.mLog?.LogDebug(ex, out this.mLogRet);
 				retVal = enumReturn.Unknown;
 				gResetOK = false;
 			}
@@ -236,10 +236,10 @@ namespace Norbevik.Core.Customer
 			{
 				// Ensure no trailing spaces
 				Account = Account.Trim();
-				CustomerPIN = CustomerPIN.Trim();
-				POCode = POCode.Trim();
-				POBox = POBox.Trim();
-				CustomerPhone = CustomerPhone.Trim();
+				CustomerPIN = CustomerPIN?.Trim();
+				POCode = POCode?.Trim();
+				POBox = POBox?.Trim();
+				CustomerPhone = CustomerPhone?.Trim();
 
 				// Check mandatory items
 				if (Account == string.Empty)
@@ -353,7 +353,7 @@ namespace Norbevik.Core.Customer
 			}
 			catch (Exception ex)
 			{
-				this.mLog.LogDebug(ex, out this.mLogRet);
+				this.mLog?.LogDebug(ex, out this.mLogRet);
 				retVal = enumReturn.Unknown;
 				gResetOK = false;
 			}
@@ -468,7 +468,7 @@ namespace Norbevik.Core.Customer
 			}
 			catch (Exception ex)
 			{
-				this.mLog.LogDebug(ex, out this.mLogRet);
+				this.mLog?.LogDebug(ex, out this.mLogRet);
 				retVal = enumReturn.Unknown;
 				gResetOK = false;
 			}

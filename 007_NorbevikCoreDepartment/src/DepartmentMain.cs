@@ -59,6 +59,8 @@ namespace Norbevik.Core.Department
                     mLog.Dispose();
                     mLog = null;
                 }
+
+                base.Dispose();
             }
             catch
             {
@@ -492,14 +494,16 @@ namespace Norbevik.Core.Department
                 }
 
                 // add any selected service types
-                if (serviceTypes != null)
+                if (ret && serviceTypes != null)
 				{
-                    ClearDepartmentServiceTypes(displayName);
+                    ret = ClearDepartmentServiceTypes(displayName);
 
 					foreach (string serviceType in serviceTypes)
 					{
-						AddDepartmentServiceTypes(displayName, serviceType);
+						ret = AddDepartmentServiceTypes(displayName, serviceType) && ret;
 					}
+
+                    if (!ret) retVal = enumReturn.ProcessRequestFailed;
                 }
             }
 			catch (Exception ex)
@@ -523,10 +527,9 @@ namespace Norbevik.Core.Department
 
 
 		/// <summary>
-		/// Runs on the connection opened by the caller; failures are silently ignored and do not
-		/// affect the caller's result.
+		/// Runs on the connection opened by the caller; false when the request fails.
 		/// </summary>
-		private void AddDepartmentServiceTypes(string displayName, string serviceType)
+		private bool AddDepartmentServiceTypes(string displayName, string serviceType)
 		{
 			SortedList parms = new SortedList();
 			parms.Add("displayName", displayName);
@@ -537,18 +540,17 @@ namespace Norbevik.Core.Department
 
 			if (!base.ProcessRequest("DepartmentUpdateServiceType", parms, DataReturn.AsNonQuery, null, ref dBResults, out dmRet))
 			{
-				return;
+				return false;
 			}
 
-			int NQR = base.NonQueryOut;
+			return true;
 		}
 
 
 		/// <summary>
-		/// Runs on the caller's open connection and ignores failures, so adding new links may
-		/// proceed after an unsuccessful clear.
+		/// Runs on the caller's open connection; false when the request fails.
 		/// </summary>
-		private void ClearDepartmentServiceTypes(string displayName)
+		private bool ClearDepartmentServiceTypes(string displayName)
 		{
 			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet = 0;
 
@@ -559,10 +561,10 @@ namespace Norbevik.Core.Department
 
 			if (!base.ProcessRequest("DepartmentDeleteServiceTypes", parms, DataReturn.AsNonQuery, null, ref dBResults, out dmRet))
 			{
-				return;
+				return false;
 			}
 
-			int NQR = base.NonQueryOut;
+			return true;
 
 		}
 
@@ -579,7 +581,7 @@ namespace Norbevik.Core.Department
 				// Any non-positive ID is rejected before connecting.
 				if (deptID <= 0)
 				{
-					retVal = enumReturn.InvalidServiceType;
+					retVal = enumReturn.InvalidDepartmentID;
 					return false;
 				}
 
@@ -754,13 +756,15 @@ namespace Norbevik.Core.Department
 		}
 
 		/// <summary>
-		/// Assumes a connection is already open. Only enabled departments are written, and the
-		/// result reflects just the last one written; with none enabled it is false.
+		/// Connects first, like ClearUserDepartments. Only enabled departments are written; the
+		/// result is false if any of them fails, and true when none is enabled.
 		/// </summary>
 		public bool AddUserDepartments(int userID, List<Department> departments)
 		{
 			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet = 0;
-			bool ret = false;
+			bool ret = true;
+
+            base.Connect(out dmRet);
 
             foreach (Department dept in departments)
             {
@@ -779,7 +783,7 @@ namespace Norbevik.Core.Department
 					else
 					{
 						int NQR = base.NonQueryOut;
-						ret = (NQR > 0);
+						ret = ret && (NQR > 0);
 					}
 				}
             }

@@ -206,6 +206,11 @@ namespace Norbevik.Core.StaffDirectory
                     retVal = enumReturn.DisconnectFailed;
                     bRet = false;
                 }
+
+                // The IHH keys were appended to the connection string: append the default ones
+                // again, so later calls on this object reach the default database.
+
+                LoadConfig(null, out mRetValDM);
             }
 
             return bRet;
@@ -237,8 +242,8 @@ namespace Norbevik.Core.StaffDirectory
                     siRequestParameters.Add("subset", staffMember.Subset);
                     siRequestParameters.Add("staffID", staffMember.StaffID);
 
-                    // DataReturn.AsDataSet asks for no result set, yet DataSetOut still overwrites the
-                    // cache after success; what it then holds depends on DataMain.
+                    // The procedure returns the inspector list, and DataSetOut replaces the
+                    // cache after success.
                     if (!ProcessRequest("InspectorStaffAddItem", siRequestParameters, DataReturn.AsDataSet,
                         "StaffList", ref siReturnParameters, out mRetValDM))
                     {
