@@ -18,6 +18,17 @@ namespace Norbevik.Tests
 
 		static string NewAccount() { return "A" + Guid.NewGuid().ToString("N").Substring(0, 20); }
 
+		// Adds a customer with a fresh account; returns the account.
+		static string AddCustomer(CustomerMain cm)
+		{
+			CustomerMain.enumReturn ret;
+			SortedList sl;
+			string account = NewAccount();
+			Assert.True(cm.UpdateCustomer(account, "1234", "PC1", "BOX 9", "5550100", out sl, out ret));
+			Assert.Equal(CustomerMain.enumReturn.NoError, ret);
+			return account;
+		}
+
 		[Fact]
 		public void UpdateAddsThenChangesACustomerAndGetReadsIt()
 		{
@@ -25,9 +36,7 @@ namespace Norbevik.Tests
 			{
 				CustomerMain.enumReturn ret;
 				SortedList sl;
-				string account = NewAccount();
-				Assert.True(cm.UpdateCustomer(account, "1234", "PC1", "BOX 9", "5550100", out sl, out ret));
-				Assert.Equal(CustomerMain.enumReturn.NoError, ret);
+				string account = AddCustomer(cm);
 				Assert.True(cm.UpdateCustomer(" " + account + " ", "9876", "PC1", "BOX 9", "5550199 ", out sl, out ret));
 				Assert.True(cm.GetCustomer(account, out sl, out ret));
 				Assert.Equal(CustomerMain.enumReturn.NoError, ret);
@@ -43,8 +52,7 @@ namespace Norbevik.Tests
 			{
 				CustomerMain.enumReturn ret;
 				SortedList sl;
-				string account = NewAccount();
-				Assert.True(cm.UpdateCustomer(account, "1", "2", "3", "4", out sl, out ret));
+				string account = AddCustomer(cm);
 				Assert.True(cm.DeleteCustomer(account, out ret));
 				Assert.Equal(CustomerMain.enumReturn.NoError, ret);
 				Assert.False(cm.DeleteCustomer(account, out ret));
