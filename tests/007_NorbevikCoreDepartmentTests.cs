@@ -53,7 +53,7 @@ namespace Norbevik.Tests
 		static string NewName() { return "D" + Guid.NewGuid().ToString("N").Substring(0, 20); }
 
 		// Rows no call of this part makes: holidays, and a user of part 018's SecurityUser.
-		static int Sql(string sql)
+		internal static int Sql(string sql)
 		{
 			using (var c = new MySqlConnection("Server=127.0.0.1;Database=norbevik;User ID=norbevik"))
 			{
