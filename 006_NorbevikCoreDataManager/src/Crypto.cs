@@ -127,8 +127,8 @@ namespace Norbevik.Core.DataManager
 
 				//create the decrypted string
 				encryptedStream.FlushFinalBlock();
-				//get the decrypted bytes as an ASCII string
-				DecryptedOutput = System.Text.Encoding.ASCII.GetString(clearTextStream.ToArray());
+				//get the decrypted bytes as a UTF-8 string
+				DecryptedOutput = System.Text.Encoding.UTF8.GetString(clearTextStream.ToArray());
 			}
 			catch(System.SystemException)
 			{

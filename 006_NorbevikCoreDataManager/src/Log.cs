@@ -496,6 +496,8 @@ namespace Norbevik.Core.DataManager
 					// replaces it, so every later element is attached to that same record.
 					repositoryData.Add("logID", resZero);
 
+					AddValue("Message", eIn.Message, out retValLog);
+
 					if (mLogElementArray.Count > 0)
 					{
 						LogElementStruct logElement;
@@ -668,7 +670,6 @@ namespace Norbevik.Core.DataManager
 					retValLog = Log.enumReturn.DisconnectFailed;
 				}
 
-				retBool = true;
 			}
 			catch (System.Exception ex)
 			{
@@ -922,7 +923,6 @@ namespace Norbevik.Core.DataManager
 					retValLog = Log.enumReturn.DisconnectFailed;
 				}
 
-				retBool = true;
 			}
 			catch (System.Exception ex)
 			{
@@ -1112,7 +1112,7 @@ namespace Norbevik.Core.DataManager
 							if (this.NonQueryOut <= 0)
 							{
 								retVal = DataMain.dmEnumReturn.InsertOfNewRecordFailed;
-								return false;
+								retBool = false;
 							}
 
 							if (userData.Count > 0)
@@ -1435,7 +1435,7 @@ namespace Norbevik.Core.DataManager
                 if ((base.SessionID == 0) || (base.ServiceType == ""))
                 {
                     retVal = DataMain.dmEnumReturn.ReqPropertyNotSet;
-                    retBool = false;
+                    return false;
                 }
 
                 //Connect to database if needed
@@ -1493,7 +1493,6 @@ namespace Norbevik.Core.DataManager
                     retBool = false;
                     retValLog = Log.enumReturn.DisconnectFailed;
                 }
-                retBool = true;
             }
             catch (System.Exception ex)
             {

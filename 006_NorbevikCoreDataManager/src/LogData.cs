@@ -359,7 +359,6 @@ namespace Norbevik.Core.DataManager
 				pa.Add("hostDataExceptionID", hostDataExceptionID);
 				if(ProcessRequest("HostDataExceptionMarkAsViewed", pa, DataReturn.AsNonQuery, "", ref retIdentity, out retValData))
 				{
-					retVal = false;
 					if(this.NonQueryOut <= 0)
 					{
 						retValData = dmEnumReturn.InsertOfNewRecordFailed;
@@ -378,7 +377,6 @@ namespace Norbevik.Core.DataManager
 					retVal = false;
 					logRet = enumReturn.CouldNotDisconnect;
 				}
-				retVal = true;
 			}
 			catch(System.Exception Ex)
 			{
