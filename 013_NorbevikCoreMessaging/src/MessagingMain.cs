@@ -46,11 +46,11 @@ namespace Norbevik.Core.Messaging
 		/// <summary>
 		/// Reads the message root from the global Core/Messaging configuration. Failures are
 		/// reported through retValMsg and never thrown, so callers must check it before using the
-		/// object. The config lookup runs with the SessionID field, which at this point still holds
-		/// its default value.
+		/// object. The config lookup runs with the given session ID.
 		/// </summary>
 		public MessagingMain(int sessionID, string serviceType, out enumReturn retValMsg)
 		{
+            this.mSessionID     = sessionID;
             this.mRootDirectory = "";
             this.mServiceType   = "";
 
@@ -63,6 +63,9 @@ namespace Norbevik.Core.Messaging
             string norbevikReleaseDate = null;
             object configValues = null;
 		    
+            mLog            = new Log(out mLogRet);
+            mLog.Source     = "ellaVio";
+            mLog.ServiceType= "Core";
             try
             {
                 Norbevik.Core.Config.ConfigMain.enumReturn configRet;
@@ -70,9 +73,9 @@ namespace Norbevik.Core.Messaging
 
                 try
                 {
-                    configMain = new ConfigMain(mSessionID, ref configRet);
+                    configMain = new ConfigMain(mSessionID, out configRet);
 				
-                    if(configMain.GetConfig(MACHINE_GLOBAL, "Core", "Messaging", ref norbevikVersion, ref norbevikReleaseDate, ref configValues, ref configRet))
+                    if(configMain.GetConfig(MACHINE_GLOBAL, "Core", "Messaging", out norbevikVersion, out norbevikReleaseDate, out configValues, out configRet))
                     {
                         SortedList sortedList = (SortedList)configValues;
                         if(sortedList.ContainsKey("Message Root Path"))
@@ -86,22 +89,17 @@ namespace Norbevik.Core.Messaging
                         else
                         {
                             retValMsg = enumReturn.ReqConfigItemRootDirectoryNotFound;
-                            mLog.LogEvent("ellaVio looking for ConfigItem--Installation Directory", ref mLogRet);
+                            mLog.LogEvent("ellaVio looking for ConfigItem--Installation Directory", out mLogRet);
                         }
                     }
                     else
 				    {
-					    // The logger is created only on this branch, so on the other paths mLog
-					    // stays null.
-					    mLog            = new Log(ref mLogRet);
-					    mLog.Source     = "ellaVio";
-					    mLog.ServiceType= "Core";
 					    retValMsg = enumReturn.InitFailed;
 				    }
                 }
                 catch(Exception e)
                 {
-                    mLog.LogDebug(e, ref mLogRet);
+                    mLog.LogDebug(e, out mLogRet);
                     retValMsg = enumReturn.Unknown;
                 }
                 finally
@@ -114,7 +112,7 @@ namespace Norbevik.Core.Messaging
             }
             catch
             {
-                mLog.LogEvent("Session.SystemLogin failed in ellaVio", ref mLogRet);
+                mLog.LogEvent("Session.SystemLogin failed in ellaVio", out mLogRet);
                 retValMsg = enumReturn.Unknown;
             }
 		}
@@ -158,7 +156,7 @@ namespace Norbevik.Core.Messaging
         /// <summary>
         /// Name of the service making the log entry
         /// </summary>
-        public string ServiceType
+        public new string ServiceType
         {
             get { return mServiceType; }
             set { mServiceType = value; }
@@ -167,7 +165,7 @@ namespace Norbevik.Core.Messaging
         /// <summary>
         /// SessionID - needed for Logging
         /// </summary>
-        public int SessionID
+        public new int SessionID
         {
             get { return mSessionID; }
             set { mSessionID = value; }
@@ -228,14 +226,14 @@ namespace Norbevik.Core.Messaging
 
             try
             {
-                base.Connect(ref retVal);
+                base.Connect(out retVal);
 
                 SortedList paramSL = new SortedList();
                 SortedList paramOutSL = new SortedList(new CaseInsensitiveComparer());
 
                 paramSL.Add("confirmationNo"  , confirmationNo);
 
-                returnValue = this.ProcessRequest("MessageGetItem", paramSL, DataReturn.RecordSet, "Message", ref paramOutSL, ref retVal);
+                returnValue = this.ProcessRequest("MessageGetItem", paramSL, DataReturn.AsDataSet, "Message", ref paramOutSL, out retVal);
 
                 if(returnValue)
                 {
@@ -259,7 +257,7 @@ namespace Norbevik.Core.Messaging
             }
             catch(Exception e)
             {
-                mLog.LogEvent(e, ref mLogRet);
+                mLog.LogEvent(e, out mLogRet);
                 retValMsg = enumReturn.Unknown;
                 returnValue = false;
             }
@@ -267,7 +265,7 @@ namespace Norbevik.Core.Messaging
             {
                 // Disconnect runs on every path. Its failure overrides an earlier success, so the
                 // method then returns false with Unknown.
-                if(!base.Disconnect(ref retVal))
+                if(!base.Disconnect(out retVal))
                 {
                     retValMsg = enumReturn.Unknown;
                     returnValue = false;
@@ -292,7 +290,7 @@ namespace Norbevik.Core.Messaging
 
             try
             {
-                base.Connect(ref retVal);
+                base.Connect(out retVal);
 
                 SortedList paramSL = new SortedList();
                 SortedList paramOutSL = new SortedList(new CaseInsensitiveComparer());
@@ -303,7 +301,7 @@ namespace Norbevik.Core.Messaging
                 paramSL.Add("dataName"       , messageType       );
                 paramSL.Add("dataValue"      , primaryDataValue  );
 				
-                returnValue = this.ProcessRequest("MessageGetItem", paramSL, DataReturn.RecordSet, "Message", ref paramOutSL, ref retVal);
+                returnValue = this.ProcessRequest("MessageGetItem", paramSL, DataReturn.AsDataSet, "Message", ref paramOutSL, out retVal);
 				
                 if(returnValue)
                 {
@@ -333,7 +331,7 @@ namespace Norbevik.Core.Messaging
                     paramSL.Clear();
                     paramOutSL.Clear();
                     paramSL.Add("xmlText", messageIDs);
-                    returnValue = this.ProcessRequest("MessageGetDetailsByIDs", paramSL, DataReturn.RecordSet, "MessageDetails", ref paramOutSL, ref retVal);
+                    returnValue = this.ProcessRequest("MessageGetDetailsByIDs", paramSL, DataReturn.AsDataSet, "MessageDetails", ref paramOutSL, out retVal);
 
                     if (returnValue)
                     {
@@ -406,19 +404,19 @@ namespace Norbevik.Core.Messaging
                     mLog.Source        = "ralmefenMessage - GetMessage";
                     mLog.ServiceType   = mServiceType;
                     mLog.SessionID     = mSessionID;
-                    mLog.LogDebug(Log.LogDebugEnum.Invalid_Input,ref mLogRet);
+                    mLog.LogDebug(Log.LogDebugEnum.Error,out mLogRet);
                     returnValue = false;
                 }
             }
             catch(Exception e)
             {
-                mLog.LogEvent(e, ref mLogRet);
+                mLog.LogEvent(e, out mLogRet);
                 retValMsg = enumReturn.Unknown;
                 returnValue = false;
             }
             finally
             {
-                if(!base.Disconnect(ref retVal))
+                if(!base.Disconnect(out retVal))
                 {
                     retValMsg = enumReturn.Unknown;
                     returnValue = false;
@@ -458,9 +456,9 @@ namespace Norbevik.Core.Messaging
 
                 paramSL.Clear();
                 paramOutSL.Clear();
-                base.Connect(ref retVal);
+                base.Connect(out retVal);
 
-                returnValue = this.ProcessRequest("GetUniqueFileName", paramSL, DataReturn.RecordSetSingleRow, "none", ref paramOutSL, ref retVal);
+                returnValue = this.ProcessRequest("GetUniqueFileName", paramSL, DataReturn.AsDataRows, "none", ref paramOutSL, out retVal);
 
                 if(returnValue)
                 {
@@ -479,6 +477,7 @@ namespace Norbevik.Core.Messaging
                     }
                     else
                     {
+                        retValMsg = enumReturn.ErrorOnGetUniqueFileName;
                         returnValue = false;
                     }
                 }
@@ -489,13 +488,13 @@ namespace Norbevik.Core.Messaging
             }
             catch(Exception e)
             {
-                mLog.LogEvent(e, ref mLogRet);
+                mLog.LogEvent(e, out mLogRet);
                 retValMsg = enumReturn.Unknown;
                 returnValue = false;
             }
             finally
             {
-                if(!base.Disconnect(ref retVal))
+                if(!base.Disconnect(out retVal))
                 {
                     retValMsg = enumReturn.Unknown;
                     returnValue = false;
@@ -518,7 +517,7 @@ namespace Norbevik.Core.Messaging
 
             try
             {
-                base.Connect(ref retVal);
+                base.Connect(out retVal);
 
                 SortedList paramSL = new SortedList();
                 SortedList paramOutSL = new SortedList(new CaseInsensitiveComparer());
@@ -528,7 +527,7 @@ namespace Norbevik.Core.Messaging
                 // format.
                 paramSL.Add("targetDeleteDate", targetDeleteDate.ToString());
 
-                returnValue = this.ProcessRequest("MessageUpdateTargetDelete", paramSL, DataReturn.RecordSet, "Message", ref paramOutSL, ref retVal);
+                returnValue = this.ProcessRequest("MessageUpdateTargetDelete", paramSL, DataReturn.AsDataSet, "Message", ref paramOutSL, out retVal);
 
                 if(returnValue)
                 {
@@ -539,19 +538,19 @@ namespace Norbevik.Core.Messaging
                     mLog.Source        = "ellaVio - MessageUpdateTargetDeleteDate";
                     mLog.ServiceType   = mServiceType;
                     mLog.SessionID     = mSessionID;
-                    mLog.LogDebug(Log.LogDebugEnum.Invalid_Input,ref mLogRet);
+                    mLog.LogDebug(Log.LogDebugEnum.Error,out mLogRet);
                     returnValue = false;
                 }
             }
             catch(Exception e)
             {
-                mLog.LogEvent(e, ref mLogRet);
+                mLog.LogEvent(e, out mLogRet);
                 retValMsg = enumReturn.Unknown;
                 returnValue = false;
             }
             finally
             {
-                if(!base.Disconnect(ref retVal))
+                if(!base.Disconnect(out retVal))
                 {
                     retValMsg = enumReturn.Unknown;
                     returnValue = false;
@@ -572,12 +571,12 @@ namespace Norbevik.Core.Messaging
 									,out enumReturn retValMsgDetail
                                  )
 		{
-            dmEnumReturn retVal = dmEnumReturn.Sucess;
+            dmEnumReturn retVal = dmEnumReturn.NoError;
 			bool returnValue = true;
 
 			retValMsgDetail = enumReturn.NoError;
 			
-            if(!(Connect(ref retVal)))
+            if(!(Connect(out retVal)))
             {
                 returnValue        = false;
 				retValMsgDetail = enumReturn.InitFailed;
@@ -595,20 +594,19 @@ namespace Norbevik.Core.Messaging
 
                     SortedList paramOutSL = new SortedList(new CaseInsensitiveComparer());
 
-                    returnValue = this.ProcessRequest("MessageDetailAddItem", paramSL, DataReturn.NonQuery, "Message", ref paramOutSL, ref retVal);
+                    returnValue = this.ProcessRequest("MessageDetailAddItem", paramSL, DataReturn.AsNonQuery, "Message", ref paramOutSL, out retVal);
 
-                    if(!returnValue)
+                    if(!returnValue && !paramOutSL.ContainsKey("RETURN_VALUE"))
                     {
 						retValMsgDetail  = enumReturn.UnableToProcessRequest;
 						returnValue = false;						
                     }
                     else
                     {
-                        // When NonQueryOut is zero or less, returnValue is still true and the
-                        // status NoError, so a detail that inserted no row is reported as success.
-                        if(base.NonQueryOut > 0)
+                        // A negative return code is mapped below; a detail that inserted no row
+                        // is reported as InsertOfNewRecordFailed.
+                        if(base.NonQueryOut > 0 || !returnValue)
                         {
-                            returnValue = true;
 							if(paramOutSL.ContainsKey("RETURN_VALUE"))
 							{
                                 // A return code other than "0", "-101" or "-110" is treated as
@@ -641,6 +639,11 @@ namespace Norbevik.Core.Messaging
 														
 							}
                         }
+                        else
+                        {
+                            retValMsgDetail  = enumReturn.InsertOfNewRecordFailed;
+                            returnValue = false;
+                        }
                         
                     }
                 }
@@ -654,7 +657,7 @@ namespace Norbevik.Core.Messaging
                 }
                 finally
                 {
-                    if(!(Disconnect(ref retVal)))
+                    if(!(Disconnect(out retVal)))
                     {
 						retValMsgDetail        = enumReturn.Unknown;
                         returnValue = false;
@@ -681,7 +684,7 @@ namespace Norbevik.Core.Messaging
         {
             retValMsg   = enumReturn.NoError;
 
-            dmEnumReturn retVal = dmEnumReturn.Sucess;
+            dmEnumReturn retVal = dmEnumReturn.NoError;
 
             SortedList paramSL = new SortedList();
             SortedList paramOutSL = new SortedList(new CaseInsensitiveComparer());
@@ -695,7 +698,7 @@ namespace Norbevik.Core.Messaging
 
             try
             {
-                base.Connect(ref retVal);
+                base.Connect(out retVal);
 
                 paramSL.Add("messageType"          , messageType                                 );   
                 paramSL.Add("fileName"             , fileName                                    );   
@@ -710,13 +713,13 @@ namespace Norbevik.Core.Messaging
                 paramSL.Add("targetDeleteDate"     , targetDelete                                );
                 paramSL.Add("messageID"            , "0");
 
-                returnValue = ProcessRequest("MessageAddItem", paramSL, DataReturn.NonQuery, "Message", ref paramOutSL, ref retVal);
+                returnValue = ProcessRequest("MessageAddItem", paramSL, DataReturn.AsNonQuery, "Message", ref paramOutSL, out retVal);
 
-                if(returnValue)
+                if(returnValue || paramOutSL.ContainsKey("RETURN_VALUE"))
                 {
-                    // A zero or negative affected-row count means nothing was inserted, whatever
-                    // the output parameters say.
-                    if(base.NonQueryOut <= 0)
+                    // A failed request or a zero or negative affected-row count means nothing was
+                    // inserted; a negative return code then sets the status below.
+                    if(!returnValue || base.NonQueryOut <= 0)
                     {
 						retValMsg = enumReturn.InsertOfNewRecordFailed;
                         returnValue = false;						
@@ -746,9 +749,8 @@ namespace Norbevik.Core.Messaging
                         returnValue = false;
                     }
 
-                    // The procedure's return code overrides the status set above. A "0" resets
-                    // retValMsg to NoError but leaves returnValue unchanged, so an earlier failure
-                    // still returns false. A code not listed here keeps the earlier status.
+                    // A listed negative return code overrides the status set above. A "0" or a
+                    // code not listed here keeps the earlier status.
                     if(paramOutSL.ContainsKey("RETURN_VALUE"))
 					{
 						returnValueAsString =(string)paramOutSL["RETURN_VALUE"];
@@ -756,7 +758,6 @@ namespace Norbevik.Core.Messaging
 						switch(returnValueAsString)
 						{
 							case "0":
-								retValMsg = enumReturn.NoError;
 								break;
 							case "-101":
 								retValMsg = enumReturn.InvalidServiceType;
@@ -810,7 +811,7 @@ namespace Norbevik.Core.Messaging
                                     mLog.Source        = "ralmefenMessage-AddMessage";
                                     mLog.ServiceType   = mServiceType;
                                     mLog.SessionID     = mSessionID;
-                                    mLog.LogDebug(Log.LogDebugEnum.Invalid_Input,ref mLogRet);
+                                    mLog.LogDebug(Log.LogDebugEnum.Error,out mLogRet);
                                     ResetValues();
                                     return(false);
                                 }
@@ -823,20 +824,20 @@ namespace Norbevik.Core.Messaging
                     mLog.Source        = "ralmefenMessage - AddMessage";
                     mLog.ServiceType   = mServiceType;
                     mLog.SessionID     = mSessionID;
-                    mLog.LogDebug(Log.LogDebugEnum.Invalid_Input,ref mLogRet);
+                    mLog.LogDebug(Log.LogDebugEnum.Error,out mLogRet);
                     returnValue = false;
                 }
 
             }
             catch(Exception e)
             {
-                mLog.LogEvent(e, ref mLogRet);
+                mLog.LogEvent(e, out mLogRet);
                 retValMsg = enumReturn.Unknown;
                 returnValue = false;
             }
             finally
             {
-                if(!base.Disconnect(ref retVal))
+                if(!base.Disconnect(out retVal))
                 {
                     retValMsg = enumReturn.Unknown;
                     returnValue = false;

@@ -152,6 +152,7 @@ namespace Norbevik.Core.Prompt
             try
             {
                 mPromptArray.Add(newPrompt);
+                addPrompt = true;
             }
             catch (Exception err)
             {

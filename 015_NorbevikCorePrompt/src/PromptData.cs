@@ -253,7 +253,7 @@ namespace Norbevik.Core.Prompt
 						SortedList proc_ParamList = new SortedList();
 						proc_ParamList.Add("promptID",promptID.ToString()) ;
 						SortedList result = new SortedList(new CaseInsensitiveComparer());
-						if (ProcessRequest("PromptDeleteItem",proc_ParamList,(DataMain.DataReturn.DataNonQuery),"Prompt",out result, out ret))
+						if (ProcessRequest("PromptDeleteItem",proc_ParamList,(DataMain.DataReturn.AsNonQuery),"Prompt",ref result, out ret))
 						{
 							int affectedRows = NonQueryOut;
 							if (affectedRows > 0)
@@ -274,7 +274,7 @@ namespace Norbevik.Core.Prompt
 							// session to attach a debug entry to; a plain event is logged instead.
 							if (mSessionID > 0)
 							{
-								mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+								mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 							}
 							else
 							{
@@ -352,7 +352,7 @@ namespace Norbevik.Core.Prompt
 						SortedList proc_ParamList = new SortedList();
 						proc_ParamList.Add("serviceType", serviceType);
 						SortedList result = new SortedList(new CaseInsensitiveComparer());
-						if (ProcessRequest("PromptCategoryGetItem",proc_ParamList,(DataMain.DataReturn.DataSet),"Categories",out result, out ret))
+						if (ProcessRequest("PromptCategoryGetItem",proc_ParamList,(DataMain.DataReturn.AsDataSet),"Categories",ref result, out ret))
 						{
 							mCategories = DataSetOut;
 
@@ -363,7 +363,7 @@ namespace Norbevik.Core.Prompt
 							retValue = false;
 							if (mSessionID > 0)
 							{
-								mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+								mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 							}
 							else
 							{
@@ -435,7 +435,7 @@ namespace Norbevik.Core.Prompt
 						Connect(out ret);
 						SortedList proc_ParamList = new SortedList();
 						SortedList result = new SortedList(new CaseInsensitiveComparer());
-						if (ProcessRequest("ServiceTypeGetItem",proc_ParamList,(DataMain.DataReturn.DataSet),"ServiceTypes",out result, out ret))
+						if (ProcessRequest("ServiceTypeGetItem",proc_ParamList,(DataMain.DataReturn.AsDataSet),"ServiceTypes",ref result, out ret))
 						{
 							mServiceTypes = DataSetOut;
 							retValue = true;							
@@ -445,7 +445,7 @@ namespace Norbevik.Core.Prompt
 							retValue = false;
 							if (mSessionID > 0)
 							{
-								mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+								mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 							}
 							else
 							{
@@ -528,7 +528,7 @@ namespace Norbevik.Core.Prompt
 						proc_ParamList.Add("promptCategory", promptCategory);
 						proc_ParamList.Add("promptLanguage", promptLanguage);
 
-						if (ProcessRequest("PromptGetItem",proc_ParamList,(DataMain.DataReturn.DataRow),"Prompt",out result, out ret))
+						if (ProcessRequest("PromptGetItem",proc_ParamList,(DataMain.DataReturn.AsDataRows),"Prompt",ref result, out ret))
 						{
 							retValue = true;
 							DataRowCollection rows = DataRowsOut;						
@@ -580,7 +580,7 @@ namespace Norbevik.Core.Prompt
 								// read.
 								Reset(out ret);
 								result = new SortedList(new CaseInsensitiveComparer());
-								ProcessRequest("PromptGetItem",proc_ParamList,(DataMain.DataReturn.DataSet),"Prompt",out result, out ret);
+								ProcessRequest("PromptGetItem",proc_ParamList,(DataMain.DataReturn.AsDataSet),"Prompt",ref result, out ret);
 								mPrompts = DataSetOut;
 								promptListOut = prompt.Prompts;
 								retValue = true;
@@ -592,7 +592,7 @@ namespace Norbevik.Core.Prompt
 							retValue = false;
 							if (mSessionID > 0)
 							{
-								mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+								mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 							}
 							else
 							{
@@ -678,11 +678,11 @@ namespace Norbevik.Core.Prompt
 						proc_ParamList.Add("promptLanguage", promptLanguage);
                         proc_ParamList.Add("promptCategory", promptCategory);
 
-						if (!ProcessRequest("PromptGetPromptsByLanguage",proc_ParamList,(DataMain.DataReturn.DataSet),"Prompts",out result, out ret))
+						if (!ProcessRequest("PromptGetPromptsByLanguage",proc_ParamList,(DataMain.DataReturn.AsDataSet),"Prompts",ref result, out ret))
 						{
 							// In this method a failed request is logged but functionReturn is left
 							// as NoError. Callers must check the bool.
-							mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+							mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 						}
 						else
 						{
@@ -751,7 +751,7 @@ namespace Norbevik.Core.Prompt
 						SortedList result = new SortedList(new CaseInsensitiveComparer());
 						proc_ParamList.Add("serviceType", serviceType);
 					
-						if (ProcessRequest("PromptGetNextNum",proc_ParamList,(DataMain.DataReturn.DataRow),"Prompt",out result, out ret))
+						if (ProcessRequest("PromptGetNextNum",proc_ParamList,(DataMain.DataReturn.AsDataRows),"Prompt",ref result, out ret))
 						{
 							retValue = true;
 							DataRowCollection rows = DataRowsOut;						
@@ -794,7 +794,7 @@ namespace Norbevik.Core.Prompt
 							retValue = false;
 							if (mSessionID > 0)
 							{
-								mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+								mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 							}
 							else
 							{
@@ -879,7 +879,7 @@ namespace Norbevik.Core.Prompt
 							proc_ParamList.Add("promptCategory", promptCategory);
 							proc_ParamList.Add("promptLanguage", promptLanguage);
 						
-							if (ProcessRequest("PromptGetItem",proc_ParamList,(DataMain.DataReturn.DataRow),"Prompt",out result, out ret))
+							if (ProcessRequest("PromptGetItem",proc_ParamList,(DataMain.DataReturn.AsDataRows),"Prompt",ref result, out ret))
 							{
 								retValue = true;
 								DataRowCollection rows = DataRowsOut;						
@@ -947,7 +947,7 @@ namespace Norbevik.Core.Prompt
 								retValue = false;
 								if (mSessionID > 0)
 								{
-									mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+									mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 								}
 								else
 								{
@@ -1037,16 +1037,16 @@ namespace Norbevik.Core.Prompt
 			
 				if (!Connect(out ret))
 				{
-					mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+					mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 				}
 				else
 				{
 
 						proc_ParamList.Add("serviceType", serviceType);
 
-						if (!ProcessRequest("PromptGetLanguages",proc_ParamList,(DataMain.DataReturn.DataSet),"Scopes",out result, out ret))
+						if (!ProcessRequest("PromptGetLanguages",proc_ParamList,(DataMain.DataReturn.AsDataSet),"Scopes",ref result, out ret))
 						{
-							mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+							mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 						}
 						else
 						{
@@ -1107,7 +1107,7 @@ namespace Norbevik.Core.Prompt
 							proc_ParamList.Add("serviceType", serviceType);
 							proc_ParamList.Add("promptNumber", promptNumber);
 		
-							if (ProcessRequest("PromptGetByNum",proc_ParamList,(DataMain.DataReturn.DataRow),"Prompt",out result, out ret))
+							if (ProcessRequest("PromptGetByNum",proc_ParamList,(DataMain.DataReturn.AsDataRows),"Prompt",ref result, out ret))
 							{
 								retValue = true;
 								DataRowCollection rows = DataRowsOut;						
@@ -1159,7 +1159,7 @@ namespace Norbevik.Core.Prompt
 								retValue = false;
 								if (mSessionID > 0)
 								{
-									mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+									mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 								}
 								else
 								{
@@ -1240,7 +1240,7 @@ namespace Norbevik.Core.Prompt
 							proc_ParamList.Add("serviceType", serviceType);
 							proc_ParamList.Add("promptNumber", promptNumber);
 		
-							if (ProcessRequest("PromptGetByNum",proc_ParamList,(DataMain.DataReturn.DataRow),"Prompt",out result, out ret))
+							if (ProcessRequest("PromptGetByNum",proc_ParamList,(DataMain.DataReturn.AsDataRows),"Prompt",ref result, out ret))
 							{
 								retValue = true;
 								DataRowCollection rows = DataRowsOut;						
@@ -1296,7 +1296,7 @@ namespace Norbevik.Core.Prompt
 								retValue = false;
 								if (mSessionID > 0)
 								{
-									mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+									mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 								}
 								else
 								{
@@ -1365,15 +1365,15 @@ namespace Norbevik.Core.Prompt
 			
 				if (!Connect(out ret))
 				{
-					mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+					mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 				}
 				else
 				{
 					proc_ParamList.Add("promptDISNumber", promptDISNumber);
 
-					if (!ProcessRequest("PromptGetDISPrompts",proc_ParamList,(DataMain.DataReturn.DataSet),"DISPrompts",out result, out ret))
+					if (!ProcessRequest("PromptGetDISPrompts",proc_ParamList,(DataMain.DataReturn.AsDataSet),"DISPrompts",ref result, out ret))
 					{
-						mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+						mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 					}
 					else
 					{
@@ -1429,8 +1429,6 @@ namespace Norbevik.Core.Prompt
 					try
 					{
 						Prompt.PromptStruct prompt;
-						SortedList proc_ParamList = new SortedList();
-						SortedList result = new SortedList(new CaseInsensitiveComparer());
 
 						Connect(out ret);
 						System.Collections.IEnumerator myEnumerator = promptArray.GetEnumerator();
@@ -1442,6 +1440,8 @@ namespace Norbevik.Core.Prompt
 								// An entry that is not a PromptStruct throws on this cast, which
 								// is caught per item.
 								prompt = (Prompt.PromptStruct)myEnumerator.Current;
+								SortedList proc_ParamList = new SortedList();
+								SortedList result = new SortedList(new CaseInsensitiveComparer());
 
 								proc_ParamList.Add("serviceType", prompt.ServiceType);
 								proc_ParamList.Add("promptCategory", prompt.Category);
@@ -1453,7 +1453,7 @@ namespace Norbevik.Core.Prompt
 								proc_ParamList.Add("promptLanguage", prompt.Language);
 								proc_ParamList.Add("promptID", prompt.PromptID.ToString());
 							
-								if (ProcessRequest("PromptAddItem",proc_ParamList,(DataMain.DataReturn.DataNonQuery),"Prompt",out result, out ret))
+								if (ProcessRequest("PromptAddItem",proc_ParamList,(DataMain.DataReturn.AsNonQuery),"Prompt",ref result, out ret))
 								{
 									int affectedRows = NonQueryOut;
 									if (affectedRows > 0)
@@ -1476,7 +1476,7 @@ namespace Norbevik.Core.Prompt
 									retValue = false;
 									if (mSessionID > 0)
 									{
-										mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+										mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 									}
 									else
 									{
@@ -1555,7 +1555,7 @@ namespace Norbevik.Core.Prompt
 						proc_ParamList.Add("promptLanguage", language);
 
 
-						if (ProcessRequest("PromptAddMissingFile",proc_ParamList,(DataMain.DataReturn.DataNonQuery),"MissingFiles",out result, out ret))
+						if (ProcessRequest("PromptAddMissingFile",proc_ParamList,(DataMain.DataReturn.AsNonQuery),"MissingFiles",ref result, out ret))
 						{
 							int affectedRows = NonQueryOut;
 							if (affectedRows > 0)
@@ -1574,7 +1574,7 @@ namespace Norbevik.Core.Prompt
 							retValue = false;
 							if (mSessionID > 0)
 							{
-								mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+								mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 							}
 							else
 							{
@@ -1643,7 +1643,7 @@ namespace Norbevik.Core.Prompt
 				proc_ParamList.Add("promptNameOld", promptNameOld);
 				proc_ParamList.Add("promptNameNew", promptNameNew);
 
-				if (ProcessRequest("PromptUpdateName",proc_ParamList,(DataMain.DataReturn.DataNonQuery),"Prompt",out result, out ret))
+				if (ProcessRequest("PromptUpdateName",proc_ParamList,(DataMain.DataReturn.AsNonQuery),"Prompt",ref result, out ret))
 				{
 					int affectedRows = NonQueryOut;
 					if (affectedRows > 0)
@@ -1662,7 +1662,7 @@ namespace Norbevik.Core.Prompt
 					retValue = false;
 					if (mSessionID > 0)
 					{
-						mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+						mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
 					}
 					else
 					{
@@ -1757,7 +1757,7 @@ namespace Norbevik.Core.Prompt
                             proc_ParamList.Add("final", pFinal);
                             proc_ParamList.Add("promptID", ID);
 
-                            if (ProcessRequest("PromptAddItem", proc_ParamList, (DataMain.DataReturn.DataNonQuery), "Prompt", out result, out ret))
+                            if (ProcessRequest("PromptAddItem", proc_ParamList, (DataMain.DataReturn.AsNonQuery), "Prompt", ref result, out ret))
                             {
                                 int affectedRows = NonQueryOut;
                                 if (affectedRows > 0)
@@ -1776,7 +1776,7 @@ namespace Norbevik.Core.Prompt
                                 retValue = false;
                                 if (mSessionID > 0)
                                 {
-                                    mLog.LogDebug(Log.LogDebugEnum.ProcessRequest, out mLogRet);
+                                    mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
                                 }
                                 else
                                 {
