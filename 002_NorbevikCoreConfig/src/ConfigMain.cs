@@ -38,7 +38,7 @@ namespace Norbevik.Core.Config
 				//
 				// initialize object
 				//
-				mLog = new Log(ref mLogRet);
+				mLog = new Log(out mLogRet);
 				mLog.SessionID = sessionID;
 				mLog.Source = "belraTix";
 				mLog.ServiceType = "Core";
@@ -46,7 +46,7 @@ namespace Norbevik.Core.Config
 			}
 			catch (Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = ConfigMain.enumReturn.Unknown;
 			}
 		}
@@ -139,8 +139,8 @@ namespace Norbevik.Core.Config
 					returnInfo = new System.Collections.SortedList(new
 						System.Collections.CaseInsensitiveComparer());
 					if (ProcessRequest("ConfigGetItem", inParam,
-						DataMain.DataReturn.DataTable,
-						null, out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsDataRows,
+						null, ref returnInfo, out rc) == false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						bRetVal = false;
@@ -171,8 +171,8 @@ namespace Norbevik.Core.Config
 									returnInfo = new System.Collections.SortedList(new
 										System.Collections.CaseInsensitiveComparer());
 									if (ProcessRequest("ConfigGetItemDetails", inParam,
-										DataMain.DataReturn.DataTable,
-										null, out returnInfo, out rc) == false)
+										DataMain.DataReturn.AsDataRows,
+										null, ref returnInfo, out rc) == false)
 									{
 										retVal = enumReturn.ProcessRequestFailed;
 										bRetVal = false;
@@ -209,7 +209,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -286,8 +286,8 @@ namespace Norbevik.Core.Config
                     returnInfo = new System.Collections.SortedList(new
                         System.Collections.CaseInsensitiveComparer());
                     if (ProcessRequest("ConfigGetItem", inParam,
-                        DataMain.DataReturn.DataTable,
-                        null, out returnInfo, out rc) == false)
+                        DataMain.DataReturn.AsDataRows,
+                        null, ref returnInfo, out rc) == false)
                     {
                         retVal = enumReturn.ProcessRequestFailed;
                         bRetVal = false;
@@ -317,8 +317,8 @@ namespace Norbevik.Core.Config
                                     returnInfo = new System.Collections.SortedList(new
                                         System.Collections.CaseInsensitiveComparer());
                                     if (ProcessRequest("ConfigGetItemDetails", inParam,
-                                        DataMain.DataReturn.DataTable,
-                                        null, out returnInfo, out rc) == false)
+                                        DataMain.DataReturn.AsDataRows,
+                                        null, ref returnInfo, out rc) == false)
                                     {
                                         retVal = enumReturn.ProcessRequestFailed;
                                         bRetVal = false;
@@ -363,8 +363,8 @@ namespace Norbevik.Core.Config
                     returnInfo = new System.Collections.SortedList(new
                         System.Collections.CaseInsensitiveComparer());
                     if (ProcessRequest("ConfigGetItem", inParam,
-                        DataMain.DataReturn.DataTable,
-                        null, out returnInfo, out rc) == false)
+                        DataMain.DataReturn.AsDataRows,
+                        null, ref returnInfo, out rc) == false)
                     {
                         retVal = enumReturn.ProcessRequestFailed;
                         bRetVal = false;
@@ -394,8 +394,8 @@ namespace Norbevik.Core.Config
                                     returnInfo = new System.Collections.SortedList(new
                                         System.Collections.CaseInsensitiveComparer());
                                     if (ProcessRequest("ConfigGetItemDetails", inParam,
-                                        DataMain.DataReturn.DataTable,
-                                        null, out returnInfo, out rc) == false)
+                                        DataMain.DataReturn.AsDataRows,
+                                        null, ref returnInfo, out rc) == false)
                                     {
                                         retVal = enumReturn.ProcessRequestFailed;
                                         bRetVal = false;
@@ -455,7 +455,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -504,8 +504,8 @@ namespace Norbevik.Core.Config
 				{
 					// get details
 					if (ProcessRequest("MachineGetItem", inParam,
-						DataMain.DataReturn.DataSet, "Machine", 
-						out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsDataSet, "Machine", 
+						ref returnInfo, out rc) == false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						bRetVal = false;
@@ -518,7 +518,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -567,8 +567,8 @@ namespace Norbevik.Core.Config
 				{
 					// get details
 					if (ProcessRequest("AppScopeGetItem", inParam,
-						DataMain.DataReturn.DataSet, "AppScope", 
-						out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsDataSet, "AppScope", 
+						ref returnInfo, out rc) == false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						bRetVal = false;
@@ -581,7 +581,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -648,8 +648,8 @@ namespace Norbevik.Core.Config
 				{
 					// get details
 					if (ProcessRequest("ServiceTypeGetItem", inParam,
-						DataMain.DataReturn.DataSet, "ServiceType", 
-						out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsDataSet, "ServiceType", 
+						ref returnInfo, out rc) == false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						bRetVal = false;
@@ -662,7 +662,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -726,8 +726,8 @@ namespace Norbevik.Core.Config
 				{
 					// get details
 					if (ProcessRequest("PortalGetItem", inParam,
-						DataMain.DataReturn.DataSet, "Portal", 
-						out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsDataSet, "Portal", 
+						ref returnInfo, out rc) == false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						bRetVal = false;
@@ -740,7 +740,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -787,7 +787,7 @@ namespace Norbevik.Core.Config
 				{
 					// add the application scope
 					if(ProcessRequest("AppScopeAddItem", inParam,
-						DataMain.DataReturn.ReturnValue, "None", out returnInfo, out rc)
+						DataMain.DataReturn.AsNonQuery, "None", ref returnInfo, out rc)
 						== false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
@@ -795,7 +795,7 @@ namespace Norbevik.Core.Config
 					}
 					else
 					{
-						if(rc == DataMain.dmEnumReturn.OK)
+						if(rc == DataMain.dmEnumReturn.NoError)
 						{
 							bRetVal = true;
 						}
@@ -809,7 +809,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -901,7 +901,7 @@ namespace Norbevik.Core.Config
                     returnInfo = new System.Collections.SortedList(new
                         System.Collections.CaseInsensitiveComparer());
                     bool test = ProcessRequest("ConfigAddItem", inParams,
-                        DataMain.DataReturn.ReturnValue, null, out returnInfo, out rc);
+                        DataMain.DataReturn.AsNonQuery, null, ref returnInfo, out rc);
 
                     if (test == false)
                     {
@@ -944,7 +944,7 @@ namespace Norbevik.Core.Config
                                     returnInfo = new System.Collections.SortedList(new
                                         System.Collections.CaseInsensitiveComparer());
                                     test = ProcessRequest("ConfigAddItemDetails", inParams,
-                                        DataMain.DataReturn.ReturnValue, null, out returnInfo, out rc);
+                                        DataMain.DataReturn.AsNonQuery, null, ref returnInfo, out rc);
                                     if (test == false)
                                     {
                                         retVal = enumReturn.ProcessRequestFailed;
@@ -977,7 +977,7 @@ namespace Norbevik.Core.Config
                                     returnInfo = new System.Collections.SortedList(new
                                         System.Collections.CaseInsensitiveComparer());
                                     test = ProcessRequest("ConfigDeleteItemDetails", inParams,
-                                        DataMain.DataReturn.ReturnValue, null, out returnInfo, out rc);
+                                        DataMain.DataReturn.AsNonQuery, null, ref returnInfo, out rc);
                                     if (test == false)
                                     {
                                         retVal = enumReturn.ProcessRequestFailed;
@@ -1002,7 +1002,7 @@ namespace Norbevik.Core.Config
             }
             catch (System.Exception e)
             {
-                mLog.LogDebug(e, ref mLogRet);
+                mLog.LogDebug(e, out mLogRet);
                 retVal = enumReturn.Unknown;
                 bRetVal = false;
             }
@@ -1052,7 +1052,7 @@ namespace Norbevik.Core.Config
 					System.Collections.SortedList returnInfo = new System.Collections.SortedList(new
 						System.Collections.CaseInsensitiveComparer());
 					bool test = ProcessRequest("ConfigDeleteItem", inParam,
-						DataMain.DataReturn.ReturnValue, null, out returnInfo, out rc);
+						DataMain.DataReturn.AsNonQuery, null, ref returnInfo, out rc);
 
 					if (test == false)
 					{
@@ -1068,7 +1068,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -1137,8 +1137,8 @@ namespace Norbevik.Core.Config
                         returnInfo = new System.Collections.SortedList(new
                             System.Collections.CaseInsensitiveComparer());
                         if (ProcessRequest("ConfigGetSingleItem", inParam,
-                            DataMain.DataReturn.ReturnValue,
-                            null, out returnInfo, out rc) == false)
+                            DataMain.DataReturn.AsNonQuery,
+                            null, ref returnInfo, out rc) == false)
                         {
                             if (returnInfo.ContainsKey("RETURN_VALUE") == true)
                             {
@@ -1184,8 +1184,8 @@ namespace Norbevik.Core.Config
 					returnInfo = new System.Collections.SortedList(new
 						System.Collections.CaseInsensitiveComparer());
 					if (ProcessRequest("ConfigGetSingleItem", inParam,
-						DataMain.DataReturn.ReturnValue,
-						null, out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsNonQuery,
+						null, ref returnInfo, out rc) == false)
 					{
 						if(returnInfo.ContainsKey("RETURN_VALUE") == true)
 						{
@@ -1243,7 +1243,7 @@ namespace Norbevik.Core.Config
 			}
 			catch (System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -1302,7 +1302,7 @@ namespace Norbevik.Core.Config
 					System.Collections.SortedList returnInfo = new System.Collections.SortedList(new
 					System.Collections.CaseInsensitiveComparer());
 					bool test = ProcessRequest("ConfigUpdateSingleItem", inParams,
-						DataMain.DataReturn.ReturnValue, null, out returnInfo, out rc);
+						DataMain.DataReturn.AsNonQuery, null, ref returnInfo, out rc);
 
 					if (test == false)
 					{
@@ -1318,7 +1318,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -1377,7 +1377,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -1427,7 +1427,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}

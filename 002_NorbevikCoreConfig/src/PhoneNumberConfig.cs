@@ -152,8 +152,8 @@ namespace Norbevik.Core.Config
 					}
 					else
 					{
-						log.AddValue("Missing Config Value for '" + serviceType + "' - " + scope,thisProp.Name,ref retVal);
-						log.LogDebug(Log.LogDebugEnum.Warning,ref retVal);
+						log.AddValue("Missing Config Value for '" + serviceType + "' - " + scope,thisProp.Name,out retVal);
+						log.LogDebug(Log.LogDebugEnum.Information,out retVal);
 					}
 				}
 				catch(System.Threading.ThreadAbortException ex) 
@@ -162,8 +162,8 @@ namespace Norbevik.Core.Config
 				}
 				catch(System.Exception ex)
 				{
-					log.AddValue("Invalid Config Value for '" + serviceType + "' - " + scope,thisProp.Name,ref retVal);
-					log.LogDebug(Log.LogDebugEnum.Warning,ref retVal);
+					log.AddValue("Invalid Config Value for '" + serviceType + "' - " + scope,thisProp.Name,out retVal);
+					log.LogDebug(Log.LogDebugEnum.Information,out retVal);
 					System.Console.WriteLine(ex.Message);
 				}
 	
