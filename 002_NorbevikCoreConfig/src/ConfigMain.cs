@@ -195,8 +195,7 @@ namespace Norbevik.Core.Config
 								else
 								{
 									// deserialize into object
-									byte[] b = new byte[content.Length];
-									System.Text.Encoding.ASCII.GetBytes(content.ToCharArray(),0,content.Length, b,0);
+									byte[] b = System.Text.Encoding.UTF8.GetBytes(content);
 									System.IO.MemoryStream stream = new System.IO.MemoryStream(b);
 									System.Runtime.Serialization.Formatters.Soap.SoapFormatter SFormat = new
 										System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
@@ -299,7 +298,6 @@ namespace Norbevik.Core.Config
                         if (rows.Count == 0)
                         {
                             retVal = enumReturn.NoItems;
-                            bRetVal = false;
                         }
                         else
                         {
@@ -339,8 +337,7 @@ namespace Norbevik.Core.Config
                                 else
                                 {
                                     // deserialize into object
-                                    byte[] b = new byte[content.Length];
-                                    System.Text.Encoding.ASCII.GetBytes(content.ToCharArray(), 0, content.Length, b, 0);
+                                    byte[] b = System.Text.Encoding.UTF8.GetBytes(content);
                                     System.IO.MemoryStream stream = new System.IO.MemoryStream(b);
                                     System.Runtime.Serialization.Formatters.Soap.SoapFormatter SFormat = new
                                         System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
@@ -375,11 +372,11 @@ namespace Norbevik.Core.Config
                         rows = DataRowsOut;
                         if (rows.Count == 0)
                         {
-                            retVal = enumReturn.NoItems;
-                            bRetVal = false;
+                            bRetVal = bRetVal && retVal != enumReturn.NoItems;
                         }
                         else
                         {
+                            if (retVal == enumReturn.NoItems) retVal = enumReturn.NoError;
                             for (int i = 0; i < rows.Count; i++)
                             {
                                 row = rows[i];
@@ -416,8 +413,7 @@ namespace Norbevik.Core.Config
                                 else
                                 {
                                     // deserialize into object
-                                    byte[] b = new byte[content.Length];
-                                    System.Text.Encoding.ASCII.GetBytes(content.ToCharArray(), 0, content.Length, b, 0);
+                                    byte[] b = System.Text.Encoding.UTF8.GetBytes(content);
                                     System.IO.MemoryStream stream = new System.IO.MemoryStream(b);
                                     System.Runtime.Serialization.Formatters.Soap.SoapFormatter SFormat = new
                                         System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
@@ -858,6 +854,7 @@ namespace Norbevik.Core.Config
 
             try
             {
+                if (string.IsNullOrEmpty(machineName)) machineName = Environment.MachineName;
                 // see of config object is sortedlist w/ name/value pairs, or
                 // an object
                 string typeStr = configObject.GetType().ToString();
@@ -872,7 +869,7 @@ namespace Norbevik.Core.Config
                     System.Runtime.Serialization.Formatters.Soap.SoapFormatter SFormat = new
                         System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
                     SFormat.Serialize(stream, configObject);
-                    content = System.Text.Encoding.ASCII.GetString(stream.ToArray());
+                    content = System.Text.Encoding.UTF8.GetString(stream.ToArray());
                 }
 
                 // connect to database
@@ -1190,7 +1187,7 @@ namespace Norbevik.Core.Config
 						if(returnInfo.ContainsKey("RETURN_VALUE") == true)
 						{
 							string rVal = returnInfo["RETURN_VALUE"].ToString();
-							if(rVal == "104")
+							if(rVal == "-104")
 							{
 								algRetVal = enumReturn.NoItems;
 							}
@@ -1423,7 +1420,7 @@ namespace Norbevik.Core.Config
 					startConfig += " />";
 				}
 				startConfig += "</startupitems>";
-				UpdateConfig(machineName, "Core", "StartConfig", "StartXML", startConfig, out retVal);
+				bRetVal = UpdateConfig(machineName, "Core", "StartConfig", "StartXML", startConfig, out retVal);
 			}
 			catch(System.Exception e)
 			{

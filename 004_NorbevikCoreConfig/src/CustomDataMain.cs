@@ -49,7 +49,7 @@ namespace Norbevik.Core.Config
 
             try
             {
-                mLog = new Log(ref mLogRet);
+                mLog = new Log(out mLogRet);
                 mLog.SessionID = sessionID;
                 mLog.Source = "ralmefenConfig";
                 mLog.ServiceType = "Core";
@@ -58,7 +58,7 @@ namespace Norbevik.Core.Config
             }
             catch (Exception e)
             {
-                mLog.LogDebug(e, ref mLogRet);
+                mLog.LogDebug(e, out mLogRet);
                 retVal = enumReturn.Unknown;
             }
         }
@@ -110,7 +110,7 @@ namespace Norbevik.Core.Config
 
             try
             {
-                if (base.Connect(ref dmRet) == false)
+                if (base.Connect(out dmRet) == false)
                 {
                     funcRet = false;
                     retVal = enumReturn.ConnectFailed;
@@ -126,7 +126,7 @@ namespace Norbevik.Core.Config
                 // layer still matches.
                 SortedList rList = new SortedList(new CaseInsensitiveComparer());
 
-                if (base.ProcessRequest("CustomDataGetTable", pList, DataMain.DataReturn.DataSetOut, null, ref rList /*Return Values*/, ref dmRet) == false)
+                if (base.ProcessRequest("CustomDataGetTable", pList, DataMain.DataReturn.AsDataSet, null, ref rList /*Return Values*/, out dmRet) == false)
                 {
                     retVal = enumReturn.ProcessRequestFailed;
                     funcRet = false; // Reset to false
@@ -141,7 +141,7 @@ namespace Norbevik.Core.Config
             }
             catch (Exception e)
             {
-                mLog.LogDebug(e, ref mLogRet);
+                mLog.LogDebug(e, out mLogRet);
                 retVal = enumReturn.Unknown;
                 funcRet = false;
             }
@@ -149,7 +149,7 @@ namespace Norbevik.Core.Config
             {
                 // A disconnect failure here takes priority over every earlier status, including
                 // NoError.
-                if (base.Disconnect(ref dmRet) == false)
+                if (base.Disconnect(out dmRet) == false)
                 {
                     retVal = enumReturn.DisconnectFailed;
                     funcRet = false;
@@ -178,7 +178,7 @@ namespace Norbevik.Core.Config
 
             try
             {
-                if (base.Connect(ref dmRet) == false)
+                if (base.Connect(out dmRet) == false)
                 {
                     retVal = enumReturn.ConnectFailed;
                     funcRet = false;
@@ -210,7 +210,7 @@ namespace Norbevik.Core.Config
 
                     SortedList rList = new SortedList(new CaseInsensitiveComparer());
 
-                    bool result = base.ProcessRequest("CustomDataAddItem", pList, DataMain.DataReturn.ExecuteNonQuery, null, ref rList /*Return Values*/, ref dmRet);
+                    bool result = base.ProcessRequest("CustomDataAddItem", pList, DataMain.DataReturn.AsNonQuery, null, ref rList /*Return Values*/, out dmRet);
 
                     if (result == false)
                     {
@@ -233,7 +233,7 @@ namespace Norbevik.Core.Config
             }
             catch (Exception e)
             {
-                mLog.LogDebug(e, ref mLogRet);
+                mLog.LogDebug(e, out mLogRet);
                 retVal = enumReturn.Unknown;
                 funcRet = false;
             }
@@ -241,7 +241,7 @@ namespace Norbevik.Core.Config
             {
                 // This runs even when Connect failed or an exception was caught. A failed
                 // disconnect replaces any earlier status with DisconnectFailed.
-                if (base.Disconnect(ref dmRet) == false)
+                if (base.Disconnect(out dmRet) == false)
                 {
                     retVal = enumReturn.DisconnectFailed;
                     funcRet = false;
@@ -261,7 +261,7 @@ namespace Norbevik.Core.Config
 
             try
             {
-                if (base.Connect(ref dmRet) == false)
+                if (base.Connect(out dmRet) == false)
                 {
                     retVal = enumReturn.ConnectFailed;
                     funcRet = false;
@@ -277,7 +277,7 @@ namespace Norbevik.Core.Config
 
                     SortedList rList = new SortedList(new CaseInsensitiveComparer());
 
-                    bool result = base.ProcessRequest("CustomDataDeleteItem", pList, DataMain.DataReturn.ExecuteNonQuery, null, ref rList /*Return Values*/, ref dmRet);
+                    bool result = base.ProcessRequest("CustomDataDeleteItem", pList, DataMain.DataReturn.AsNonQuery, null, ref rList /*Return Values*/, out dmRet);
 
                     if (result == false)
                     {
@@ -295,13 +295,13 @@ namespace Norbevik.Core.Config
             }
             catch (Exception e)
             {
-                mLog.LogDebug(e, ref mLogRet);
+                mLog.LogDebug(e, out mLogRet);
                 retVal = enumReturn.Unknown;
                 funcRet = false;
             }
             finally
             {
-                if (base.Disconnect(ref dmRet) == false)
+                if (base.Disconnect(out dmRet) == false)
                 {
                     retVal = enumReturn.DisconnectFailed;
                     funcRet = false;
