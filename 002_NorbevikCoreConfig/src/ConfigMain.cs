@@ -38,7 +38,7 @@ namespace Norbevik.Core.Config
 				//
 				// initialize object
 				//
-				mLog = new Log(ref mLogRet);
+				mLog = new Log(out mLogRet);
 				mLog.SessionID = sessionID;
 				mLog.Source = "belraTix";
 				mLog.ServiceType = "Core";
@@ -46,7 +46,7 @@ namespace Norbevik.Core.Config
 			}
 			catch (Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = ConfigMain.enumReturn.Unknown;
 			}
 		}
@@ -139,8 +139,8 @@ namespace Norbevik.Core.Config
 					returnInfo = new System.Collections.SortedList(new
 						System.Collections.CaseInsensitiveComparer());
 					if (ProcessRequest("ConfigGetItem", inParam,
-						DataMain.DataReturn.DataTable,
-						null, out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsDataRows,
+						null, ref returnInfo, out rc) == false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						bRetVal = false;
@@ -171,8 +171,8 @@ namespace Norbevik.Core.Config
 									returnInfo = new System.Collections.SortedList(new
 										System.Collections.CaseInsensitiveComparer());
 									if (ProcessRequest("ConfigGetItemDetails", inParam,
-										DataMain.DataReturn.DataTable,
-										null, out returnInfo, out rc) == false)
+										DataMain.DataReturn.AsDataRows,
+										null, ref returnInfo, out rc) == false)
 									{
 										retVal = enumReturn.ProcessRequestFailed;
 										bRetVal = false;
@@ -195,8 +195,7 @@ namespace Norbevik.Core.Config
 								else
 								{
 									// deserialize into object
-									byte[] b = new byte[content.Length];
-									System.Text.Encoding.ASCII.GetBytes(content.ToCharArray(),0,content.Length, b,0);
+									byte[] b = System.Text.Encoding.UTF8.GetBytes(content);
 									System.IO.MemoryStream stream = new System.IO.MemoryStream(b);
 									System.Runtime.Serialization.Formatters.Soap.SoapFormatter SFormat = new
 										System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
@@ -209,7 +208,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -286,8 +285,8 @@ namespace Norbevik.Core.Config
                     returnInfo = new System.Collections.SortedList(new
                         System.Collections.CaseInsensitiveComparer());
                     if (ProcessRequest("ConfigGetItem", inParam,
-                        DataMain.DataReturn.DataTable,
-                        null, out returnInfo, out rc) == false)
+                        DataMain.DataReturn.AsDataRows,
+                        null, ref returnInfo, out rc) == false)
                     {
                         retVal = enumReturn.ProcessRequestFailed;
                         bRetVal = false;
@@ -299,7 +298,6 @@ namespace Norbevik.Core.Config
                         if (rows.Count == 0)
                         {
                             retVal = enumReturn.NoItems;
-                            bRetVal = false;
                         }
                         else
                         {
@@ -317,8 +315,8 @@ namespace Norbevik.Core.Config
                                     returnInfo = new System.Collections.SortedList(new
                                         System.Collections.CaseInsensitiveComparer());
                                     if (ProcessRequest("ConfigGetItemDetails", inParam,
-                                        DataMain.DataReturn.DataTable,
-                                        null, out returnInfo, out rc) == false)
+                                        DataMain.DataReturn.AsDataRows,
+                                        null, ref returnInfo, out rc) == false)
                                     {
                                         retVal = enumReturn.ProcessRequestFailed;
                                         bRetVal = false;
@@ -339,8 +337,7 @@ namespace Norbevik.Core.Config
                                 else
                                 {
                                     // deserialize into object
-                                    byte[] b = new byte[content.Length];
-                                    System.Text.Encoding.ASCII.GetBytes(content.ToCharArray(), 0, content.Length, b, 0);
+                                    byte[] b = System.Text.Encoding.UTF8.GetBytes(content);
                                     System.IO.MemoryStream stream = new System.IO.MemoryStream(b);
                                     System.Runtime.Serialization.Formatters.Soap.SoapFormatter SFormat = new
                                         System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
@@ -363,8 +360,8 @@ namespace Norbevik.Core.Config
                     returnInfo = new System.Collections.SortedList(new
                         System.Collections.CaseInsensitiveComparer());
                     if (ProcessRequest("ConfigGetItem", inParam,
-                        DataMain.DataReturn.DataTable,
-                        null, out returnInfo, out rc) == false)
+                        DataMain.DataReturn.AsDataRows,
+                        null, ref returnInfo, out rc) == false)
                     {
                         retVal = enumReturn.ProcessRequestFailed;
                         bRetVal = false;
@@ -375,11 +372,11 @@ namespace Norbevik.Core.Config
                         rows = DataRowsOut;
                         if (rows.Count == 0)
                         {
-                            retVal = enumReturn.NoItems;
-                            bRetVal = false;
+                            bRetVal = bRetVal && retVal != enumReturn.NoItems;
                         }
                         else
                         {
+                            if (retVal == enumReturn.NoItems) retVal = enumReturn.NoError;
                             for (int i = 0; i < rows.Count; i++)
                             {
                                 row = rows[i];
@@ -394,8 +391,8 @@ namespace Norbevik.Core.Config
                                     returnInfo = new System.Collections.SortedList(new
                                         System.Collections.CaseInsensitiveComparer());
                                     if (ProcessRequest("ConfigGetItemDetails", inParam,
-                                        DataMain.DataReturn.DataTable,
-                                        null, out returnInfo, out rc) == false)
+                                        DataMain.DataReturn.AsDataRows,
+                                        null, ref returnInfo, out rc) == false)
                                     {
                                         retVal = enumReturn.ProcessRequestFailed;
                                         bRetVal = false;
@@ -416,8 +413,7 @@ namespace Norbevik.Core.Config
                                 else
                                 {
                                     // deserialize into object
-                                    byte[] b = new byte[content.Length];
-                                    System.Text.Encoding.ASCII.GetBytes(content.ToCharArray(), 0, content.Length, b, 0);
+                                    byte[] b = System.Text.Encoding.UTF8.GetBytes(content);
                                     System.IO.MemoryStream stream = new System.IO.MemoryStream(b);
                                     System.Runtime.Serialization.Formatters.Soap.SoapFormatter SFormat = new
                                         System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
@@ -455,7 +451,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -504,8 +500,8 @@ namespace Norbevik.Core.Config
 				{
 					// get details
 					if (ProcessRequest("MachineGetItem", inParam,
-						DataMain.DataReturn.DataSet, "Machine", 
-						out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsDataSet, "Machine", 
+						ref returnInfo, out rc) == false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						bRetVal = false;
@@ -518,7 +514,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -567,8 +563,8 @@ namespace Norbevik.Core.Config
 				{
 					// get details
 					if (ProcessRequest("AppScopeGetItem", inParam,
-						DataMain.DataReturn.DataSet, "AppScope", 
-						out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsDataSet, "AppScope", 
+						ref returnInfo, out rc) == false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						bRetVal = false;
@@ -581,7 +577,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -648,8 +644,8 @@ namespace Norbevik.Core.Config
 				{
 					// get details
 					if (ProcessRequest("ServiceTypeGetItem", inParam,
-						DataMain.DataReturn.DataSet, "ServiceType", 
-						out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsDataSet, "ServiceType", 
+						ref returnInfo, out rc) == false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						bRetVal = false;
@@ -662,7 +658,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -726,8 +722,8 @@ namespace Norbevik.Core.Config
 				{
 					// get details
 					if (ProcessRequest("PortalGetItem", inParam,
-						DataMain.DataReturn.DataSet, "Portal", 
-						out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsDataSet, "Portal", 
+						ref returnInfo, out rc) == false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						bRetVal = false;
@@ -740,7 +736,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -787,7 +783,7 @@ namespace Norbevik.Core.Config
 				{
 					// add the application scope
 					if(ProcessRequest("AppScopeAddItem", inParam,
-						DataMain.DataReturn.ReturnValue, "None", out returnInfo, out rc)
+						DataMain.DataReturn.AsNonQuery, "None", ref returnInfo, out rc)
 						== false)
 					{
 						retVal = enumReturn.ProcessRequestFailed;
@@ -795,7 +791,7 @@ namespace Norbevik.Core.Config
 					}
 					else
 					{
-						if(rc == DataMain.dmEnumReturn.OK)
+						if(rc == DataMain.dmEnumReturn.NoError)
 						{
 							bRetVal = true;
 						}
@@ -809,7 +805,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -858,6 +854,7 @@ namespace Norbevik.Core.Config
 
             try
             {
+                if (string.IsNullOrEmpty(machineName)) machineName = Environment.MachineName;
                 // see of config object is sortedlist w/ name/value pairs, or
                 // an object
                 string typeStr = configObject.GetType().ToString();
@@ -872,7 +869,7 @@ namespace Norbevik.Core.Config
                     System.Runtime.Serialization.Formatters.Soap.SoapFormatter SFormat = new
                         System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
                     SFormat.Serialize(stream, configObject);
-                    content = System.Text.Encoding.ASCII.GetString(stream.ToArray());
+                    content = System.Text.Encoding.UTF8.GetString(stream.ToArray());
                 }
 
                 // connect to database
@@ -901,7 +898,7 @@ namespace Norbevik.Core.Config
                     returnInfo = new System.Collections.SortedList(new
                         System.Collections.CaseInsensitiveComparer());
                     bool test = ProcessRequest("ConfigAddItem", inParams,
-                        DataMain.DataReturn.ReturnValue, null, out returnInfo, out rc);
+                        DataMain.DataReturn.AsNonQuery, null, ref returnInfo, out rc);
 
                     if (test == false)
                     {
@@ -944,7 +941,7 @@ namespace Norbevik.Core.Config
                                     returnInfo = new System.Collections.SortedList(new
                                         System.Collections.CaseInsensitiveComparer());
                                     test = ProcessRequest("ConfigAddItemDetails", inParams,
-                                        DataMain.DataReturn.ReturnValue, null, out returnInfo, out rc);
+                                        DataMain.DataReturn.AsNonQuery, null, ref returnInfo, out rc);
                                     if (test == false)
                                     {
                                         retVal = enumReturn.ProcessRequestFailed;
@@ -977,7 +974,7 @@ namespace Norbevik.Core.Config
                                     returnInfo = new System.Collections.SortedList(new
                                         System.Collections.CaseInsensitiveComparer());
                                     test = ProcessRequest("ConfigDeleteItemDetails", inParams,
-                                        DataMain.DataReturn.ReturnValue, null, out returnInfo, out rc);
+                                        DataMain.DataReturn.AsNonQuery, null, ref returnInfo, out rc);
                                     if (test == false)
                                     {
                                         retVal = enumReturn.ProcessRequestFailed;
@@ -1002,7 +999,7 @@ namespace Norbevik.Core.Config
             }
             catch (System.Exception e)
             {
-                mLog.LogDebug(e, ref mLogRet);
+                mLog.LogDebug(e, out mLogRet);
                 retVal = enumReturn.Unknown;
                 bRetVal = false;
             }
@@ -1052,7 +1049,7 @@ namespace Norbevik.Core.Config
 					System.Collections.SortedList returnInfo = new System.Collections.SortedList(new
 						System.Collections.CaseInsensitiveComparer());
 					bool test = ProcessRequest("ConfigDeleteItem", inParam,
-						DataMain.DataReturn.ReturnValue, null, out returnInfo, out rc);
+						DataMain.DataReturn.AsNonQuery, null, ref returnInfo, out rc);
 
 					if (test == false)
 					{
@@ -1068,7 +1065,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -1137,8 +1134,8 @@ namespace Norbevik.Core.Config
                         returnInfo = new System.Collections.SortedList(new
                             System.Collections.CaseInsensitiveComparer());
                         if (ProcessRequest("ConfigGetSingleItem", inParam,
-                            DataMain.DataReturn.ReturnValue,
-                            null, out returnInfo, out rc) == false)
+                            DataMain.DataReturn.AsNonQuery,
+                            null, ref returnInfo, out rc) == false)
                         {
                             if (returnInfo.ContainsKey("RETURN_VALUE") == true)
                             {
@@ -1184,13 +1181,13 @@ namespace Norbevik.Core.Config
 					returnInfo = new System.Collections.SortedList(new
 						System.Collections.CaseInsensitiveComparer());
 					if (ProcessRequest("ConfigGetSingleItem", inParam,
-						DataMain.DataReturn.ReturnValue,
-						null, out returnInfo, out rc) == false)
+						DataMain.DataReturn.AsNonQuery,
+						null, ref returnInfo, out rc) == false)
 					{
 						if(returnInfo.ContainsKey("RETURN_VALUE") == true)
 						{
 							string rVal = returnInfo["RETURN_VALUE"].ToString();
-							if(rVal == "104")
+							if(rVal == "-104")
 							{
 								algRetVal = enumReturn.NoItems;
 							}
@@ -1243,7 +1240,7 @@ namespace Norbevik.Core.Config
 			}
 			catch (System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -1302,7 +1299,7 @@ namespace Norbevik.Core.Config
 					System.Collections.SortedList returnInfo = new System.Collections.SortedList(new
 					System.Collections.CaseInsensitiveComparer());
 					bool test = ProcessRequest("ConfigUpdateSingleItem", inParams,
-						DataMain.DataReturn.ReturnValue, null, out returnInfo, out rc);
+						DataMain.DataReturn.AsNonQuery, null, ref returnInfo, out rc);
 
 					if (test == false)
 					{
@@ -1318,7 +1315,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -1377,7 +1374,7 @@ namespace Norbevik.Core.Config
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
@@ -1423,11 +1420,11 @@ namespace Norbevik.Core.Config
 					startConfig += " />";
 				}
 				startConfig += "</startupitems>";
-				UpdateConfig(machineName, "Core", "StartConfig", "StartXML", startConfig, out retVal);
+				bRetVal = UpdateConfig(machineName, "Core", "StartConfig", "StartXML", startConfig, out retVal);
 			}
 			catch(System.Exception e)
 			{
-				mLog.LogDebug(e, ref mLogRet);
+				mLog.LogDebug(e, out mLogRet);
 				retVal = enumReturn.Unknown;
 				bRetVal = false;
 			}
