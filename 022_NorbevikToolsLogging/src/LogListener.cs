@@ -15,6 +15,7 @@ namespace Norbevik.Tools.Logging
         private DateTime _CurrentFileDate;
         private string _File = string.Empty;
         private string _BaseFileName = string.Empty;
+        private string _Category = null;
 
         public LogListener(string LogFile)
         {
@@ -55,8 +56,8 @@ namespace Norbevik.Tools.Logging
             try
             {
                 // Trace.WriteLine with a category reaches this overload as "category: message".
-                // The prefix is cut off at the first ':' and the '|' separators become tabs.
-                if (message.IndexOf(':') > 0)
+                // Only such a line has its prefix cut off and its '|' separators turned into tabs.
+                if (_Category != null && message.StartsWith(_Category + ": "))
                 {
                     MessageParts = message.Split(new char[] { ':' }, 2);
                     OpenLogAndClose(MessageParts[1].Trim().Replace('|', '\t'));
@@ -82,7 +83,9 @@ namespace Norbevik.Tools.Logging
             {
                 // The base class joins the category and message as "category: message" and calls
                 // WriteLine(string) above.
+                _Category = category;
                 base.WriteLine(message, category);
+                _Category = null;
             }
             catch (Exception ex)
             {

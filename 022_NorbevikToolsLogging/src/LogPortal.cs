@@ -157,16 +157,11 @@ namespace Norbevik.Tools.Logging
 
                 Summary = "Type: " + TheException.GetType().ToString() + "\tMessage: " + TheException.Message.ToString() + "\tFile: " + TheMatches.Groups[4].Value.Trim() + "\tMethod: " + TheMatches.Groups[2].Value.Trim() + "\tLine: " + TheMatches.Groups[6].Value.Trim();
 
-                // Inner exceptions are logged innermost-last before the outer summary, so in the
+                // Inner exceptions are logged innermost first before the outer summary, so in the
                 // file they appear ahead of the exception that wraps them.
                 if (TheException.InnerException != null)
                 {
-                    do
-                    {
-                        AddException(TheCategory, TheException.InnerException);
-                        TheException = TheException.InnerException;
-                    }
-                    while (TheException.InnerException != null);
+                    AddException(TheCategory, TheException.InnerException);
                 }
 
                 System.Diagnostics.Trace.WriteLine(TheCategory.ToString() + "|" + LogThreshold.EXCEPTION + "|" + Summary, TheCategory.ToString());
