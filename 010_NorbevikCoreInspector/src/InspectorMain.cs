@@ -116,8 +116,9 @@ namespace Norbevik.Core.Inspector
                 xParams.Add("hostPassword", Crypto.EncryptDES(_key, inspector.HostPassword));
                 xParams.Add("pin", Crypto.EncryptDES(_key, inspector.Pin));
 
-                if (!base.ProcessRequest("InspectorAddItem", xParams, dmDataReturn.SP_OUTPUT, "Holiday", ref altKeyIndex, out retDM))
+                if (!base.ProcessRequest("InspectorAddItem", xParams, DataReturn.AsNonQuery, "Holiday", ref altKeyIndex, out retDM))
                 {
+                    ret = enumReturn.Unknown;
                     if (altKeyIndex.Contains("RETURN_VALUE"))
                         switch (altKeyIndex["RETURN_VALUE"].ToString())
                         {
@@ -200,8 +201,9 @@ namespace Norbevik.Core.Inspector
                 xParams.Add("serviceType", serviceType);
 
 
-                if (!base.ProcessRequest("InspectorGetItems", xParams, dmDataReturn.TABLE_VALUED_FUNCTION, "Holiday", ref altKeyIndex, out retDM))
+                if (!base.ProcessRequest("InspectorGetItems", xParams, DataReturn.AsDataSet, "Holiday", ref altKeyIndex, out retDM))
                 {
+                    ret = enumReturn.Unknown;
                     _log.LogEvent("GetInspectors Failed ", out retLog);
                     base.Disconnect(out retDM);
                     bRet = false;
@@ -308,7 +310,7 @@ namespace Norbevik.Core.Inspector
                 }
                 xParams.Add("inspectorID", inspectorID);
 
-                if (!base.ProcessRequest("InspectorDeleteItem", xParams, dmDataReturn.SP_OUTPUT, "Holiday", ref altKeyIndex, out retDM))
+                if (!base.ProcessRequest("InspectorDeleteItem", xParams, DataReturn.AsNonQuery, "Holiday", ref altKeyIndex, out retDM))
                 {
                     ret = enumReturn.Unknown;
                     _log.LogEvent("DeleteInspector Failed ", out retLog);
