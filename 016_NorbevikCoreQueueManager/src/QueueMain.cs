@@ -45,8 +45,7 @@ namespace Norbevik.Core.QueueManager
 
 		/// <summary>
 		/// This property indicates if a queue should be transactional.
-		/// If this is a new queue, create it in the proper mode.
-		/// If it already exists, read to see if it is transactional.
+		/// It is set from the kind of queue; a new queue is created in this mode.
 		/// </summary>
 		public bool Transactional
 		{
@@ -101,7 +100,7 @@ namespace Norbevik.Core.QueueManager
 			try { 
 
 				mSessionID = sessionID;
-				mLog = new Log(ref mLogRet);
+				mLog = new Log(out mLogRet);
 				mLog.SessionID = mSessionID;		// Set the session ID of the Log object to mSessionID
 				mLog.ServiceType = "Core";
 				mLog.Source = "IxmeVio";
@@ -120,7 +119,7 @@ namespace Norbevik.Core.QueueManager
 						break;
 					case enumQueueType.Response:			// This is the response queue for a class
 						Transactional = false;
-						Suffix = "Queue";
+						Suffix = "Response";
 						break;
 					case enumQueueType.Custom:				// This queue was just given a name
 						Transactional = false;
@@ -208,9 +207,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (System.SystemException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "OpenQueue", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "OpenQueue", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				QueueState = enumQueueState.Unknown;
 				QueueError = enumReturn.CreateFailed;
@@ -248,9 +247,9 @@ namespace Norbevik.Core.QueueManager
 					}
 					catch (System.SystemException e) {
 						if (mSessionID != NO_SESSION) {
-							mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-							mLog.AddValue("location", "CreateQueue", ref mLogRet);
-							mLog.LogDebug(e, ref mLogRet);
+							mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+							mLog.AddValue("location", "CreateQueue", out mLogRet);
+							mLog.LogDebug(e, out mLogRet);
 						}
 						queueError = enumReturn.CreateFailed;
 						aFound = false;
@@ -288,9 +287,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (System.SystemException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "CreateQueue", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "CreateQueue", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				QueueState = enumQueueState.Unknown;
 				queueError = enumReturn.CreateFailed;
@@ -312,6 +311,7 @@ namespace Norbevik.Core.QueueManager
 				if (mQueue != null) {
 					mQueue.Close();
 				}
+				QueueState = enumQueueState.Unknown;
 				queueError = enumReturn.NoError;
 				aClosed = true;
 			}
@@ -321,17 +321,17 @@ namespace Norbevik.Core.QueueManager
 			catch (MessageQueueException e) {
 				queueError = enumReturn.Unknown;
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "CloseQueue", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "CloseQueue", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				aClosed = false;
 			}
 			catch (Exception e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "CloseQueue", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "CloseQueue", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				queueError = enumReturn.Unknown;
 				aClosed = false;
@@ -358,9 +358,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (Exception e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "DeleteQueue", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "DeleteQueue", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				queueError = enumReturn.Unknown;
 				aDeleted = false;
@@ -380,11 +380,11 @@ namespace Norbevik.Core.QueueManager
 			bool aDeleted = false;
 			
 			try {
-				if (queuePath == mQueue.Path) {
+				if (queuePath == mQueue?.Path) {
 					CloseQueue(out queueError);
 				}
 				MessageQueue.Delete(queuePath);
-				if (queuePath == mQueue.Path) {
+				if (queuePath == mQueue?.Path) {
 					QueueState = enumQueueState.Deleted;
 				}
 				queueError = enumReturn.NoError;
@@ -395,18 +395,18 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (MessageQueueException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "DeleteQueue", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "DeleteQueue", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				queueError = enumReturn.DeleteFailed;
 				aDeleted = false;
 			}
 			catch (System.SystemException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "DeleteQueue", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "DeleteQueue", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				queueError = enumReturn.DeleteFailed;
 				aDeleted = false;
@@ -435,17 +435,17 @@ namespace Norbevik.Core.QueueManager
 			catch (MessageQueueException e) {
 				queueError = enumReturn.Unknown;
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "PurgeQueue", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "PurgeQueue", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				aSucceed = false;
 			}
 			catch (Exception e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "PurgeQueue", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "PurgeQueue", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				queueError = enumReturn.Unknown;
 				aSucceed = false;
@@ -523,6 +523,7 @@ namespace Norbevik.Core.QueueManager
 		/// <param name="messageBody"></param>
 		/// <param name="queueError"></param>
 		/// <returns></returns>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		private bool ReadFromQueue(ProcessMessage processMessage, string expectedId, out object messageBody, out enumReturn queueError)
 		{
 			MessageQueueTransaction aTrans = null;
@@ -532,6 +533,7 @@ namespace Norbevik.Core.QueueManager
 			queueError = enumReturn.NoError;
 
 			try {
+				mMessage = null;
 				// Check if queue is running
 				if (QueueState == enumQueueState.Running) {
 
@@ -568,7 +570,7 @@ namespace Norbevik.Core.QueueManager
 						}
 					}
 					else {
-						aActionReturned = enumQueueAction.RemoveFromQueue;
+						aActionReturned = enumQueueAction.LeaveOnQueue;
 						queueError = enumReturn.WrongId;
 					}
 
@@ -583,13 +585,19 @@ namespace Norbevik.Core.QueueManager
 							if (Transactional) {
 								aTrans.Abort();
 							}
+							else {
+								mQueue.Send(mMessage);
+							}
 							break;
 						case enumQueueAction.ResubmitToQueue:
 							if (Transactional) {
 								aTrans.Commit();
 								aTrans.Begin();
-								mQueue.Send(mMessage);
+								mQueue.Send(mMessage, aTrans);
 								aTrans.Commit();
+							}
+							else {
+								mQueue.Send(mMessage);
 							}
 							break;
 					}
@@ -608,10 +616,10 @@ namespace Norbevik.Core.QueueManager
 				if (e.MessageQueueErrorCode == MessageQueueErrorCode.TransactionUsage) {
 					queueError = enumReturn.TransactionFailed;
 					if (mSessionID != NO_SESSION) {
-						mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-						mLog.AddValue("Error:", "Queue is not transactional.", ref mLogRet);
-						mLog.AddValue("location", "ReadFromQueue", ref mLogRet);
-						mLog.LogDebug(e, ref mLogRet);
+						mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+						mLog.AddValue("Error:", "Queue is not transactional.", out mLogRet);
+						mLog.AddValue("location", "ReadFromQueue", out mLogRet);
+						mLog.LogDebug(e, out mLogRet);
 					}
 				}
 				else if (e.MessageQueueErrorCode == MessageQueueErrorCode.IOTimeout) {
@@ -620,9 +628,9 @@ namespace Norbevik.Core.QueueManager
 				else {
 					queueError = enumReturn.Unknown;
 					if (mSessionID != NO_SESSION) {
-						mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-						mLog.AddValue("location", "ReadFromQueue", ref mLogRet);
-						mLog.LogDebug(e, ref mLogRet);
+						mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+						mLog.AddValue("location", "ReadFromQueue", out mLogRet);
+						mLog.LogDebug(e, out mLogRet);
 					}
 				}
 			}
@@ -631,9 +639,9 @@ namespace Norbevik.Core.QueueManager
 					aTrans.Abort();
 				}
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "ReadFromQueue", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "ReadFromQueue", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				queueError = enumReturn.Unknown;
 			}
@@ -644,7 +652,6 @@ namespace Norbevik.Core.QueueManager
 				}
 				if (mMessage != null) {
 					mMessage.Dispose();
-					mMessage = null;
 				}
 			}
 
@@ -781,9 +788,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (System.SystemException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "SubmitToQueue", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "SubmitToQueue", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				queueError = enumReturn.Unknown;
 				aSuccess = false;
@@ -855,9 +862,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (System.SystemException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "SendResponse", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "SendResponse", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 				queueError = enumReturn.Unknown;
 				aSent = false;
@@ -902,9 +909,9 @@ namespace Norbevik.Core.QueueManager
 				if (e.MessageQueueErrorCode != MessageQueueErrorCode.IOTimeout) {
 					if ((e.Message != null) && (mLog != null)) {
 						try {
-							mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-							mLog.AddValue("location", "AsyncPeekHandler", ref mLogRet);
-							mLog.LogDebug(e, ref mLogRet);
+							mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+							mLog.AddValue("location", "AsyncPeekHandler", out mLogRet);
+							mLog.LogDebug(e, out mLogRet);
 						}
 						catch {
 						}
@@ -913,13 +920,15 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (System.Exception e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue.Path, ref mLogRet);
-					mLog.AddValue("location", "AsyncPeekHandler", ref mLogRet);
-					mLog.LogDebug(e, ref mLogRet);
+					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					mLog.AddValue("location", "AsyncPeekHandler", out mLogRet);
+					mLog.LogDebug(e, out mLogRet);
 				}
 			}
 			finally {
-				aQueue.BeginPeek(aState.WaitTime, aState);
+				if (QueueState == enumQueueState.Running) {
+					aQueue.BeginPeek(aState.WaitTime, aState);
+				}
 			}
 		}
 		#endregion
