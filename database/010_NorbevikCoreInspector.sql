@@ -13,7 +13,7 @@ CREATE OR REPLACE TABLE Inspector (
 DELIMITER $$
 
 -- -104: the last name is taken in this service type; -105: the PIN is taken in this service type.
-CREATE OR REPLACE PROCEDURE InspectorAddItem(IN inspectorID INT, IN serviceType VARCHAR(50), IN lastName VARCHAR(50),
+CREATE OR REPLACE PROCEDURE InspectorAddItem(IN inspectorID INT, IN serviceType VARCHAR(50), IN lastName VARCHAR(100),
   IN firstName VARCHAR(50), IN initials VARCHAR(10), IN hostUserID VARCHAR(50), IN hostPassword VARCHAR(100),
   IN pin VARCHAR(100), OUT RETURN_VALUE INT)
 BEGIN
