@@ -52,7 +52,7 @@ namespace Norbevik.Core.ReportDelivery
             try
             {
                 _sessionID = sessionID;
-                _log = new Log(ref enumRet);
+                _log = new Log(out enumRet);
                 _log.SessionID = sessionID;
                 _log.Source = "weltaTro";
                 _log.ServiceType = "Core";
@@ -62,7 +62,7 @@ namespace Norbevik.Core.ReportDelivery
             {
                 // If the Log constructor threw, _log is still null here, and this call raises a
                 // NullReferenceException out of the constructor.
-                _log.LogDebug(ex, ref enumRet);
+                _log.LogDebug(ex, out enumRet);
                 retVal = enumReturn.Unknown;
             }
 		}
@@ -114,13 +114,13 @@ namespace Norbevik.Core.ReportDelivery
             bool val = false;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     // The Source set here and in the other methods is left on the shared log
                     // instance, so later log entries carry it until it is changed again.
                     _log.Source = "ReportDelivery.AddReportScheduledItem";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
 
@@ -137,8 +137,8 @@ namespace Norbevik.Core.ReportDelivery
                 lstSPParms.Add("miscParameters2", scheduledItem.MiscParameters2);
                 lstSPParms.Add("miscParameters3", scheduledItem.MiscParameters3);
                                 
-                if (!ProcessRequest("ReportDeliveryScheduleAddItem",lstSPParms,DataReturn.dmRetNONECONDITIONAL,
-                    "Report",ref ralmefenStoreProcedureParameterList,ref dmRet))
+                if (!ProcessRequest("ReportDeliveryScheduleAddItem",lstSPParms,DataReturn.AsNonQuery,
+                    "Report",ref ralmefenStoreProcedureParameterList,out dmRet))
                 {
                     // A status is mapped only when the stored procedure reported a RETURN_VALUE.
                     // Without one, ret stays NoError while the method returns false, so callers
@@ -147,7 +147,7 @@ namespace Norbevik.Core.ReportDelivery
                     {
                         switch (ralmefenStoreProcedureParameterList["RETURN_VALUE"].ToString())
                         {
-                            case "101":
+                            case "-101":
                                 ret = enumReturn.UserNotFound;
                                 break;
 
@@ -169,7 +169,7 @@ namespace Norbevik.Core.ReportDelivery
                         }
 
                     }
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
@@ -182,19 +182,19 @@ namespace Norbevik.Core.ReportDelivery
                     // succeeded, and ret stays NoError.
                     if (rowsAffected > 0)
                     {
-                        Disconnect(ref dmRet);
+                        Disconnect(out dmRet);
                         val = true;
                     }
                     else
                     {
-                        Disconnect(ref dmRet);
+                        Disconnect(out dmRet);
                         val = false;
                     }
                 }
 	        }
 			catch (Exception ex)
 			{
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
 			}
@@ -204,7 +204,7 @@ namespace Norbevik.Core.ReportDelivery
                 // early because Connect failed. So a failing second Disconnect overrides an
                 // earlier success. It sets the result to false and the status to Unknown even when
                 // the insert itself affected rows.
-                if (!Disconnect(ref dmRet))
+                if (!Disconnect(out dmRet))
                 {
                     ret = enumReturn.Unknown;
                     val = false;
@@ -224,11 +224,11 @@ namespace Norbevik.Core.ReportDelivery
             bool val = false;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "ReportDelivery.AddReportScheduledItem";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
 
@@ -254,14 +254,14 @@ namespace Norbevik.Core.ReportDelivery
 
                     // Updates go through the same stored procedure used for adding. Unlike the add
                     // path, return code -112 is not mapped here and falls through to Unknown.
-                    if (!ProcessRequest("ReportDeliveryScheduleAddItem", lstSPParms, DataReturn.dmRetNONECONDITIONAL,
-                        "Report", ref ralmefenStoreProcedureParameterList, ref dmRet))
+                    if (!ProcessRequest("ReportDeliveryScheduleAddItem", lstSPParms, DataReturn.AsNonQuery,
+                        "Report", ref ralmefenStoreProcedureParameterList, out dmRet))
                     {
                         if (ralmefenStoreProcedureParameterList.Contains("RETURN_VALUE"))
                         {
                             switch (ralmefenStoreProcedureParameterList["RETURN_VALUE"].ToString())
                             {
-                                case "101":
+                                case "-101":
                                     ret = enumReturn.UserNotFound;
                                     break;
 
@@ -279,7 +279,7 @@ namespace Norbevik.Core.ReportDelivery
                             }
 
                         }
-                        Disconnect(ref dmRet);
+                        Disconnect(out dmRet);
                         val = false;
                     }
                     else
@@ -290,12 +290,12 @@ namespace Norbevik.Core.ReportDelivery
 
                         if (rowsAffected > 0)
                         {
-                            Disconnect(ref dmRet);
+                            Disconnect(out dmRet);
                             val = true;
                         }
                         else
                         {
-                            Disconnect(ref dmRet);
+                            Disconnect(out dmRet);
                             val = false;
                         }
                     }
@@ -304,6 +304,8 @@ namespace Norbevik.Core.ReportDelivery
                     // SortedList.Add throws on a duplicate key, so without this the second item
                     // would raise an exception.
                     lstSPParms.Clear();
+
+                    ralmefenStoreProcedureParameterList.Clear();
                 }
                 
 
@@ -311,7 +313,7 @@ namespace Norbevik.Core.ReportDelivery
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
@@ -319,7 +321,7 @@ namespace Norbevik.Core.ReportDelivery
             {
                 // This runs after the loop and after every per-item Disconnect, so a failing final
                 // Disconnect overrides the last item's success.
-                if (!Disconnect(ref dmRet))
+                if (!Disconnect(out dmRet))
                 {
                     ret = enumReturn.Unknown;
                     val = false;
@@ -339,11 +341,11 @@ namespace Norbevik.Core.ReportDelivery
             bool val = false;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "ReportDelivery.AddReportScheduledItem";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
 
@@ -359,16 +361,16 @@ namespace Norbevik.Core.ReportDelivery
                     // stored procedure receives the name under that parameter.
                     lstSPParms.Add("userID", currentScheduledItem.UserName);
 
-                    if (!ProcessRequest("ReportDeliveryScheduleDisableItem", lstSPParms, DataReturn.dmRetNONECONDITIONAL,
-                        "Report", ref ralmefenStoreProcedureParameterList, ref dmRet))
+                    if (!ProcessRequest("ReportDeliveryScheduleDisableItem", lstSPParms, DataReturn.AsNonQuery,
+                        "Report", ref ralmefenStoreProcedureParameterList, out dmRet))
                     {
                         if (ralmefenStoreProcedureParameterList.Contains("RETURN_VALUE"))
                         {
                             switch (ralmefenStoreProcedureParameterList["RETURN_VALUE"].ToString())
                             {
-                                // Both 110 and -111 map to UpdateFailed. Any other reported code
+                                // Both -110 and -111 map to UpdateFailed. Any other reported code
                                 // maps to Unknown.
-                                case "110":
+                                case "-110":
                                     ret = enumReturn.UpdateFailed;
                                     break;
 
@@ -381,7 +383,7 @@ namespace Norbevik.Core.ReportDelivery
                             }
 
                         }
-                        Disconnect(ref dmRet);
+                        Disconnect(out dmRet);
                         val = false;
                     }
                     else
@@ -392,12 +394,12 @@ namespace Norbevik.Core.ReportDelivery
 
                         if (rowsAffected > 0)
                         {
-                            Disconnect(ref dmRet);
+                            Disconnect(out dmRet);
                             val = true;
                         }
                         else
                         {
-                            Disconnect(ref dmRet);
+                            Disconnect(out dmRet);
                             val = false;
                         }
                     }
@@ -405,18 +407,20 @@ namespace Norbevik.Core.ReportDelivery
                     // Cleared before the next item because SortedList.Add rejects keys that are
                     // already present.
                     lstSPParms.Clear();
+
+                    ralmefenStoreProcedureParameterList.Clear();
                 }
                 
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
             finally
             {
-                if (!Disconnect(ref dmRet))
+                if (!Disconnect(out dmRet))
                 {
                     ret = enumReturn.Unknown;
                     val = false;
@@ -436,11 +440,11 @@ namespace Norbevik.Core.ReportDelivery
             bool val = false;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "ReportDelivery.AddReportScheduledItem";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
 
@@ -454,14 +458,14 @@ namespace Norbevik.Core.ReportDelivery
                     lstSPParms.Add("scheduleID", currentScheduledItem.ReportDeliveryScheduleID);
                     lstSPParms.Add("userID", currentScheduledItem.UserName);
 
-                    if (!ProcessRequest("ReportDeliveryScheduleDeleteItem", lstSPParms, DataReturn.dmRetNONECONDITIONAL,
-                        "Report", ref ralmefenStoreProcedureParameterList, ref dmRet))
+                    if (!ProcessRequest("ReportDeliveryScheduleDeleteItem", lstSPParms, DataReturn.AsNonQuery,
+                        "Report", ref ralmefenStoreProcedureParameterList, out dmRet))
                     {
                         if (ralmefenStoreProcedureParameterList.Contains("RETURN_VALUE"))
                         {
                             switch (ralmefenStoreProcedureParameterList["RETURN_VALUE"].ToString())
                             {
-                                case "110":
+                                case "-110":
                                     ret = enumReturn.UpdateFailed;
                                     break;
 
@@ -474,7 +478,7 @@ namespace Norbevik.Core.ReportDelivery
                             }
 
                         }
-                        Disconnect(ref dmRet);
+                        Disconnect(out dmRet);
                         val = false;
                     }
                     else
@@ -485,12 +489,12 @@ namespace Norbevik.Core.ReportDelivery
 
                         if (rowsAffected > 0)
                         {
-                            Disconnect(ref dmRet);
+                            Disconnect(out dmRet);
                             val = true;
                         }
                         else
                         {
-                            Disconnect(ref dmRet);
+                            Disconnect(out dmRet);
                             val = false;
                         }
                     }
@@ -498,18 +502,20 @@ namespace Norbevik.Core.ReportDelivery
                     // Cleared so the next item's "scheduleID" and "userID" keys can be added again
                     // without a duplicate-key exception.
                     lstSPParms.Clear();
+
+                    ralmefenStoreProcedureParameterList.Clear();
                 }
 
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
             finally
             {
-                if (!Disconnect(ref dmRet))
+                if (!Disconnect(out dmRet))
                 {
                     ret = enumReturn.Unknown;
                     val = false;
@@ -529,24 +535,24 @@ namespace Norbevik.Core.ReportDelivery
             bool val = false;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "ReportDelivery.AddReportScheduledItem";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
                 // Only the schedule ID is sent; no "userID" is passed, unlike
                 // DeleteScheduledItemByUser, which calls the same procedure.
                 lstSPParms.Add("scheduleID", scheduleID);
-                if (!ProcessRequest("ReportDeliveryScheduleDeleteItem", lstSPParms, DataReturn.dmRetNONECONDITIONAL,
-                    "Report", ref ralmefenStoreProcedureParameterList, ref dmRet))
+                if (!ProcessRequest("ReportDeliveryScheduleDeleteItem", lstSPParms, DataReturn.AsNonQuery,
+                    "Report", ref ralmefenStoreProcedureParameterList, out dmRet))
                 {
                     if (ralmefenStoreProcedureParameterList.Contains("RETURN_VALUE"))
                     {
                         switch (ralmefenStoreProcedureParameterList["RETURN_VALUE"].ToString())
                         {
-                            case "110":
+                            case "-110":
                                 ret = enumReturn.UpdateFailed;
                                 break;
 
@@ -559,7 +565,7 @@ namespace Norbevik.Core.ReportDelivery
                         }
 
                     }
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
@@ -572,12 +578,12 @@ namespace Norbevik.Core.ReportDelivery
                     // exist returns false, and ret stays NoError.
                     if (rowsAffected > 0)
                     {
-                        Disconnect(ref dmRet);
+                        Disconnect(out dmRet);
                         val = true;
                     }
                     else
                     {
-                        Disconnect(ref dmRet);
+                        Disconnect(out dmRet);
                         val = false;
                     }
                 }
@@ -585,13 +591,13 @@ namespace Norbevik.Core.ReportDelivery
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
             finally
             {
-                if (!Disconnect(ref dmRet))
+                if (!Disconnect(out dmRet))
                 {
                     ret = enumReturn.Unknown;
                     val = false;
@@ -621,11 +627,11 @@ namespace Norbevik.Core.ReportDelivery
             bool val = false;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "GetReportsForServiceType";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
 
@@ -637,10 +643,10 @@ namespace Norbevik.Core.ReportDelivery
 
                 // A failed request leaves ret as NoError. Only connection failures and exceptions
                 // set a status in this method.
-                if (!ProcessRequest("ReportGetItemByServiceType", lstSPParms, DataReturn.aDataSet,
-                    "Reports", ref ralmefenStoreProcedureParameterList, ref dmRet))
+                if (!ProcessRequest("ReportGetItemByServiceType", lstSPParms, DataReturn.AsDataSet,
+                    "Reports", ref ralmefenStoreProcedureParameterList, out dmRet))
                 {
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
@@ -648,19 +654,19 @@ namespace Norbevik.Core.ReportDelivery
                     // The data set belongs to the data layer's most recent request. It is read
                     // before Disconnect so the result of this call is captured.
                     dsReports = this.DataSetOut;
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = true;
                 }
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
             finally
             {
-                if (!Disconnect(ref dmRet))
+                if (!Disconnect(out dmRet))
                 {
                     ret = enumReturn.Unknown;
                     val = false;
@@ -686,18 +692,18 @@ namespace Norbevik.Core.ReportDelivery
             bool val = false;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "GetScheduledReports";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
 
-                if (!ProcessRequest("ReportDeliveryScheduleGetItem", lstSPParms, DataReturn.aDataSet,
-                    "Reports", ref ralmefenStoreProcedureParameterList, ref dmRet))
+                if (!ProcessRequest("ReportDeliveryScheduleGetItem", lstSPParms, DataReturn.AsDataSet,
+                    "Reports", ref ralmefenStoreProcedureParameterList, out dmRet))
                 {
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
@@ -709,11 +715,10 @@ namespace Norbevik.Core.ReportDelivery
                     {
                         foreach (DataRow row in dsScheduledReports.Tables[0].Rows)
                         {
-                            // IDs are converted with Convert.ToInt16. Values above 32767 overflow
-                            // and throw, and the catch below turns that into Unknown with a partly
-                            // filled list. DBNull in the boolean columns throws as well.
-                            listOfScheduledReports.Add(new ReportDeliveryItem(Convert.ToInt16(row["ReportDeliveryScheduleID"]),
-                                row["UserName"].ToString(), Convert.ToInt16(row["ReportID"]),
+                            // DBNull in the boolean columns throws, and the catch below turns that
+                            // into Unknown with a partly filled list.
+                            listOfScheduledReports.Add(new ReportDeliveryItem(Convert.ToInt32(row["ReportDeliveryScheduleID"]),
+                                row["UserName"].ToString(), Convert.ToInt32(row["ReportID"]),
                                 row["EmailAddress"].ToString(),Convert.ToBoolean(row["MonthlyYN"]),
                                 Convert.ToBoolean(row["WeeklyYN"]),row["DaysOfWeek"].ToString(),
                                 Convert.ToBoolean(row["ActiveYN"]),row["Name"].ToString(),
@@ -722,19 +727,19 @@ namespace Norbevik.Core.ReportDelivery
                                 row["MiscParameters2"].ToString(),row["MiscParameters3"].ToString()));
                         }
                     }
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = true;
                 }
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
             finally
             {
-                if (!Disconnect(ref dmRet))
+                if (!Disconnect(out dmRet))
                 {
                     ret = enumReturn.Unknown;
                     val = false;
@@ -756,19 +761,19 @@ namespace Norbevik.Core.ReportDelivery
             bool val = false;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "GetScheduledReportsForUser";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
 
                 lstSPParms.Add("userName", userName);
-                if (!ProcessRequest("ReportDeliveryScheduleGetItem", lstSPParms, DataReturn.aDataSet,
-                    "Reports", ref ralmefenStoreProcedureParameterList, ref dmRet))
+                if (!ProcessRequest("ReportDeliveryScheduleGetItem", lstSPParms, DataReturn.AsDataSet,
+                    "Reports", ref ralmefenStoreProcedureParameterList, out dmRet))
                 {
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
@@ -780,10 +785,8 @@ namespace Norbevik.Core.ReportDelivery
                     {
                         foreach (DataRow row in dsScheduledReports.Tables[0].Rows)
                         {
-                            // IDs are narrowed to Int16 here too, so IDs above 32767 make the call
-                            // fail partway through building the list.
-                            listOfScheduledReports.Add(new ReportDeliveryItem(Convert.ToInt16(row["ReportDeliveryScheduleID"]),
-                                row["UserName"].ToString(), Convert.ToInt16(row["ReportID"]),
+                            listOfScheduledReports.Add(new ReportDeliveryItem(Convert.ToInt32(row["ReportDeliveryScheduleID"]),
+                                row["UserName"].ToString(), Convert.ToInt32(row["ReportID"]),
                                 row["EmailAddress"].ToString(), Convert.ToBoolean(row["MonthlyYN"]),
                                 Convert.ToBoolean(row["WeeklyYN"]), row["DaysOfWeek"].ToString(),
                                 Convert.ToBoolean(row["ActiveYN"]), row["Name"].ToString(),
@@ -792,19 +795,19 @@ namespace Norbevik.Core.ReportDelivery
                                 row["MiscParameters2"].ToString(),row["MiscParameters3"].ToString()));
                         }
                     }
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = true;
                 }
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
             finally
             {
-                if (!Disconnect(ref dmRet))
+                if (!Disconnect(out dmRet))
                 {
                     ret = enumReturn.Unknown;
                     val = false;
@@ -815,7 +818,7 @@ namespace Norbevik.Core.ReportDelivery
         }
 
         /// <summary>
-        /// This overload returns the raw data set rather than building items, so it does no Int16
+        /// This overload returns the raw data set rather than building items, so it does no ID
         /// conversion and no column checks.
         /// </summary>
         public bool GetScheduledReportsForUser(string userName, out DataSet dsScheduledReports, out enumReturn ret)
@@ -829,36 +832,36 @@ namespace Norbevik.Core.ReportDelivery
             bool val = false;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "GetScheduledReportsForUser";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
                 lstSPParms.Add("userName", userName);
-                if (!ProcessRequest("ReportDeliveryScheduleGetItem", lstSPParms, DataReturn.aDataSet,
-                    "Reports", ref ralmefenStoreProcedureParameterList, ref dmRet))
+                if (!ProcessRequest("ReportDeliveryScheduleGetItem", lstSPParms, DataReturn.AsDataSet,
+                    "Reports", ref ralmefenStoreProcedureParameterList, out dmRet))
                 {
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
                 {
                     dsScheduledReports = this.DataSetOut;
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = true;
                 }
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
             finally
             {
-                if (!Disconnect(ref dmRet))
+                if (!Disconnect(out dmRet))
                 {
                     ret = enumReturn.Unknown;
                     val = false;
@@ -883,38 +886,38 @@ namespace Norbevik.Core.ReportDelivery
             bool val = false;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "GetScheduledReportsForUser";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
 
                 lstSPParms.Add("userName", userName);
                 lstSPParms.Add("reportID", reportID);
-                if (!ProcessRequest("ReportDeliveryScheduleGetItem", lstSPParms, DataReturn.aDataSet,
-                    "Reports", ref ralmefenStoreProcedureParameterList, ref dmRet))
+                if (!ProcessRequest("ReportDeliveryScheduleGetItem", lstSPParms, DataReturn.AsDataSet,
+                    "Reports", ref ralmefenStoreProcedureParameterList, out dmRet))
                 {
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
                 {
                     dsScheduledReports = this.DataSetOut;
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = true;
                 }
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
             finally
             {
-                if (!Disconnect(ref dmRet))
+                if (!Disconnect(out dmRet))
                 {
                     ret = enumReturn.Unknown;
                     val = false;
@@ -985,11 +988,11 @@ namespace Norbevik.Core.ReportDelivery
             serviceType = string.Empty;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "GetApplicationDetails";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
 
@@ -1000,7 +1003,7 @@ namespace Norbevik.Core.ReportDelivery
                 // with ret still NoError.
                 if (!int.TryParse(portalID, out portalNumber) || !int.TryParse(serviceTypeID, out serviceTypeNumber))
                 {
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     return val;
                 }
 
@@ -1012,10 +1015,10 @@ namespace Norbevik.Core.ReportDelivery
 
                 // This method has no finally block, so on success the connection is not closed
                 // here.
-                if (!ProcessSQLRequest(sqlText, DataReturn.aDataSet,
-                    "Data", ref dmRet))
+                if (!ProcessSQLRequest(sqlText, DataReturn.AsDataSet,
+                    "Data", out dmRet))
                 {
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
@@ -1033,7 +1036,7 @@ namespace Norbevik.Core.ReportDelivery
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
@@ -1054,11 +1057,11 @@ namespace Norbevik.Core.ReportDelivery
             selectedServiceTypes = string.Empty;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "GetSelectedServiceTypes";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
 
@@ -1066,10 +1069,10 @@ namespace Norbevik.Core.ReportDelivery
                 // an empty string.
                 string sqlText = "Select SelectedServiceTypes from SelectedServiceTypes";
 
-                if (!ProcessSQLRequest(sqlText, DataReturn.aDataSet,
-                    "Data", ref dmRet))
+                if (!ProcessSQLRequest(sqlText, DataReturn.AsDataSet,
+                    "Data", out dmRet))
                 {
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
@@ -1088,7 +1091,7 @@ namespace Norbevik.Core.ReportDelivery
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
@@ -1107,11 +1110,11 @@ namespace Norbevik.Core.ReportDelivery
             bool val = false;
             try
             {
-                if (!Connect(ref dmRet))
+                if (!Connect(out dmRet))
                 {
                     ret = enumReturn.DBConnectionFailed;
                     _log.Source = "GetSelectedServiceTypes";
-                    _log.LogEvent("Unable to Open Database", ref pLog);
+                    _log.LogEvent("Unable to Open Database", out pLog);
                     return val;
                 }
 
@@ -1122,10 +1125,10 @@ namespace Norbevik.Core.ReportDelivery
 
                 // No return code is mapped for this procedure. A failure returns false with ret
                 // left as NoError.
-                if (!ProcessRequest("ReportDeliveredAddItem", lstSPParms, DataReturn.dmRetNONECONDITIONAL,
-                    "Reports", ref ralmefenStoreProcedureParameterList, ref dmRet))
+                if (!ProcessRequest("ReportDeliveredAddItem", lstSPParms, DataReturn.AsNonQuery,
+                    "Reports", ref ralmefenStoreProcedureParameterList, out dmRet))
                 {
-                    Disconnect(ref dmRet);
+                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
@@ -1138,12 +1141,12 @@ namespace Norbevik.Core.ReportDelivery
                     // false with NoError.
                     if (rowsAffected > 0)
                     {
-                        Disconnect(ref dmRet);
+                        Disconnect(out dmRet);
                         val = true;
                     }
                     else
                     {
-                        Disconnect(ref dmRet);
+                        Disconnect(out dmRet);
                         val = false;
                     }
                 }
@@ -1152,7 +1155,7 @@ namespace Norbevik.Core.ReportDelivery
             }
             catch (Exception ex)
             {
-                _log.LogEvent(ex, ref pLog);
+                _log.LogEvent(ex, out pLog);
                 ret = enumReturn.Unknown;
                 val = false;
             }
