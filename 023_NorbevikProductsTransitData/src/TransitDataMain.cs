@@ -136,7 +136,7 @@ using Norbevik.Core.DataManager;
 				}
 				
                     // Process the request (does SQL Server)
-				else if (!base.ProcessRequest("TransitGetRoutes", inbSL, DataMain.DataReturn.DataTable, "Routes", out outbSL, out mRetValDM) )
+				else if (!base.ProcessRequest("TransitGetRoutes", inbSL, DataMain.DataReturn.AsDataSet, "Routes", ref outbSL, out mRetValDM) )
 				{
 					retVal = enumReturn.ProcessRequestFailed;
 					blnRet = false;
@@ -199,7 +199,7 @@ using Norbevik.Core.DataManager;
                         
 		                    
 					// Process the request (does SQL Server)
-					if (!base.ProcessRequest("TransitGetRoutes", inbSL, DataMain.DataReturn.DataTable, "Routes", out outbSL, out mRetValDM) )
+					if (!base.ProcessRequest("TransitGetRoutes", inbSL, DataMain.DataReturn.AsDataSet, "Routes", ref outbSL, out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -259,7 +259,7 @@ using Norbevik.Core.DataManager;
 		            // number is an int, so only digits enter the SQL text.
 		            string sqlStatement = "Select distinct(Direction) from transitroutestopdirections Where RouteNumber = " + RouteNumber.ToString();       
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "RouteDirectionals", out mRetValDM) )
+					if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsDataSet, "RouteDirectionals", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -325,7 +325,7 @@ using Norbevik.Core.DataManager;
                     
 		                    
 					// Process the request (does SQL Server)
-					if (!base.ProcessRequest("TransitStopAddItem", inbSL, DataMain.DataReturn.NonQuery, "", out outbSL, out mRetValDM) )
+					if (!base.ProcessRequest("TransitStopAddItem", inbSL, DataMain.DataReturn.AsNonQuery, "", ref outbSL, out mRetValDM) )
                                         {
                                             // The return value -112 from the stored procedure maps
                                             // to IDNotFound, and the method reports true. The
@@ -432,7 +432,7 @@ using Norbevik.Core.DataManager;
                     
 		                    
 					// Process the request (does SQL Server)
-					if (!base.ProcessRequest("TransitRouteStopAddItem", inbSL, DataMain.DataReturn.NonQuery, "", out outbSL, out mRetValDM) )
+					if (!base.ProcessRequest("TransitRouteStopAddItem", inbSL, DataMain.DataReturn.AsNonQuery, "", ref outbSL, out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -505,7 +505,7 @@ using Norbevik.Core.DataManager;
 					inbSL.Add ("trolleyYN", transitObj.TrolleyYN);
 					inbSL.Add("routeType", transitObj.RouteType);
 					// Process the request (does SQL Server)
-					if (!base.ProcessRequest("TransitRouteEditItem", inbSL, DataMain.DataReturn.NonQuery, "", out outbSL, out mRetValDM) )
+					if (!base.ProcessRequest("TransitRouteEditItem", inbSL, DataMain.DataReturn.AsNonQuery, "", ref outbSL, out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -585,7 +585,7 @@ using Norbevik.Core.DataManager;
 		            string sqlStatement = "Update TransitRouteStops Set PublishedYN = " + publishedYesNo.ToString() + " Where ID = " + ID.ToString();
 
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -646,7 +646,7 @@ using Norbevik.Core.DataManager;
 					inbSL.Add ("serviceDate", dateOfService);
 
 					// Process the request (does SQL Server)
-					if (!base.ProcessRequest("TransitGetServiceLevel", inbSL, DataMain.DataReturn.NonQuery, "", out outbSL, out mRetValDM) )
+					if (!base.ProcessRequest("TransitGetServiceLevel", inbSL, DataMain.DataReturn.AsNonQuery, "", ref outbSL, out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -719,7 +719,7 @@ using Norbevik.Core.DataManager;
 					queryStatement = "select distinct(servicelevelid), serviceleveldescription from transitroutestopdirections order by serviceLevelID";
 
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "ServiceLevels", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "ServiceLevels", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -811,7 +811,7 @@ using Norbevik.Core.DataManager;
 							" Order by TransitRouteStopDirections.StopID";
 
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -908,7 +908,7 @@ using Norbevik.Core.DataManager;
 							"And TransitStops.DeleteDate is null " +
 							"And ServiceLevelID = " + serviceLevel.ToString();
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -1004,7 +1004,7 @@ using Norbevik.Core.DataManager;
 					        " And  TransitRouteStopDirections.Direction = '" + EscapeSql(direction) + "' and TransitDepartures.RouteNumber = " 
                             + routeNumber.ToString()+" Order by StopOrder";
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -1103,7 +1103,7 @@ using Norbevik.Core.DataManager;
 					        " And  TransitRouteStopDirections.Direction = '" + EscapeSql(direction) + "' and TransitDepartures.RouteNumber = " 
                             + routeNumber.ToString() + " Order by StopOrder";
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -1187,7 +1187,7 @@ using Norbevik.Core.DataManager;
 						" And RouteNumber = "+ routeNumber.ToString() + " And DeleteDate is null";
 					
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -1217,7 +1217,7 @@ using Norbevik.Core.DataManager;
 								System.Threading.Thread.Sleep(7000);
 
 								// Try again
-								base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM);
+								base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM);
 								if (mRetValDM == DataMain.dmEnumReturn.NoError)
 								{
 									if (base.DataSetOut.Tables.Count > 0)
@@ -1302,7 +1302,7 @@ using Norbevik.Core.DataManager;
 						" Where RouteNumber = " + routeNumber.ToString();
                         
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "ServiceLevels", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsNonQuery, "ServiceLevels", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -1457,7 +1457,7 @@ using Norbevik.Core.DataManager;
 					// table only ever holds the current feed. The result of the truncate is not
 					// checked.
 					string sqlStatement = "Truncate Table TransitServiceDates";
-					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "ServiceDates", out mRetValDM);
+					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "ServiceDates", out mRetValDM);
                     
                         
 					while (qIterator.MoveNext())
@@ -1497,7 +1497,7 @@ using Norbevik.Core.DataManager;
 								iSLID.ToString() + ",'" + dtSL.ToShortDateString() + "') ";
 
 							// Process the request (does SQL Server)
-							if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Test", out mRetValDM) )
+							if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Test", out mRetValDM) )
 							{
 								retVal = enumReturn.ProcessRequestFailed;
 								blnRet = false;
@@ -1576,7 +1576,7 @@ using Norbevik.Core.DataManager;
 					// The table is emptied before the feed is reloaded. The result of the truncate
 					// is not checked, so the inserts that follow run even if it failed.
 					string sqlStatement = "Truncate Table TransitRouteStopDirections";
-					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Stops", out mRetValDM);
+					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Stops", out mRetValDM);
                     
                         
 					while (qIterator.MoveNext())
@@ -1652,7 +1652,7 @@ using Norbevik.Core.DataManager;
 								",'" + EscapeSql(sServiceLevelDescription) + "'," + iTimePoint.ToString() + "," + iStopOrder.ToString() + ")" ;
 
 							// Process the request (does SQL Server)
-							if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Test", out mRetValDM) )
+							if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Test", out mRetValDM) )
 							{
 								retVal = enumReturn.ProcessRequestFailed;
 								blnRet = false;
@@ -1870,7 +1870,7 @@ using Norbevik.Core.DataManager;
 					// Departures are replaced wholesale. The table is emptied before the feed is
 					// read, and the result of the truncate is ignored.
 					string sqlStatement = "Truncate Table TransitDepartures";
-					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Departures", out mRetValDM);
+					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Departures", out mRetValDM);
                     
 					bool insertStatement = false;                        
 					while (qIterator.MoveNext())
@@ -1982,7 +1982,7 @@ using Norbevik.Core.DataManager;
 													"','" + EscapeSql(depSDT1) + "','" + EscapeSql(depSDT2) + "','" + EscapeSql(depSDT3) + "')";
 
 																						
-												if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Departures", out mRetValDM) )
+												if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Departures", out mRetValDM) )
 												{
 													retVal = enumReturn.ProcessRequestFailed;
 													blnRet = false;
@@ -2105,7 +2105,7 @@ using Norbevik.Core.DataManager;
 								string sqlStatement = "Select 1 from TransitRoutes Where RouteNumber = " + rRouteNum.ToString();
 
 								// Process the request (does SQL Server)
-								if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Routes", out mRetValDM) )
+								if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsDataSet, "Routes", out mRetValDM) )
 								{
 									retVal = enumReturn.ProcessRequestFailed;
 									blnRet = false;
@@ -2119,11 +2119,11 @@ using Norbevik.Core.DataManager;
 									// inserts are ignored.
 									sqlStatement = "Insert into TransitDataDiff(RouteNumber) Values (" +
 										rRouteNum.ToString() + ")";
-									base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Routes", out mRetValDM);
+									base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Routes", out mRetValDM);
 									// No route exists, must insert it
 									sqlStatement = "Insert into TransitRoutes(RouteNumber, ShortName, LongName) Values(" + rRouteNum.ToString() +
 										",'" + EscapeSql(rShortName) + "','" + EscapeSql(rLongName) + "')";
-									base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Routes", out mRetValDM);
+									base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Routes", out mRetValDM);
 
 									// A return value of false also means that at least one new
 									// route was found and inserted, not only that an error
