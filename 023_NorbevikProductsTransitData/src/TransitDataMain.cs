@@ -582,7 +582,7 @@ using Norbevik.Core.DataManager;
 					
 		            // There is no row-count check, so an ID that matches no row still returns
 		            // true.
-		            string sqlStatement = "Update TransitRouteStops Set PublishedYN = " + publishedYesNo.ToString() + " Where ID = " + ID.ToString();
+		            string sqlStatement = "Update TransitRouteStopDirections Set TimePoint = " + publishedYesNo.ToString() + " Where ID = " + ID.ToString();
 
 					// Process the request (does SQL Server)
 					if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "RouteStops", out mRetValDM) )
@@ -828,9 +828,7 @@ using Norbevik.Core.DataManager;
 							// PublishedYN is filled from TimePoint, not from a published column.
 							rsRecord.PublishedYN = System.Convert.ToBoolean(dr["TimePoint"]);
 							rsRecord.Directional = dr["Direction"].ToString();
-							// ID is converted to Int16, so IDs above 32767 throw and the method
-							// returns Unknown.
-							rsRecord.ID = System.Convert.ToInt16(dr["ID"].ToString());
+							rsRecord.ID = System.Convert.ToInt32(dr["ID"].ToString());
 							rsRecord.ServiceLevelDescription = dr["ServiceLevelDescription"].ToString();
 							rsRecord.ServiceLevelID = System.Convert.ToInt16(dr["ServiceLevelID"]);
 							// Rows come ordered by StopID, so this keeps only the first row for
@@ -934,7 +932,7 @@ using Norbevik.Core.DataManager;
 							rsRecord.StopDescription = description;
 							rsRecord.PublishedYN = System.Convert.ToBoolean(dr["TimePoint"]);
 							rsRecord.Directional = dr["Direction"].ToString();
-							rsRecord.ID = System.Convert.ToInt16(dr["ID"].ToString());
+							rsRecord.ID = System.Convert.ToInt32(dr["ID"].ToString());
 							rsRecord.ServiceLevelDescription = dr["ServiceLevelDescription"].ToString();
 							rsRecord.ServiceLevelID = System.Convert.ToInt16(dr["ServiceLevelID"]);
 							routeStops.Add(rsRecord);
@@ -991,13 +989,13 @@ using Norbevik.Core.DataManager;
 				{
 					string queryStatement = string.Empty;
 
-                    // Joining TransitDepartures gives one row per departure row of the stop on
-                    // this route. Rows are ordered by the feed's StopOrder, so the result follows
+                    // Joining the first TransitDepartures row of the stop on this route and
+                    // direction gives one row per stop. Rows are ordered by the feed's StopOrder, so the result follows
                     // the route's stop sequence.
                     queryStatement = "Select TransitRouteStopDirections.ID, TransitRouteStopDirections.RouteNumber, TransitRouteStopDirections.StopID,TransitRouteStopDirections.Direction,ServiceLevelID,serviceLevelDescription,TimePoint,TransitStops.Description,convert(datetime, ScheduledTime1,108)  as scheduleTimeOrdered " +
 							" from TransitRouteStopDirections " +
 							" Inner Join TransitStops on TransitStops.StopID = TransitRouteStopDirections.StopID " +
-                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID " +
+                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID And TransitDepartures.Direction = TransitRouteStopDirections.Direction And TransitDepartures.ScheduledTime1 = (Select Min(d.ScheduledTime1) From TransitDepartures d Where d.StopID = TransitDepartures.StopID And d.RouteNumber = TransitDepartures.RouteNumber And d.Direction = TransitDepartures.Direction) " +
 							" where TransitRouteStopDirections.RouteNumber = " + routeNumber.ToString() + 
 							" And TransitStops.DeleteDate is null" +
 							" And TimePoint = 1 And ServiceLevelID = " + serviceLevel.ToString() +
@@ -1025,7 +1023,7 @@ using Norbevik.Core.DataManager;
 							rsRecord.StopDescription = description;
 							rsRecord.PublishedYN = System.Convert.ToBoolean(dr["TimePoint"]);
 							rsRecord.Directional = dr["Direction"].ToString();
-							rsRecord.ID = System.Convert.ToInt16(dr["ID"].ToString());
+							rsRecord.ID = System.Convert.ToInt32(dr["ID"].ToString());
 							rsRecord.ServiceLevelDescription = dr["ServiceLevelDescription"].ToString();
 							rsRecord.ServiceLevelID = System.Convert.ToInt16(dr["ServiceLevelID"]);
 							routeStops.Add(rsRecord);
@@ -1086,7 +1084,7 @@ using Norbevik.Core.DataManager;
 						queryStatement = "Select TransitRouteStopDirections.ID, TransitRouteStopDirections.RouteNumber, TransitRouteStopDirections.StopID,TransitRouteStopDirections.Direction,ServiceLevelID,serviceLevelDescription,TimePoint,TransitStops.Description,convert(datetime, ScheduledTime1,108)  as scheduleTimeOrdered " +
 							" from TransitRouteStopDirections " +
 							" Inner Join TransitStops on TransitStops.StopID = TransitRouteStopDirections.StopID " +
-                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID " +
+                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID And TransitDepartures.Direction = TransitRouteStopDirections.Direction And TransitDepartures.ScheduledTime1 = (Select Min(d.ScheduledTime1) From TransitDepartures d Where d.StopID = TransitDepartures.StopID And d.RouteNumber = TransitDepartures.RouteNumber And d.Direction = TransitDepartures.Direction) " +
 							" where TransitRouteStopDirections.RouteNumber = " + routeNumber.ToString() + 
 							" And TransitStops.DeleteDate is null" +
 							" And TimePoint = 1 And ServiceLevelID = " + serviceLevel.ToString() +
@@ -1096,7 +1094,7 @@ using Norbevik.Core.DataManager;
 						queryStatement = "Select TransitRouteStopDirections.ID, TransitRouteStopDirections.RouteNumber, TransitRouteStopDirections.StopID,TransitRouteStopDirections.Direction,ServiceLevelID,serviceLevelDescription,TimePoint,TransitStops.Description,convert(datetime, ScheduledTime1,108)  as scheduleTimeOrdered " +
 							" from TransitRouteStopDirections " +
 							" Inner Join TransitStops on TransitStops.StopID = TransitRouteStopDirections.StopID " +
-                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID " +
+                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID And TransitDepartures.Direction = TransitRouteStopDirections.Direction And TransitDepartures.ScheduledTime1 = (Select Min(d.ScheduledTime1) From TransitDepartures d Where d.StopID = TransitDepartures.StopID And d.RouteNumber = TransitDepartures.RouteNumber And d.Direction = TransitDepartures.Direction) " +
 							" where TransitRouteStopDirections.RouteNumber = " + routeNumber.ToString() + 
 							" And TransitStops.DeleteDate is null " +
 							" And ServiceLevelID = " + serviceLevel.ToString() +
@@ -1124,7 +1122,7 @@ using Norbevik.Core.DataManager;
 							rsRecord.StopDescription = description;
 							rsRecord.PublishedYN = System.Convert.ToBoolean(dr["TimePoint"]);
 							rsRecord.Directional = dr["Direction"].ToString();
-							rsRecord.ID = System.Convert.ToInt16(dr["ID"].ToString());
+							rsRecord.ID = System.Convert.ToInt32(dr["ID"].ToString());
 							rsRecord.ServiceLevelDescription = dr["ServiceLevelDescription"].ToString();
 							rsRecord.ServiceLevelID = System.Convert.ToInt16(dr["ServiceLevelID"]);
 							routeStops.Add(rsRecord);
@@ -1891,10 +1889,7 @@ using Norbevik.Core.DataManager;
 								switch (currentNode.Name)
 								{
 									case "id":
-										// The stop id is converted to Int16 here, but to Int32
-										// elsewhere. An id above 32767 throws, and the whole load
-										// ends with Unknown.
-										depStopID = System.Convert.ToInt16(currentNode.Value);
+										depStopID = System.Convert.ToInt32(currentNode.Value);
 										break;
 									case "departure":
 										checkForEDT = false;
