@@ -86,6 +86,8 @@ namespace System.Data.SqlClient
 		{
 			sql = Regex.Replace(sql, @"\s+WITH\s*\(\s*TABLOCK\s*\)", "", RegexOptions.IgnoreCase);
 			sql = Regex.Replace(sql, @"'(\d{1,2})/(\d{1,2})/(\d{4})'", m => "'" + m.Groups[3].Value + "-" + m.Groups[1].Value.PadLeft(2, '0') + "-" + m.Groups[2].Value.PadLeft(2, '0') + "'");
+			sql = Regex.Replace(sql, @"\bconvert\s*\(\s*datetime\s*,\s*([^,()]+?)\s*,\s*108\s*\)", "TIMESTAMP('1900-01-01', $1)", RegexOptions.IgnoreCase);
+			sql = Regex.Replace(sql, @"\b(\d+)(and|or)\b", "$1 $2", RegexOptions.IgnoreCase);
 			return sql;
 		}
 
