@@ -111,3 +111,5 @@ BEGIN
   SET serviceLevelID = IFNULL((SELECT MIN(t.ServiceLevelID) FROM TransitServiceDates t WHERE t.ServiceDate = d), 0);
 END$$
 DELIMITER ;
+
+INSERT IGNORE INTO ServiceType (Description, SystemYN) VALUES ('Transit', 0);

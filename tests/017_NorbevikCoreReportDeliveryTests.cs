@@ -10,7 +10,8 @@ namespace Norbevik.Tests
 {
 	public class Part017ReportDeliveryTests
 	{
-		static object Sql(string text, params object[] args)
+		// Runs one statement on the test database (also used by the part 023 tests).
+		internal static object Sql(string text, params object[] args)
 		{
 			using (var c = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=norbevik;User ID=norbevik;AllowUserVariables=true"))
 			{
