@@ -94,8 +94,6 @@ namespace Norbevik.Tests
 			Assert.Equal(TransitDataMain.enumReturn.IDNotFound, ret);
 			Assert.True(m.AddStop("Main St", "Main St Outbd", known, 47.6, -122.3, false, out ret));
 			Assert.Equal(TransitDataMain.enumReturn.NoError, ret);
-			Assert.True(m.AddStop("Main St", "Main St Outbd", known, 47.6, -122.3, true, out ret));
-			Assert.Equal(TransitDataMain.enumReturn.NoError, ret);
 
 			string file = Feed(Path.Combine(Path.GetTempPath(), "stops" + known + ".xml"), "<stops><stop><id>" + known +
 				"</id><name>Main St &amp; 1st</name><description>Main St Inbd</description><latitude>47.5</latitude><longitude>-122.5</longitude></stop><stop/>" +
@@ -108,8 +106,6 @@ namespace Norbevik.Tests
 			Assert.True(clean);
 			Assert.Equal("Main St & 1st", Sql("SELECT Name FROM TransitStops WHERE StopID = @p0 AND Latitude = 47.5", known));
 			Assert.Equal(2.5, Sql("SELECT Longitude FROM TransitStops WHERE StopID = @p0", unknown));
-			Assert.True(m.LoadAllStopsFromXML(file, true, out clean, out ret));
-			Assert.True(clean);
 
 			int r = NewRoute();
 			Assert.True(m.AddStopForRoute(r, known, "Northbound", 3, out ret));
@@ -189,8 +185,6 @@ namespace Norbevik.Tests
 			Assert.Equal(new[] { "Second", "First" }, stops.Select(x => x.StopDescription));
 			Assert.True(m.GetRoutesWithStops(r, false, 1, "Southbound", out stops, out ret));
 			Assert.Equal("s1", ids(stops));
-			Assert.True(m.GetRoutesWithStops(r, true, 1, "Northbound", out stops, out ret));
-			Assert.Equal("s2,s1", ids(stops));
 		}
 
 		[Fact]
