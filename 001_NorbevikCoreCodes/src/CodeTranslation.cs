@@ -149,7 +149,7 @@ namespace Norbevik.Core.Codes
 					//outputs sortedList
 					SortedList  outputs = new SortedList(new System.Collections.CaseInsensitiveComparer());
 					
-					if(ProcessRequest("CodeGetItemByCode", inputs, DataMain.DataReturn.IS_DATA, null, out outputs, out dmRet) != true)
+					if(ProcessRequest("CodeGetItemByCode", inputs, DataMain.DataReturn.AsDataSet, null, ref outputs, out dmRet) != true)
 					{
 						retVal=enumReturn.Unknown;
 						blnRet = false;
@@ -292,7 +292,7 @@ namespace Norbevik.Core.Codes
 					
 					// This overload matches by IVR code only. It does not fill Phonetic on the
 					// main item, although the prerequisite and combination items still get it.
-					if(ProcessRequest("CodeGetItemByIVRCode", inputs, DataMain.DataReturn.IS_DATA, null, out outputs, out dmRet) != true)
+					if(ProcessRequest("CodeGetItemByIVRCode", inputs, DataMain.DataReturn.AsDataSet, null, ref outputs, out dmRet) != true)
 					{
 						retVal=enumReturn.Unknown;
 						blnRet = false;
@@ -409,7 +409,7 @@ namespace Norbevik.Core.Codes
 					SortedList  outputs = new SortedList(new System.Collections.CaseInsensitiveComparer());
 					
 					// This version also filters by permit type, through a separate stored request.
-					if(ProcessRequest("CodeGetItemByIVRCodePType", inputs, DataMain.DataReturn.IS_DATA, null, out outputs, out dmRet) != true)
+					if(ProcessRequest("CodeGetItemByIVRCodePType", inputs, DataMain.DataReturn.AsDataSet, null, ref outputs, out dmRet) != true)
 					{
 						retVal=enumReturn.Unknown;
 						blnRet = false;
@@ -522,7 +522,7 @@ namespace Norbevik.Core.Codes
 					//outputs sortedList
 					SortedList  outputs = new SortedList(new System.Collections.CaseInsensitiveComparer());
 					
-					if(ProcessRequest("CodeGetList", inputs, DataMain.DataReturn.IS_DATA, null, out outputs, out dmRet) != true)
+					if(ProcessRequest("CodeGetList", inputs, DataMain.DataReturn.AsDataSet, null, ref outputs, out dmRet) != true)
 					{
 						retVal=enumReturn.Unknown;
 						blnRet = false;
@@ -595,7 +595,7 @@ namespace Norbevik.Core.Codes
                     SortedList outList = new SortedList(new System.Collections.CaseInsensitiveComparer());
 
                     //Call process request to obtain the codes
-                    if (ProcessRequest("CodeGetItem", inList, DataMain.DataReturn.IS_DATA, "Codes", out outList, out mComRet))
+                    if (ProcessRequest("CodeGetItem", inList, DataMain.DataReturn.AsDataSet, "Codes", ref outList, out mComRet))
                     {
                         //Set function return value to True
                         blnRet = true;
@@ -661,14 +661,11 @@ namespace Norbevik.Core.Codes
                     SortedList outList = new SortedList(new System.Collections.CaseInsensitiveComparer());
 
                     //Call process request to obtain the code
-                    ProcessRequest("CodeGetItem", inList, DataMain.DataReturn.IS_DATA, "Codes", out outList, out mComRet);
+                    blnRet = ProcessRequest("CodeGetItem", inList, DataMain.DataReturn.AsDataSet, "Codes", ref outList, out mComRet);
 
                     //get back the dataset
                     dsRet = DataSetOut;
                 }
-
-                //Set function return value to True
-                blnRet = true;
             }
             catch (Exception excep)
             {
@@ -711,7 +708,7 @@ namespace Norbevik.Core.Codes
                     SortedList outList = new SortedList(new System.Collections.CaseInsensitiveComparer());
 
                     //Call process request to obtain the panel list
-                    if (ProcessRequest("CodeGetPanelList", inList, DataMain.DataReturn.IS_DATA, "Codes", out outList, out mComRet))
+                    if (ProcessRequest("CodeGetPanelList", inList, DataMain.DataReturn.AsDataSet, "Codes", ref outList, out mComRet))
                     {
                         //Set function return value to True
                         blnRet = true;
@@ -801,7 +798,7 @@ namespace Norbevik.Core.Codes
 					SortedList outList = new SortedList(new System.Collections.CaseInsensitiveComparer());
 					
 					//Call Process Request
-					if(!ProcessRequest("CodeAddItem", inList, DataMain.DataReturn.IS_DATA, "Codes", out outList, out dmRet))
+					if(!ProcessRequest("CodeAddItem", inList, DataMain.DataReturn.AsDataSet, "Codes", ref outList, out dmRet))
 					{				
 						// A failed request returns false but leaves retVal at NoError. Only a
 						// failed Connect sets UpdateError.
@@ -890,7 +887,7 @@ namespace Norbevik.Core.Codes
 					SortedList outList = new SortedList(new System.Collections.CaseInsensitiveComparer());
 					
 					//Call Process Request
-					if(!ProcessRequest("CodeAddItem", inList, DataMain.DataReturn.IS_DATA, "Codes", out outList, out dmRet))
+					if(!ProcessRequest("CodeAddItem", inList, DataMain.DataReturn.AsDataSet, "Codes", ref outList, out dmRet))
 					{				
 						blnRet = false;
 					}
@@ -946,8 +943,7 @@ namespace Norbevik.Core.Codes
 					SortedList outList = new SortedList(new System.Collections.CaseInsensitiveComparer());
 					
 					//Call Process Request
-					ProcessRequest("CodeDeleteItem", inList, DataMain.DataReturn.IS_DATA, "Codes", out outList, out dmRet);
-                    retCode=true;
+					retCode = ProcessRequest("CodeDeleteItem", inList, DataMain.DataReturn.AsDataSet, "Codes", ref outList, out dmRet);
 
 				}
 				else
@@ -998,8 +994,7 @@ namespace Norbevik.Core.Codes
 					SortedList outList = new SortedList(new System.Collections.CaseInsensitiveComparer());
 					
 					//Call Process Request
-					ProcessRequest("CodePreReqDeleteItem", inList, DataMain.DataReturn.IS_DATA, "Codes", out outList, out dmRet);
-                    retCode=true;
+					retCode = ProcessRequest("CodePreReqDeleteItem", inList, DataMain.DataReturn.AsDataSet, "Codes", ref outList, out dmRet);
 				
 				}
 				else
@@ -1047,8 +1042,7 @@ namespace Norbevik.Core.Codes
 					SortedList outList = new SortedList(new System.Collections.CaseInsensitiveComparer());
 					
 					//Call Process Request
-					ProcessRequest("CodeComboDeleteItem", inList, DataMain.DataReturn.IS_DATA, "Codes", out outList, out dmRet);
-                    retCode=true;
+					retCode = ProcessRequest("CodeComboDeleteItem", inList, DataMain.DataReturn.AsDataSet, "Codes", ref outList, out dmRet);
 				
 				}
 				else
@@ -1107,7 +1101,7 @@ namespace Norbevik.Core.Codes
 					SortedList outList = new SortedList(new System.Collections.CaseInsensitiveComparer());
 					
 					//Call Process Request
-					if(!ProcessRequest("CodePreReqAddItem", inList, DataMain.DataReturn.IS_DATA, "Codes", out outList, out dmRet))
+					if(!ProcessRequest("CodePreReqAddItem", inList, DataMain.DataReturn.AsDataSet, "Codes", ref outList, out dmRet))
 					{				
 						blnRet = false;
 					}
@@ -1166,7 +1160,7 @@ namespace Norbevik.Core.Codes
 					SortedList outList = new SortedList(new System.Collections.CaseInsensitiveComparer());
 					
 					//Call Process Request
-					if(!ProcessRequest("CodeComboAddItem", inList, DataMain.DataReturn.IS_DATA, "Codes", out outList, out dmRet))
+					if(!ProcessRequest("CodeComboAddItem", inList, DataMain.DataReturn.AsDataSet, "Codes", ref outList, out dmRet))
 					{				
 						blnRet = false;
 					}
@@ -1225,7 +1219,7 @@ namespace Norbevik.Core.Codes
 
                     // This runs raw SQL rather than a named request, and it returns only the
                     // record types of codes whose deletedate is null.
-                    if (ProcessSQLRequest(strSQL, DataMain.DataReturn.IS_DATA, "RecordTypes", out mComRet))
+                    if (ProcessSQLRequest(strSQL, DataMain.DataReturn.AsDataSet, "RecordTypes", out mComRet))
                     {
                         //Set function return value to True
                         blnRet = true;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using Norbevik.Core.DataManager;
 
 namespace Norbevik.Core.DocManager
 {
@@ -130,7 +131,7 @@ namespace Norbevik.Core.DocManager
 						// returned from the database match regardless of case.
 						SortedList parametersOut = new SortedList (new CaseInsensitiveComparer ());
 						if (!ProcessRequest ("DocumentsGetItem", parametersIn,
-							DataManager.DataMain.DataReturn.OneRecord, null, out parametersOut, out dbRetVal))
+							DataManager.DataMain.DataReturn.AsDataRows, null, ref parametersOut, out dbRetVal))
 						{
 							retVal = enumReturn.ProcessRequestFailed;
 							retBool = false;
@@ -223,7 +224,7 @@ namespace Norbevik.Core.DocManager
 						parametersIn.Add ("docLanguage", language);
 						SortedList parametersOut = new SortedList (new CaseInsensitiveComparer ());
 						if (!ProcessRequest ("DocumentsGetItem", parametersIn,
-							DataManager.DataMain.DataReturn.OneRecord, null, out parametersOut, out dbRetVal))
+							DataManager.DataMain.DataReturn.AsDataRows, null, ref parametersOut, out dbRetVal))
 						{
 							retVal = enumReturn.ProcessRequestFailed;
 							retBool = false;
@@ -319,8 +320,8 @@ namespace Norbevik.Core.DocManager
 						// Success depends only on the request returning true; the affected row
 						// count is not inspected.
 						bool rc = ProcessRequest ("DocumentsAddItem", parametersIn,
-							DataManager.DataMain.DataReturn.RowsAffected, null,
-							out parametersOut, out dbRetVal);
+							DataManager.DataMain.DataReturn.AsNonQuery, null,
+							ref parametersOut, out dbRetVal);
 						if (!rc)
 						{
 							retVal = enumReturn.ProcessRequestFailed;
@@ -393,8 +394,8 @@ namespace Norbevik.Core.DocManager
 						// combination that does not exist still reports NoError when the request
 						// succeeds.
 						bool rc = ProcessRequest ("DocumentsDeleteItem", parametersIn,
-							DataManager.DataMain.DataReturn.RowsAffected, null,
-							out parametersOut, out dbRetVal);
+							DataManager.DataMain.DataReturn.AsNonQuery, null,
+							ref parametersOut, out dbRetVal);
 						if (!rc)
 						{
 							retVal = enumReturn.ProcessRequestFailed;
@@ -466,8 +467,8 @@ namespace Norbevik.Core.DocManager
 						// No row count check is made here, so an empty list is returned as success
 						// with an empty DataSet.
 						if (!ProcessRequest ("DocumentsGetList", parametersIn,
-							DataManager.DataMain.DataReturn.MultipleRecords, null,
-							out parametersOut, out dbRetVal))
+							DataManager.DataMain.DataReturn.AsDataSet, null,
+							ref parametersOut, out dbRetVal))
 						{
 							retBool = false;
 							retVal = enumReturn.ProcessRequestFailed;
@@ -523,9 +524,6 @@ namespace Norbevik.Core.DocManager
 
 				// Initialize output parameter.
 				retValMsg = enumReturn.NoError;
-				// This is set before the database call. When the call fails or returns no rows,
-				// the out value still holds root\Temp\ with no file name.
-				filePathOut = mBasePath +"\\Temp\\";
 
 				// Retrieve a unique temporary file name from the database.
 				spIn.Clear();
@@ -533,7 +531,7 @@ namespace Norbevik.Core.DocManager
 				// The connection opened here is not closed in this method.
 				Connect (out dbRetVal);
 				bool bRes = ProcessRequest("GetUniqueFileName", spIn,
-					DataMain.DataReturn.OneRecord, "none", out spOutResult, out dbRetVal);
+					DataMain.DataReturn.AsDataRows, "none", ref spOutResult, out dbRetVal);
 				if (bRes)
 				{
 					DataRowCollection drcTemp = DataRowsOut;
@@ -544,17 +542,19 @@ namespace Norbevik.Core.DocManager
 						AssetRow = drcTemp[0];
 
 						// First field of the first row.
-						filePathOut = filePathOut + AssetRow[0] + extension;
+						filePathOut = mBasePath +"\\Temp\\" + AssetRow[0] + extension;
 						result = true;
 					}
 					else
 					{
 						result = false;
+						retValMsg = enumReturn.NoItems;
 					}
 				}
 				else
 				{
 					result = false;
+					retValMsg = enumReturn.ProcessRequestFailed;
 				}
 			}
 			catch (Exception ex)
@@ -614,6 +614,8 @@ namespace Norbevik.Core.DocManager
 								"Document Root Path", out mLogRet);
 						}
 					}
+					else
+						retVal = enumReturn.ReqConfigItemRootDirectoryNotFound;
 				}
 				catch (Exception eConfig)
 				{
@@ -628,7 +630,6 @@ namespace Norbevik.Core.DocManager
 					if (CM != null)
 						CM.Dispose ();
 				}
-				retVal = enumReturn.NoError;
 			}
 			catch (Exception e)
 			{

@@ -58,14 +58,14 @@ namespace Norbevik.Tools
 
 					if (!ProcessRequest("LogInlineEmailAddItem",
 										 _Inputs,
-										 DataReturn.ReturnValue,
+										 DataReturn.AsNonQuery,
 										 null,
-										 out _Outputs,
+										 ref _Outputs,
 										 out _ret))
 					{
 						// Maps the procedure's negative return codes to enum values. Any code not
 						// listed becomes Unknown.
-						switch (Convert.ToInt32(_Outputs["RETURN_VALUE"].ToString()))
+						switch (Convert.ToInt32(_Outputs["RETURN_VALUE"]))
 						{
 							case -101:
 								retVal = enumReturn.InvalidInputParams;
