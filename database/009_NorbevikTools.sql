@@ -15,7 +15,7 @@ CREATE OR REPLACE TABLE InlineEmailLog (
 DELIMITER $$
 
 -- -101: no inline-e-mail type or customer ID; -102: unknown service type; -103: the insert failed.
-CREATE OR REPLACE PROCEDURE LogInlineEmailAddItem(IN serviceType VARCHAR(100), IN inlineEmailType VARCHAR(100),
+CREATE OR REPLACE PROCEDURE LogInlineEmailAddItem(IN serviceType VARCHAR(100), IN inlineEmailType VARCHAR(255),
   IN customerID VARCHAR(100), IN data1 VARCHAR(255), IN data2 VARCHAR(255), IN data3 VARCHAR(255),
   IN data4 VARCHAR(255), IN data5 VARCHAR(255), IN data6 VARCHAR(255), IN data7 VARCHAR(255),
   IN data8 VARCHAR(255), IN data9 VARCHAR(255), IN data10 VARCHAR(255), OUT RETURN_VALUE INT)
