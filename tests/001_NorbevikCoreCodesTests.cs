@@ -7,14 +7,18 @@ using Xunit;
 
 namespace Norbevik.Tests
 {
-	// Writes one config value through part 002, as the parts 001, 008 and 009 read them.
+	// Writes one config value through part 002, as the parts 001, 008 and 009 read them (the app scope is added
+	// first; a scope that exists already is refused, and that is no matter).
 	static class ConfigRows
 	{
 		public static void Set(string machine, string serviceType, string appScope, string name, string value)
 		{
 			ConfigMain.enumReturn ret;
 			using (var config = new ConfigMain(1, out ret))
+			{
+				config.AddAppScope(appScope, out ret);
 				Assert.True(config.UpdateConfig(machine, serviceType, appScope, name, value, out ret), name + ": " + ret);
+			}
 		}
 	}
 
