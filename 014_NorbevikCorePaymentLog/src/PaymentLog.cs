@@ -194,9 +194,9 @@ namespace Norbevik.Core.PaymentLog
                 paramList.Add("surcharge", Surcharge);
                 paramList.Add("total", Total);
 
-                // NoReturnParameters means no result set is read. Only the output values in
+                // AsNonQuery means no result set is read. Only the output values in
                 // returnVars are used, on both the failure and the success path.
-                if (!ProcessRequest("LogPaymentAddItem", paramList, DataMain.DataReturn.NoReturnParameters, null, out returnVars, out mRetValDM))
+                if (!ProcessRequest("LogPaymentAddItem", paramList, DataMain.DataReturn.AsNonQuery, null, ref returnVars, out mRetValDM))
                 {
                     // Maps the procedure's return code to a result. For example, -120 becomes
                     // DuplicateRecord, so inserting the same payment twice reports a duplicate
@@ -296,7 +296,7 @@ namespace Norbevik.Core.PaymentLog
                 if (HostResponse != string.Empty) { paramList.Add("hostResponse", HostResponse); }
                 paramList.Add("hostApproved", HostApproved);
 
-                if (!ProcessRequest("LogPaymentUpdateProcItem", paramList, DataMain.DataReturn.NoReturnParameters, null, out returnVars, out mRetValDM))
+                if (!ProcessRequest("LogPaymentUpdateProcItem", paramList, DataMain.DataReturn.AsNonQuery, null, ref returnVars, out mRetValDM))
                 {
                     // The update procedures share these codes: -121 means no row matched RecordID
                     // (NoRecordToUpdate), -102 means CannotUpdate and -104 means ParameterError.
@@ -375,7 +375,7 @@ namespace Norbevik.Core.PaymentLog
                 if (HostResponse != string.Empty) { paramList.Add("hostResponse", HostResponse); }
                 paramList.Add("hostApproved", HostApproved);
 
-                if (!ProcessRequest("LogPaymentUpdateHostItem", paramList, DataMain.DataReturn.NoReturnParameters, null, out returnVars, out mRetValDM))
+                if (!ProcessRequest("LogPaymentUpdateHostItem", paramList, DataMain.DataReturn.AsNonQuery, null, ref returnVars, out mRetValDM))
                 {
                     int errorCode = Convert.ToInt32(returnVars["RETURN_VALUE"].ToString());
                     if (errorCode == -121)
@@ -454,7 +454,7 @@ namespace Norbevik.Core.PaymentLog
                 // NotExportedOnly can therefore return different rows.
                 paramList.Add("updateFlag", SetUpdateFlag);
 
-                if (!ProcessRequest("LogPaymentExportList", paramList, DataMain.DataReturn.OutDataSet, "LogPayment", out returnVars, out mRetValDM))
+                if (!ProcessRequest("LogPaymentExportList", paramList, DataMain.DataReturn.AsDataSet, "LogPayment", ref returnVars, out mRetValDM))
                 {
                     int errorCode = Convert.ToInt32(returnVars["RETURN_VALUE"].ToString());
                     // Read procedures use -111 for RecordsNotFound and -104 for ParameterError.
@@ -541,11 +541,10 @@ namespace Norbevik.Core.PaymentLog
                                             Item.Exported = Convert.ToBoolean(row["Exported"].ToString().Trim());
                                         }
                                         // A fixed sentinel date stands in for a null ExportDate or
-                                        // InsertDate. It is parsed from text with
-                                        // Convert.ToDateTime, which follows the current culture,
-                                        // so callers compare against the same parsed value rather
+                                        // InsertDate (31 Dec 1899, built without parsing so it is
+                                        // the same in any culture); callers compare against it rather
                                         // than against DateTime.MinValue.
-                                        Item.ExportDate = Convert.ToDateTime("12/31/1899");
+                                        Item.ExportDate = new DateTime(1899, 12, 31);
                                         if (row["ExportDate"] != System.DBNull.Value)
                                         {
                                             // This is a direct cast, so the column must hold a
@@ -553,7 +552,7 @@ namespace Norbevik.Core.PaymentLog
                                             // dropped by the per-row catch.
                                             Item.ExportDate = (DateTime)row["ExportDate"];
                                         }
-                                        Item.InsertDate = Convert.ToDateTime("12/31/1899");
+                                        Item.InsertDate = new DateTime(1899, 12, 31);
                                         if (row["InsertDate"] != System.DBNull.Value)
                                         {
                                             Item.InsertDate = (DateTime)row["InsertDate"];
@@ -633,7 +632,7 @@ namespace Norbevik.Core.PaymentLog
                 paramList.Add("logPaymentID", RecordID);
                 paramList.Add("exportedFlag", ExportedFlag);
 
-                if (!ProcessRequest("LogPaymentUpdateExport", paramList, DataMain.DataReturn.NoReturnParameters, null, out returnVars, out mRetValDM))
+                if (!ProcessRequest("LogPaymentUpdateExport", paramList, DataMain.DataReturn.AsNonQuery, null, ref returnVars, out mRetValDM))
                 {
                     int errorCode = Convert.ToInt32(returnVars["RETURN_VALUE"].ToString());
                     if (errorCode == -121)
@@ -709,7 +708,7 @@ namespace Norbevik.Core.PaymentLog
                 paramList.Add("endDateTime", EndDate);
                 paramList.Add("paymentType", PaymentType);
 
-                if (!ProcessRequest("LogPaymentGetList", paramList, DataMain.DataReturn.OutDataSet, "LogPayment", out returnVars, out mRetValDM))
+                if (!ProcessRequest("LogPaymentGetList", paramList, DataMain.DataReturn.AsDataSet, "LogPayment", ref returnVars, out mRetValDM))
                 {
                     int errorCode = Convert.ToInt32(returnVars["RETURN_VALUE"].ToString());
                     if (errorCode == -111)
@@ -775,12 +774,12 @@ namespace Norbevik.Core.PaymentLog
                                         {
                                             Item.Exported = Convert.ToBoolean(row["Exported"].ToString().Trim());
                                         }
-                                        Item.ExportDate = Convert.ToDateTime("12/31/1899");
+                                        Item.ExportDate = new DateTime(1899, 12, 31);
                                         if (row["ExportDate"] != System.DBNull.Value)
                                         {
                                             Item.ExportDate = (DateTime)row["ExportDate"];
                                         }
-                                        Item.InsertDate = Convert.ToDateTime("12/31/1899");
+                                        Item.InsertDate = new DateTime(1899, 12, 31);
                                         if (row["InsertDate"] != System.DBNull.Value)
                                         {
                                             Item.InsertDate = (DateTime)row["InsertDate"];
@@ -855,7 +854,7 @@ namespace Norbevik.Core.PaymentLog
                 // input parameters
                 paramList.Add("logPaymentID", RecordID);
 
-                if (!ProcessRequest("LogPaymentGetItem", paramList, DataMain.DataReturn.OutDataSet, "LogPayment", out returnVars, out mRetValDM))
+                if (!ProcessRequest("LogPaymentGetItem", paramList, DataMain.DataReturn.AsDataSet, "LogPayment", ref returnVars, out mRetValDM))
                 {
                     int errorCode = Convert.ToInt32(returnVars["RETURN_VALUE"].ToString());
                     if (errorCode == -111)
@@ -921,12 +920,12 @@ namespace Norbevik.Core.PaymentLog
                                         {
                                             Item.Exported = Convert.ToBoolean(row["Exported"].ToString().Trim());
                                         }
-                                        Item.ExportDate = Convert.ToDateTime("12/31/1899");
+                                        Item.ExportDate = new DateTime(1899, 12, 31);
                                         if (row["ExportDate"] != System.DBNull.Value)
                                         {
                                             Item.ExportDate = (DateTime)row["ExportDate"];
                                         }
-                                        Item.InsertDate = Convert.ToDateTime("12/31/1899");
+                                        Item.InsertDate = new DateTime(1899, 12, 31);
                                         if (row["InsertDate"] != System.DBNull.Value)
                                         {
                                             Item.InsertDate = (DateTime)row["InsertDate"];
@@ -1011,7 +1010,7 @@ namespace Norbevik.Core.PaymentLog
                 // rows. The filtering happens there, not in this loop.
                 paramList.Add("hostApprovedOnly", HostApprovedOnly);
 
-                if (!ProcessRequest("LogPaymentGetAcctPayments", paramList, DataMain.DataReturn.OutDataSet, "LogPayment", out returnVars, out mRetValDM))
+                if (!ProcessRequest("LogPaymentGetAcctPayments", paramList, DataMain.DataReturn.AsDataSet, "LogPayment", ref returnVars, out mRetValDM))
                 {
                     int errorCode = Convert.ToInt32(returnVars["RETURN_VALUE"].ToString());
                     if (errorCode == -111)
