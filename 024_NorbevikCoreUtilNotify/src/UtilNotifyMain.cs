@@ -179,9 +179,9 @@ namespace Norbevik.Core.UtilNotify
                     paramListIn.Add("CallID", utilItem.CallID);
 
 
-                    // With DataReturn.None no result set is read; success or failure is taken from
+                    // With DataReturn.AsNonQuery no result set is read; success or failure is taken from
                     // the stored procedure's return value only.
-                    if (!ProcessRequest("UtilNotifyAddItem", paramListIn, DataMain.DataReturn.None, null, out paramListOut, out mRetValDM))
+                    if (!ProcessRequest("UtilNotifyAddItem", paramListIn, DataReturn.AsNonQuery, null, ref paramListOut, out mRetValDM))
                         {
                             // Negative codes from the stored procedure map to specific statuses,
                             // for example -104 becomes DuplicateRecord; any other value becomes
@@ -270,7 +270,7 @@ namespace Norbevik.Core.UtilNotify
 
                     // The single result set is loaded into the table named "UtilList" and read
                     // back through DataSetOut.
-                    if (!ProcessRequest("UtilNotifyGetItem", paramListIn, DataMain.DataReturn.Single, "UtilList", out paramListOut, out mRetValDM))
+                    if (!ProcessRequest("UtilNotifyGetItem", paramListIn, DataReturn.AsDataSet, "UtilList", ref paramListOut, out mRetValDM))
 					{
 						switch(Convert.ToInt32(paramListOut["RETURN_VALUE"].ToString()))
 						{
@@ -285,9 +285,9 @@ namespace Norbevik.Core.UtilNotify
 					}
 				}
 
-			    // This check also runs when the connect or the stored procedure failed, and then
-			    // mUtilList may be null or still hold the result of an earlier call.
-			    if (mUtilList.Tables.Count > 0)
+			    // This check runs only when the connect and the stored procedure succeeded, so a
+			    // failure keeps its own status and no earlier call's result is searched.
+			    if (retVal == enumReturn.NoError && mUtilList.Tables.Count > 0)
 			    {
 				    DataTable table = mUtilList.Tables[0];
 
@@ -344,7 +344,7 @@ namespace Norbevik.Core.UtilNotify
 
 					
 				}
-				else
+				else if (retVal == enumReturn.NoError)
 				{
 					retVal = enumReturn.NoRecordFound;
 				}
