@@ -60,7 +60,7 @@ namespace Norbevik.Core.Word
 			try
 			{
 				mSessionID = sessionID;
-				mLog = new DataManager.Log(ref mLogRet);
+				mLog = new DataManager.Log(out mLogRet);
 				mLog.SessionID = sessionID;
 				mLog.Source = "ralmefenCodes";
 				mLog.ServiceType = "Core";
@@ -71,7 +71,7 @@ namespace Norbevik.Core.Word
 			{
 				// If the Log constructor itself threw, mLog is null here, and this call throws out
 				// of the constructor.
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 				functionReturn = enumReturn.Unknown;
 			}
 		}
@@ -132,10 +132,10 @@ namespace Norbevik.Core.Word
 			{
 				computerName = string.Empty;
 				serviceType = string.Empty;
-				cm = new Config.ConfigMain(mSessionID, ref ret);
+				cm = new Config.ConfigMain(mSessionID, out ret);
 
 				// compID and svcType are ignored
-				cm.GetConfig(MACHINE_GLOBAL, "Core", "Words", ref computerName, ref serviceType, ref object1, ref ret);
+				cm.GetConfig(MACHINE_GLOBAL, "Core", "Words", out computerName, out serviceType, out object1, out ret);
 				// The config value is expected to be a SortedList. A null or different type throws
 				// and is logged by the catch.
 				System.Collections.SortedList configParams = (System.Collections.SortedList)object1;
@@ -147,7 +147,7 @@ namespace Norbevik.Core.Word
 			}
 			catch (System.Exception ex)
 			{
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 			}
 			finally
 			{
@@ -192,10 +192,10 @@ namespace Norbevik.Core.Word
 			{
 				try
 				{
-					if (!Connect(ref dmRet))
+					if (!Connect(out dmRet))
 					{
 						functionReturn = enumReturn.DBConnectionFailed;
-						mLog.LogEvent("Unable to Open Database", ref mLogRet);
+						mLog.LogEvent("Unable to Open Database", out mLogRet);
 						retVal = false;
 					}
 					else
@@ -232,7 +232,7 @@ namespace Norbevik.Core.Word
 						SqlPassParams.Add("final", final_Integer);
 						SqlPassParams.Add("wordID", wordID);
 						
-						if (ProcessRequest("WordAddItem", SqlPassParams, DataReturn.NonQueryReturn, "Words", ref list, ref dmRet))
+						if (ProcessRequest("WordAddItem", SqlPassParams, DataReturn.AsNonQuery, "Words", ref list, out dmRet))
 						{
 							int rows = NonQueryOut;
 							// Zero affected rows is treated as a failed insert even though the
@@ -251,20 +251,20 @@ namespace Norbevik.Core.Word
 						{
 							retVal = false;
 							mLog.ServiceType = "System";
-							mLog.LogDebug(DataManager.Log.LogDebugEnum.NoServices, ref mLogRet);
+							mLog.LogDebug(DataManager.Log.LogDebugEnum.Error, out mLogRet);
 						}
 					}
 				}
 				catch (System.Exception ex)
 				{
-					mLog.LogDebug(ex, ref mLogRet);
+					mLog.LogDebug(ex, out mLogRet);
 					retVal = false;
 				}
 				finally
 				{
 					// A failed Disconnect overrides any earlier success, so a completed insert can
 					// still be reported as false.
-					if (!Disconnect(ref dmRet))
+					if (!Disconnect(out dmRet))
 					{
 						functionReturn = enumReturn.Unknown;
 						retVal = false;
@@ -277,9 +277,9 @@ namespace Norbevik.Core.Word
 				functionReturn = enumReturn.DataMainError;
 			}
 
-			// Any DataManager error recorded along the way has the last word and replaces the more
-			// specific code.
-			if (dmRet != dmEnumReturn.NoError)
+			// A failed Disconnect, or a failure that set no code of its own (a failed procedure call,
+			// an exception), ends as DataMainError.
+			if (dmRet != dmEnumReturn.NoError || (!retVal && functionReturn == enumReturn.NoError))
 			{
 				retVal = false;
 				functionReturn = enumReturn.DataMainError;
@@ -300,10 +300,10 @@ namespace Norbevik.Core.Word
 
 			try
 			{
-				if (!Connect(ref dmRet))
+				if (!Connect(out dmRet))
 				{
 					functionReturn = enumReturn.DBConnectionFailed;
-					mLog.LogEvent("Unable to Open Database", ref mLogRet);
+					mLog.LogEvent("Unable to Open Database", out mLogRet);
 					retVal = false;
 				}
 				else
@@ -313,7 +313,7 @@ namespace Norbevik.Core.Word
 					
 					SqlPassParams.Add("serviceType", serviceType);
 					
-					if (ProcessRequest("WordGetItem", SqlPassParams, DataReturn.DataSetReturn, "Words", ref list, ref dmRet))
+					if (ProcessRequest("WordGetItem", SqlPassParams, DataReturn.AsDataSet, "Words", ref list, out dmRet))
 					{
 						retVal = true;
 						mWords = DataSetOut;
@@ -323,30 +323,30 @@ namespace Norbevik.Core.Word
 						retVal = false;
 						if (mSessionID > 0)
 						{
-							mLog.LogEvent("ProcessRequest failed for WordGetItem", ref mLogRet);
+							mLog.LogEvent("ProcessRequest failed for WordGetItem", out mLogRet);
 						}
 						else
 						{
-							mLog.LogEvent("ProcessRequest failed for WordGetItem--no SessionID", ref mLogRet);
+							mLog.LogEvent("ProcessRequest failed for WordGetItem--no SessionID", out mLogRet);
 						}
 					}
 				}
 			}
 			catch (System.Exception ex)
 			{
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 				retVal = false;
 			}
 			finally
 			{
-				if (!Disconnect(ref dmRet))
+				if (!Disconnect(out dmRet))
 				{
 					functionReturn = enumReturn.Unknown;
 					retVal = false;
 				}
 			}
 
-			if (dmRet != dmEnumReturn.NoError)
+			if (dmRet != dmEnumReturn.NoError || (!retVal && functionReturn == enumReturn.NoError))
 			{
 				retVal = false;
 				functionReturn = enumReturn.DataMainError;
@@ -366,10 +366,10 @@ namespace Norbevik.Core.Word
 
 			try
 			{
-				if (!Connect(ref dmRet))
+				if (!Connect(out dmRet))
 				{
 					functionReturn = enumReturn.DBConnectionFailed;
-					mLog.LogEvent("Unable to Open Database", ref mLogRet);
+					mLog.LogEvent("Unable to Open Database", out mLogRet);
 					retVal = false;
 				}
 				else
@@ -379,7 +379,7 @@ namespace Norbevik.Core.Word
 					
 					SqlPassParams.Add("serviceType", serviceType);
 					
-					if (ProcessRequest("WordGetPanelList", SqlPassParams, DataReturn.DataSetReturn, "Words", ref list, ref dmRet))
+					if (ProcessRequest("WordGetPanelList", SqlPassParams, DataReturn.AsDataSet, "Words", ref list, out dmRet))
 					{
 						retVal = true;
 						mWords = DataSetOut;
@@ -389,30 +389,30 @@ namespace Norbevik.Core.Word
 						retVal = false;
 						if (mSessionID > 0)
 						{
-							mLog.LogEvent("ProcessRequest failed for WordGetPanelList", ref mLogRet);
+							mLog.LogEvent("ProcessRequest failed for WordGetPanelList", out mLogRet);
 						}
 						else
 						{
-							mLog.LogEvent("ProcessRequest failed for WordGetPanelList--no SessionID", ref mLogRet);
+							mLog.LogEvent("ProcessRequest failed for WordGetPanelList--no SessionID", out mLogRet);
 						}
 					}
 				}
 			}
 			catch (System.Exception ex)
 			{
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 				retVal = false;
 			}
 			finally
 			{
-				if (!Disconnect(ref dmRet))
+				if (!Disconnect(out dmRet))
 				{
 					functionReturn = enumReturn.Unknown;
 					retVal = false;
 				}
 			}
 
-			if (dmRet != dmEnumReturn.NoError)
+			if (dmRet != dmEnumReturn.NoError || (!retVal && functionReturn == enumReturn.NoError))
 			{
 				retVal = false;
 				functionReturn = enumReturn.DataMainError;
@@ -440,20 +440,20 @@ namespace Norbevik.Core.Word
 
 			try
 			{
-				if (!Connect(ref dmRet))
+				if (!Connect(out dmRet))
 				{
 					functionReturn = enumReturn.DBConnectionFailed;
-					mLog.LogEvent("Unable to Open Database", ref mLogRet);
+					mLog.LogEvent("Unable to Open Database", out mLogRet);
 					retVal = false;
 				}
 				else
 				{
 					SqlPassParams.Add("serviceType", serviceType);
 					
-					if (!ProcessRequest("WordGetLanguages", SqlPassParams, DataReturn.DataSetReturn, "Scopes", ref list, ref dmRet))
+					if (!ProcessRequest("WordGetLanguages", SqlPassParams, DataReturn.AsDataSet, "Scopes", ref list, out dmRet))
 					{
 						mLog.ServiceType = "System";
-						mLog.LogDebug(DataManager.Log.LogDebugEnum.NoServices, ref mLogRet);
+						mLog.LogDebug(DataManager.Log.LogDebugEnum.Error, out mLogRet);
 					} 
 					else 
 					{
@@ -464,12 +464,12 @@ namespace Norbevik.Core.Word
 			}
 			catch (System.Exception ex)
 			{
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 				retVal = false;
 			}
 			finally
 			{
-				if (!Disconnect(ref dmRet))
+				if (!Disconnect(out dmRet))
 				{
 					functionReturn = enumReturn.Unknown;
 					retVal = false;
@@ -491,10 +491,10 @@ namespace Norbevik.Core.Word
 
 			try
 			{
-				if (!Connect(ref dmRet))
+				if (!Connect(out dmRet))
 				{
 					functionReturn = enumReturn.DBConnectionFailed;
-					mLog.LogEvent("Unable to Open Database", ref mLogRet);
+					mLog.LogEvent("Unable to Open Database", out mLogRet);
 					retVal = false;
 				}
 				else
@@ -505,7 +505,7 @@ namespace Norbevik.Core.Word
 					SqlPassParams.Add("wordID", 0);
 					SqlPassParams.Add("serviceType", serviceType);
 					
-					if (ProcessRequest("UnknownWordGetItem", SqlPassParams, DataReturn.DataSetReturn, "UnknownWords", ref list, ref dmRet))
+					if (ProcessRequest("UnknownWordGetItem", SqlPassParams, DataReturn.AsDataSet, "UnknownWords", ref list, out dmRet))
 					{
 						retVal = true;
 						mWords = DataSetOut;
@@ -515,30 +515,30 @@ namespace Norbevik.Core.Word
 						retVal = false;
 						if (mSessionID > 0)
 						{
-							mLog.LogEvent("ProcessRequest failed for UnknownWordGetItem", ref mLogRet);
+							mLog.LogEvent("ProcessRequest failed for UnknownWordGetItem", out mLogRet);
 						}
 						else
 						{
-							mLog.LogEvent("ProcessRequest failed for UnknownWordGetItem--no SessionID", ref mLogRet);
+							mLog.LogEvent("ProcessRequest failed for UnknownWordGetItem--no SessionID", out mLogRet);
 						}
 					}
 				}
 			}
 			catch (System.Exception ex)
 			{
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 				retVal = false;
 			}
 			finally
 			{
-				if (!Disconnect(ref dmRet))
+				if (!Disconnect(out dmRet))
 				{
 					functionReturn = enumReturn.Unknown;
 					retVal = false;
 				}
 			}
 
-			if (dmRet != dmEnumReturn.NoError)
+			if (dmRet != dmEnumReturn.NoError || (!retVal && functionReturn == enumReturn.NoError))
 			{
 				retVal = false;
 				functionReturn = enumReturn.DataMainError;
@@ -567,10 +567,10 @@ namespace Norbevik.Core.Word
 				{
 					try
 					{
-						if (!Connect(ref dmRet))
+						if (!Connect(out dmRet))
 						{
 							functionReturn = enumReturn.DBConnectionFailed;
-							mLog.LogEvent("Unable to Open Database", ref mLogRet);
+							mLog.LogEvent("Unable to Open Database", out mLogRet);
 							retVal = false;
 						}
 						else
@@ -581,7 +581,7 @@ namespace Norbevik.Core.Word
 							SqlPassParams.Add("serviceType", serviceType);
 							SqlPassParams.Add("wordNumber", wordNumber);
 							
-							if (ProcessRequest("WordGetByNum", SqlPassParams, DataReturn.DataRowsReturn, "Word", ref list, ref dmRet))
+							if (ProcessRequest("WordGetByNum", SqlPassParams, DataReturn.AsDataRows, "Word", ref list, out dmRet))
 							{
 								retVal = true;
 								System.Data.DataRowCollection rows = DataRowsOut;
@@ -642,11 +642,11 @@ namespace Norbevik.Core.Word
 								if (mSessionID > 0)
 								{
 									mLog.ServiceType = "System";
-									mLog.LogDebug(DataManager.Log.LogDebugEnum.NoServices, ref mLogRet);
+									mLog.LogDebug(DataManager.Log.LogDebugEnum.Error, out mLogRet);
 								}
 								else
 								{
-									mLog.LogEvent("ProcessRequest failed for Delete Word--no SessionID", ref mLogRet);
+									mLog.LogEvent("ProcessRequest failed for Delete Word--no SessionID", out mLogRet);
 								}
 							}
 						}
@@ -654,12 +654,12 @@ namespace Norbevik.Core.Word
 					catch (System.Exception ex)
 					{
 						mLog.ServiceType = "System";
-						mLog.LogDebug(ex, ref mLogRet);
+						mLog.LogDebug(ex, out mLogRet);
 						retVal = false;
 					}
 					finally
 					{
-						if (!Disconnect(ref dmRet))
+						if (!Disconnect(out dmRet))
 						{
 							functionReturn = enumReturn.Unknown;
 							retVal = false;
@@ -677,7 +677,7 @@ namespace Norbevik.Core.Word
 				functionReturn = enumReturn.ReqPropertyNotSet;
 				return false;
 			}
-			if (dmRet != dmEnumReturn.NoError)
+			if (dmRet != dmEnumReturn.NoError || (!retVal && functionReturn == enumReturn.NoError))
 			{
 				retVal = false;
 				functionReturn = enumReturn.DataMainError;
@@ -703,10 +703,10 @@ namespace Norbevik.Core.Word
 			{
 				try
 				{
-					if (!Connect(ref dmRet))
+					if (!Connect(out dmRet))
 					{
 						functionReturn = enumReturn.DBConnectionFailed;
-						mLog.LogEvent("Unable to Open Database", ref mLogRet);
+						mLog.LogEvent("Unable to Open Database", out mLogRet);
 						retVal = false;
 					}
 					else
@@ -716,7 +716,7 @@ namespace Norbevik.Core.Word
 
 						SqlPassParams.Add("serviceType", serviceType);
 						
-						if (ProcessRequest("WordGetNextNum", SqlPassParams, DataReturn.DataRowsReturn, "Words", ref list, ref dmRet))
+						if (ProcessRequest("WordGetNextNum", SqlPassParams, DataReturn.AsDataRows, "Words", ref list, out dmRet))
 						{
 							retVal = true;
 							System.Data.DataRowCollection rows = DataRowsOut;
@@ -753,23 +753,23 @@ namespace Norbevik.Core.Word
 							if (mSessionID > 0)
 							{
 								mLog.ServiceType = "System";
-								mLog.LogDebug(DataManager.Log.LogDebugEnum.NoServices, ref mLogRet);
+								mLog.LogDebug(DataManager.Log.LogDebugEnum.Error, out mLogRet);
 							}
 							else
 							{
-								mLog.LogEvent("ProcessRequest failed for Delete Prompt--no SessionID", ref mLogRet);
+								mLog.LogEvent("ProcessRequest failed for Delete Prompt--no SessionID", out mLogRet);
 							}
 						}
 					}
 				}
 				catch (System.Exception ex)
 				{
-					mLog.LogDebug(ex, ref mLogRet);
+					mLog.LogDebug(ex, out mLogRet);
 					retVal = false;
 				}
 				finally
 				{
-					if (!Disconnect(ref dmRet))
+					if (!Disconnect(out dmRet))
 					{
 						functionReturn = enumReturn.Unknown;
 						retVal = false;
@@ -782,7 +782,7 @@ namespace Norbevik.Core.Word
 				functionReturn = enumReturn.SessionInvalid;
 			}
 			
-			if (dmRet != dmEnumReturn.NoError)
+			if (dmRet != dmEnumReturn.NoError || (!retVal && functionReturn == enumReturn.NoError))
 			{
 				retVal = false;
 				functionReturn = enumReturn.DataMainError;
@@ -803,10 +803,10 @@ namespace Norbevik.Core.Word
 			
 			try
 			{
-				if (!Connect(ref dmRet))
+				if (!Connect(out dmRet))
 				{
 					functionReturn = enumReturn.DBConnectionFailed;
-					mLog.LogEvent("Unable to Open Database", ref mLogRet);
+					mLog.LogEvent("Unable to Open Database", out mLogRet);
 					retVal = false;
 				}
 				else
@@ -816,7 +816,7 @@ namespace Norbevik.Core.Word
 
 					SqlPassParams.Add("wordID", wordID.ToString());
 					
-					if (ProcessRequest("WordDeleteItem", SqlPassParams, DataReturn.NonQueryReturn, "Prompt", ref list, ref dmRet))
+					if (ProcessRequest("WordDeleteItem", SqlPassParams, DataReturn.AsNonQuery, "Prompt", ref list, out dmRet))
 					{
 						System.Int32 rows = NonQueryOut;
 						if (rows > 0)
@@ -833,25 +833,25 @@ namespace Norbevik.Core.Word
 					{
 						retVal = false;
 						mLog.ServiceType = "System";
-						mLog.LogDebug(DataManager.Log.LogDebugEnum.NoServices, ref mLogRet);
+						mLog.LogDebug(DataManager.Log.LogDebugEnum.Error, out mLogRet);
 					}
 				}
 			}
 			catch (System.Exception ex)
 			{
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 				retVal = false;
 			}
 			finally
 			{
-				if (!Disconnect(ref dmRet))
+				if (!Disconnect(out dmRet))
 				{
 					functionReturn = enumReturn.Unknown;
 					retVal = false;
 				}
 			}
 			
-			if (dmRet != dmEnumReturn.NoError)
+			if (dmRet != dmEnumReturn.NoError || (!retVal && functionReturn == enumReturn.NoError))
 			{
 				retVal = false;
 				functionReturn = enumReturn.DataMainError;
@@ -872,10 +872,10 @@ namespace Norbevik.Core.Word
 			
 			try
 			{
-				if (!Connect(ref dmRet))
+				if (!Connect(out dmRet))
 				{
 					functionReturn = enumReturn.DBConnectionFailed;
-					mLog.LogEvent("Unable to Open Database", ref mLogRet);
+					mLog.LogEvent("Unable to Open Database", out mLogRet);
 					retVal = false;
 				}
 				else
@@ -886,7 +886,7 @@ namespace Norbevik.Core.Word
 					SqlPassParams.Add("serviceType", serviceType);
 					SqlPassParams.Add("word", word);
 					
-					if (ProcessRequest("UnknownWordDeleteItem", SqlPassParams, DataReturn.NonQueryReturn, "UnknownWord", ref list, ref dmRet))
+					if (ProcessRequest("UnknownWordDeleteItem", SqlPassParams, DataReturn.AsNonQuery, "UnknownWord", ref list, out dmRet))
 					{
 						System.Int32 rows = NonQueryOut;
 						if (rows > 0)
@@ -903,25 +903,25 @@ namespace Norbevik.Core.Word
 					{
 						retVal = false;
 						mLog.ServiceType = "System";
-						mLog.LogDebug(DataManager.Log.LogDebugEnum.NoServices, ref mLogRet);
+						mLog.LogDebug(DataManager.Log.LogDebugEnum.Error, out mLogRet);
 					}
 				}
 			}
 			catch (System.Exception ex)
 			{
-				mLog.LogDebug(ex, ref mLogRet);
+				mLog.LogDebug(ex, out mLogRet);
 				retVal = false;
 			}
 			finally
 			{
-				if (!Disconnect(ref dmRet))
+				if (!Disconnect(out dmRet))
 				{
 					functionReturn = enumReturn.Unknown;
 					retVal = false;
 				}
 			}
 			
-			if (dmRet != dmEnumReturn.NoError)
+			if (dmRet != dmEnumReturn.NoError || (!retVal && functionReturn == enumReturn.NoError))
 			{
 				retVal = false;
 				functionReturn = enumReturn.DataMainError;
@@ -957,10 +957,10 @@ namespace Norbevik.Core.Word
 				{
 					try
 					{
-						if (!Connect(ref dmRet))
+						if (!Connect(out dmRet))
 						{
 							functionReturn = enumReturn.DBConnectionFailed;
-							mLog.LogEvent("Unable to Open Database", ref mLogRet);
+							mLog.LogEvent("Unable to Open Database", out mLogRet);
 							retVal = false;
 						}
 						else
@@ -972,7 +972,7 @@ namespace Norbevik.Core.Word
 							SqlPassParams.Add("word", word);
 							SqlPassParams.Add("serviceType", serviceType);
 							
-							if (ProcessRequest("WordGetItem", SqlPassParams, DataReturn.DataRowsReturn, "Words", ref list, ref dmRet))
+							if (ProcessRequest("WordGetItem", SqlPassParams, DataReturn.AsDataRows, "Words", ref list, out dmRet))
 							{
 								retVal = true;
 								System.Data.DataRowCollection rows = DataRowsOut;
@@ -1024,11 +1024,11 @@ namespace Norbevik.Core.Word
 								if (mSessionID > 0)
 								{
 									mLog.ServiceType = "System";
-									mLog.LogDebug(DataManager.Log.LogDebugEnum.NoServices, ref mLogRet);
+									mLog.LogDebug(DataManager.Log.LogDebugEnum.Error, out mLogRet);
 								}
 								else
 								{
-									mLog.LogEvent("ProcessRequest failed for Add Word --no SessionID", ref mLogRet);
+									mLog.LogEvent("ProcessRequest failed for Add Word --no SessionID", out mLogRet);
 								}
 							}
 						}
@@ -1038,10 +1038,10 @@ namespace Norbevik.Core.Word
 						{
 							// Connect is called again while the first connection has not been
 							// closed; the single Disconnect in finally runs once for both.
-							if (!Connect(ref dmRet))
+							if (!Connect(out dmRet))
 							{
 								functionReturn = enumReturn.DBConnectionFailed;
-								mLog.LogEvent("Unable to Open Database", ref mLogRet);
+								mLog.LogEvent("Unable to Open Database", out mLogRet);
 								retVal = false;
 							}
 							else
@@ -1053,19 +1053,19 @@ namespace Norbevik.Core.Word
 								SqlPassParams.Add("word", word);
 								SqlPassParams.Add("wordID", 0);
 
-								ProcessRequest("UnknownWordAddItem", SqlPassParams, DataReturn.NonQueryReturn, "UnknownWords", ref list, ref dmRet);
+								ProcessRequest("UnknownWordAddItem", SqlPassParams, DataReturn.AsNonQuery, "UnknownWords", ref list, out dmRet);
 							}
 						}
 					}
 					catch (System.Exception ex)
 					{
 						mLog.ServiceType = "System";
-						mLog.LogDebug(ex, ref mLogRet);
+						mLog.LogDebug(ex, out mLogRet);
 						retVal = false;
 					}
 					finally
 					{
-						if (!Disconnect(ref dmRet))
+						if (!Disconnect(out dmRet))
 						{
 							functionReturn = enumReturn.Unknown;
 							retVal = false;
@@ -1083,7 +1083,7 @@ namespace Norbevik.Core.Word
 				functionReturn = enumReturn.ReqPropertyNotSet;
 				return false;
 			}
-			if (dmRet != dmEnumReturn.NoError)
+			if (dmRet != dmEnumReturn.NoError || (!retVal && functionReturn == enumReturn.NoError))
 			{
 				retVal = false;
 				functionReturn = enumReturn.DataMainError;
@@ -1112,10 +1112,10 @@ namespace Norbevik.Core.Word
 				{
 					try
 					{
-						if (!Connect(ref dmRet))
+						if (!Connect(out dmRet))
 						{
 							functionReturn = enumReturn.DBConnectionFailed;
-							mLog.LogEvent("Unable to Open Database", ref mLogRet);
+							mLog.LogEvent("Unable to Open Database", out mLogRet);
 							retVal = false;
 						}
 						else
@@ -1127,7 +1127,7 @@ namespace Norbevik.Core.Word
 							SqlPassParams.Add("word", word);
 							SqlPassParams.Add("serviceType", serviceType);
 							
-							if (ProcessRequest("WordGetItem", SqlPassParams, DataReturn.DataRowsReturn, "Words", ref list, ref dmRet))
+							if (ProcessRequest("WordGetItem", SqlPassParams, DataReturn.AsDataRows, "Words", ref list, out dmRet))
 							{
 								retVal = true;
 								System.Data.DataRowCollection rows = DataRowsOut;
@@ -1168,11 +1168,11 @@ namespace Norbevik.Core.Word
 								if (mSessionID > 0)
 								{
 									mLog.ServiceType = "System";
-									mLog.LogDebug(DataManager.Log.LogDebugEnum.NoServices, ref mLogRet);
+									mLog.LogDebug(DataManager.Log.LogDebugEnum.Error, out mLogRet);
 								}
 								else
 								{
-									mLog.LogEvent("ProcessRequest failed for Add Word --no SessionID", ref mLogRet);
+									mLog.LogEvent("ProcessRequest failed for Add Word --no SessionID", out mLogRet);
 								}
 							}
 						}
@@ -1180,12 +1180,12 @@ namespace Norbevik.Core.Word
 					catch (System.Exception ex)
 					{
 						mLog.ServiceType = "System";
-						mLog.LogDebug(ex, ref mLogRet);
+						mLog.LogDebug(ex, out mLogRet);
 						retVal = false;
 					}
 					finally
 					{
-						if (!Disconnect(ref dmRet))
+						if (!Disconnect(out dmRet))
 						{
 							functionReturn = enumReturn.Unknown;
 							retVal = false;
@@ -1203,7 +1203,7 @@ namespace Norbevik.Core.Word
 				functionReturn = enumReturn.ReqPropertyNotSet;
 				return false;
 			}
-			if (dmRet != dmEnumReturn.NoError)
+			if (dmRet != dmEnumReturn.NoError || (!retVal && functionReturn == enumReturn.NoError))
 			{
 				retVal = false;
 				functionReturn = enumReturn.DataMainError;
