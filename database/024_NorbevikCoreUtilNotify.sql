@@ -38,9 +38,14 @@ proc: BEGIN
   SET RETURN_VALUE = 0;
 END$$
 
+-- -104 when a search value is empty.
 CREATE OR REPLACE PROCEDURE UtilNotifyGetItem(IN Utility VARCHAR(100), IN DeliveryLocation VARCHAR(100),
   IN PermitNumber VARCHAR(50), IN InspectionType VARCHAR(100), IN InspectionDate VARCHAR(50), OUT RETURN_VALUE INT)
-BEGIN
+proc: BEGIN
+  IF IFNULL(Utility, '') = '' OR IFNULL(DeliveryLocation, '') = '' OR IFNULL(PermitNumber, '') = ''
+     OR IFNULL(InspectionType, '') = '' OR IFNULL(InspectionDate, '') = '' THEN
+    SET RETURN_VALUE = -104; LEAVE proc;
+  END IF;
   SELECT u.CallID, u.CallDate, u.Utility, u.DeliveryLocation, u.PermitNumber, u.InspectionType, u.InspectionDate,
     u.SiteAddress
   FROM UtilNotify u WHERE u.Utility = Utility AND u.DeliveryLocation = DeliveryLocation
