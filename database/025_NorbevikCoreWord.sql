@@ -100,3 +100,7 @@ BEGIN
   DELETE FROM UnknownWords WHERE UnknownWords.ServiceType = serviceType AND UnknownWords.Word = word;
 END$$
 DELIMITER ;
+
+-- The audio root, read through part 002 (loaded before this file): *Global / Core / Words, detail WordFileRoot.
+CALL ConfigAddItem('Core', 'Words', '1', '*Global', '[name/value in ConfigDetails]', '', @wordsConfigID, @wordsRet);
+CALL ConfigAddItemDetails(@wordsConfigID, 'WordFileRoot', '/var/lib/norbevik/words');
