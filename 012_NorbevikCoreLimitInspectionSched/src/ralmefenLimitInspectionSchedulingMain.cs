@@ -214,7 +214,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 						SortedList _slParamStatus = new SortedList(new CaseInsensitiveComparer());
 
 						// exec request
-						if (!this.ProcessRequest("LimitInspectionGetGroups", _slParamData, Norbevik.Core.DataManager.DataMain.DataReturn.Dataset, null, ref _slParamStatus, out _eReturn))
+						if (!this.ProcessRequest("LimitInspectionGetGroups", _slParamData, Norbevik.Core.DataManager.DataMain.DataReturn.AsDataSet, null, ref _slParamStatus, out _eReturn))
 						{
 
 							retVal = LimitInspectionSchedulingMain.enumReturn.ProcessRequestFailed;
@@ -304,7 +304,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 					_slParamData.Add("InspectionGroup", group.Trim());
 
 					// exec request
-					if (!this.ProcessRequest("LimitInspectionGetSingleGroup", _slParamData, Norbevik.Core.DataManager.DataMain.DataReturn.Dataset, null, ref _slParamStatus, out _eReturn))
+					if (!this.ProcessRequest("LimitInspectionGetSingleGroup", _slParamData, Norbevik.Core.DataManager.DataMain.DataReturn.AsDataSet, null, ref _slParamStatus, out _eReturn))
 					{
 
 						retVal = LimitInspectionSchedulingMain.enumReturn.ProcessRequestFailed;
@@ -379,7 +379,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 					SortedList _slParamStatus = new SortedList(new CaseInsensitiveComparer());
 
 					// exec request
-					if (!this.ProcessRequest("CodeGetDistinctPermitTypes", _slParamData, Norbevik.Core.DataManager.DataMain.DataReturn.Dataset, null, ref _slParamStatus, out _eReturn))
+					if (!this.ProcessRequest("CodeGetDistinctPermitTypes", _slParamData, Norbevik.Core.DataManager.DataMain.DataReturn.AsDataSet, null, ref _slParamStatus, out _eReturn))
 					{
 
 						retVal = LimitInspectionSchedulingMain.enumReturn.ProcessRequestFailed;
@@ -450,7 +450,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 					SortedList _slParamStatus = new SortedList(new CaseInsensitiveComparer());
 
 					// exec request
-					if (!this.ProcessRequest("LimitInspectionAddGroup", _slParamData, DataReturn.Change, "LimitInspectionAddGroup", ref _slParamStatus, out _eReturn))
+					if (!this.ProcessRequest("LimitInspectionAddGroup", _slParamData, DataReturn.AsNonQuery, "LimitInspectionAddGroup", ref _slParamStatus, out _eReturn))
 					{
 						retVal = LimitInspectionSchedulingMain.enumReturn.ProcessRequestFailed;
 						_success = false;
@@ -510,7 +510,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 					SortedList _slParamStatus = new SortedList(new CaseInsensitiveComparer());
 
 					// exec request
-					if (!this.ProcessRequest("LimitInspectionDeleteGroup", _slParamData, DataReturn.Change, "Group", ref _slParamStatus, out _eReturn))
+					if (!this.ProcessRequest("LimitInspectionDeleteGroup", _slParamData, DataReturn.AsNonQuery, "Group", ref _slParamStatus, out _eReturn))
 					{
 						retVal = LimitInspectionSchedulingMain.enumReturn.ProcessRequestFailed;
 						_success = false;
@@ -581,7 +581,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 						_slParamData.Add("OverrideDate", date.ToShortDateString());
 
 						// exec request
-						if (!ProcessRequest("LimitInspectionGetOverride", _slParamData, DataReturn.Dataset, null, ref _slParamStatus, out _eReturn))
+						if (!ProcessRequest("LimitInspectionGetOverride", _slParamData, DataReturn.AsDataSet, null, ref _slParamStatus, out _eReturn))
 						{
 
 							// retVal is left as set by the nested GetLimitInspectionGroups call,
@@ -708,7 +708,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 						_slParamData.Add("InspectionGroup", group.Trim());
 
 						// exec request
-						if (!ProcessRequest("LimitInspectionGetSingleOverride", _slParamData, DataReturn.Dataset, null, ref _slParamStatus, out _eReturn))
+						if (!ProcessRequest("LimitInspectionGetSingleOverride", _slParamData, DataReturn.AsDataSet, null, ref _slParamStatus, out _eReturn))
 						{
 
 							// retVal is not set to ProcessRequestFailed on this path; it keeps
@@ -822,7 +822,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 
 					SortedList _slParamStatus = new SortedList(new CaseInsensitiveComparer());
 					// exec request
-					if (!this.ProcessRequest("LimitInspectionAddOverride", _slParamData, DataReturn.Change, "LimitInspectionAddOverride", ref _slParamStatus, out _eReturn))
+					if (!this.ProcessRequest("LimitInspectionAddOverride", _slParamData, DataReturn.AsNonQuery, "LimitInspectionAddOverride", ref _slParamStatus, out _eReturn))
 					{
 						retVal = LimitInspectionSchedulingMain.enumReturn.ProcessRequestFailed;
 						_success = false;
@@ -887,7 +887,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 					SortedList _slParamStatus = new SortedList(new CaseInsensitiveComparer());
 
 					// exec request
-					if (!this.ProcessRequest("LimitInspectionDeleteOverride", _slParamData, DataReturn.Change, "Override", ref _slParamStatus, out _eReturn))
+					if (!this.ProcessRequest("LimitInspectionDeleteOverride", _slParamData, DataReturn.AsNonQuery, "Override", ref _slParamStatus, out _eReturn))
 					{
 						retVal = LimitInspectionSchedulingMain.enumReturn.ProcessRequestFailed;
 						_success = false;
