@@ -570,7 +570,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 				else
 				{
 						// First set the defaults integer
-						GetLimitInspectionGroups(out defaultGroups, out retVal);
+						_success = GetLimitInspectionGroups(out defaultGroups, out retVal);
 
 						// build parameter strings
 						SortedList _slParamData = new SortedList();
@@ -584,8 +584,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 						if (!ProcessRequest("LimitInspectionGetOverride", _slParamData, DataReturn.AsDataSet, null, ref _slParamStatus, out _eReturn))
 						{
 
-							// retVal is left as set by the nested GetLimitInspectionGroups call,
-							// so a false return here can carry NoError.
+							retVal = LimitInspectionSchedulingMain.enumReturn.ProcessRequestFailed;
 							_success = false;
 						}
 						else
@@ -642,7 +641,6 @@ namespace Norbevik.Core.LimitInspectionScheduling
 
 							}
 
-							_success = true;
 						}
 				}
 			}
@@ -696,7 +694,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 				{
 
 						// First set the defaults integer
-						GetLimitInspectionGroups(group, out defaultGroups, out retVal);
+						_success = GetLimitInspectionGroups(group, out defaultGroups, out retVal);
 
 						// build parameter strings
 						SortedList _slParamData = new SortedList();
@@ -711,8 +709,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 						if (!ProcessRequest("LimitInspectionGetSingleOverride", _slParamData, DataReturn.AsDataSet, null, ref _slParamStatus, out _eReturn))
 						{
 
-							// retVal is not set to ProcessRequestFailed on this path; it keeps
-							// whatever the nested read left.
+							retVal = LimitInspectionSchedulingMain.enumReturn.ProcessRequestFailed;
 							_success = false;
 						}
 						else
@@ -760,7 +757,6 @@ namespace Norbevik.Core.LimitInspectionScheduling
 
 							}
 
-							_success = true;
 						}
 				}
 			}
