@@ -136,7 +136,7 @@ using Norbevik.Core.DataManager;
 				}
 				
                     // Process the request (does SQL Server)
-				else if (!base.ProcessRequest("TransitGetRoutes", inbSL, DataMain.DataReturn.DataTable, "Routes", out outbSL, out mRetValDM) )
+				else if (!base.ProcessRequest("TransitGetRoutes", inbSL, DataMain.DataReturn.AsDataSet, "Routes", ref outbSL, out mRetValDM) )
 				{
 					retVal = enumReturn.ProcessRequestFailed;
 					blnRet = false;
@@ -199,7 +199,7 @@ using Norbevik.Core.DataManager;
                         
 		                    
 					// Process the request (does SQL Server)
-					if (!base.ProcessRequest("TransitGetRoutes", inbSL, DataMain.DataReturn.DataTable, "Routes", out outbSL, out mRetValDM) )
+					if (!base.ProcessRequest("TransitGetRoutes", inbSL, DataMain.DataReturn.AsDataSet, "Routes", ref outbSL, out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -259,7 +259,7 @@ using Norbevik.Core.DataManager;
 		            // number is an int, so only digits enter the SQL text.
 		            string sqlStatement = "Select distinct(Direction) from transitroutestopdirections Where RouteNumber = " + RouteNumber.ToString();       
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "RouteDirectionals", out mRetValDM) )
+					if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsDataSet, "RouteDirectionals", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -325,7 +325,7 @@ using Norbevik.Core.DataManager;
                     
 		                    
 					// Process the request (does SQL Server)
-					if (!base.ProcessRequest("TransitStopAddItem", inbSL, DataMain.DataReturn.NonQuery, "", out outbSL, out mRetValDM) )
+					if (!base.ProcessRequest("TransitStopAddItem", inbSL, DataMain.DataReturn.AsNonQuery, "", ref outbSL, out mRetValDM) )
                                         {
                                             // The return value -112 from the stored procedure maps
                                             // to IDNotFound, and the method reports true. The
@@ -432,7 +432,7 @@ using Norbevik.Core.DataManager;
                     
 		                    
 					// Process the request (does SQL Server)
-					if (!base.ProcessRequest("TransitRouteStopAddItem", inbSL, DataMain.DataReturn.NonQuery, "", out outbSL, out mRetValDM) )
+					if (!base.ProcessRequest("TransitRouteStopAddItem", inbSL, DataMain.DataReturn.AsNonQuery, "", ref outbSL, out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -505,7 +505,7 @@ using Norbevik.Core.DataManager;
 					inbSL.Add ("trolleyYN", transitObj.TrolleyYN);
 					inbSL.Add("routeType", transitObj.RouteType);
 					// Process the request (does SQL Server)
-					if (!base.ProcessRequest("TransitRouteEditItem", inbSL, DataMain.DataReturn.NonQuery, "", out outbSL, out mRetValDM) )
+					if (!base.ProcessRequest("TransitRouteEditItem", inbSL, DataMain.DataReturn.AsNonQuery, "", ref outbSL, out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -582,10 +582,10 @@ using Norbevik.Core.DataManager;
 					
 		            // There is no row-count check, so an ID that matches no row still returns
 		            // true.
-		            string sqlStatement = "Update TransitRouteStops Set PublishedYN = " + publishedYesNo.ToString() + " Where ID = " + ID.ToString();
+		            string sqlStatement = "Update TransitRouteStopDirections Set TimePoint = " + publishedYesNo.ToString() + " Where ID = " + ID.ToString();
 
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -646,7 +646,7 @@ using Norbevik.Core.DataManager;
 					inbSL.Add ("serviceDate", dateOfService);
 
 					// Process the request (does SQL Server)
-					if (!base.ProcessRequest("TransitGetServiceLevel", inbSL, DataMain.DataReturn.NonQuery, "", out outbSL, out mRetValDM) )
+					if (!base.ProcessRequest("TransitGetServiceLevel", inbSL, DataMain.DataReturn.AsNonQuery, "", ref outbSL, out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -719,7 +719,7 @@ using Norbevik.Core.DataManager;
 					queryStatement = "select distinct(servicelevelid), serviceleveldescription from transitroutestopdirections order by serviceLevelID";
 
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "ServiceLevels", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "ServiceLevels", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -811,7 +811,7 @@ using Norbevik.Core.DataManager;
 							" Order by TransitRouteStopDirections.StopID";
 
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -828,9 +828,7 @@ using Norbevik.Core.DataManager;
 							// PublishedYN is filled from TimePoint, not from a published column.
 							rsRecord.PublishedYN = System.Convert.ToBoolean(dr["TimePoint"]);
 							rsRecord.Directional = dr["Direction"].ToString();
-							// ID is converted to Int16, so IDs above 32767 throw and the method
-							// returns Unknown.
-							rsRecord.ID = System.Convert.ToInt16(dr["ID"].ToString());
+							rsRecord.ID = System.Convert.ToInt32(dr["ID"].ToString());
 							rsRecord.ServiceLevelDescription = dr["ServiceLevelDescription"].ToString();
 							rsRecord.ServiceLevelID = System.Convert.ToInt16(dr["ServiceLevelID"]);
 							// Rows come ordered by StopID, so this keeps only the first row for
@@ -908,7 +906,7 @@ using Norbevik.Core.DataManager;
 							"And TransitStops.DeleteDate is null " +
 							"And ServiceLevelID = " + serviceLevel.ToString();
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -934,7 +932,7 @@ using Norbevik.Core.DataManager;
 							rsRecord.StopDescription = description;
 							rsRecord.PublishedYN = System.Convert.ToBoolean(dr["TimePoint"]);
 							rsRecord.Directional = dr["Direction"].ToString();
-							rsRecord.ID = System.Convert.ToInt16(dr["ID"].ToString());
+							rsRecord.ID = System.Convert.ToInt32(dr["ID"].ToString());
 							rsRecord.ServiceLevelDescription = dr["ServiceLevelDescription"].ToString();
 							rsRecord.ServiceLevelID = System.Convert.ToInt16(dr["ServiceLevelID"]);
 							routeStops.Add(rsRecord);
@@ -991,20 +989,20 @@ using Norbevik.Core.DataManager;
 				{
 					string queryStatement = string.Empty;
 
-                    // Joining TransitDepartures gives one row per departure row of the stop on
-                    // this route. Rows are ordered by the feed's StopOrder, so the result follows
+                    // Joining the first TransitDepartures row of the stop on this route and
+                    // direction gives one row per stop. Rows are ordered by the feed's StopOrder, so the result follows
                     // the route's stop sequence.
                     queryStatement = "Select TransitRouteStopDirections.ID, TransitRouteStopDirections.RouteNumber, TransitRouteStopDirections.StopID,TransitRouteStopDirections.Direction,ServiceLevelID,serviceLevelDescription,TimePoint,TransitStops.Description,convert(datetime, ScheduledTime1,108)  as scheduleTimeOrdered " +
 							" from TransitRouteStopDirections " +
 							" Inner Join TransitStops on TransitStops.StopID = TransitRouteStopDirections.StopID " +
-                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID " +
+                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID And TransitDepartures.Direction = TransitRouteStopDirections.Direction And TransitDepartures.ScheduledTime1 = (Select Min(d.ScheduledTime1) From TransitDepartures d Where d.StopID = TransitDepartures.StopID And d.RouteNumber = TransitDepartures.RouteNumber And d.Direction = TransitDepartures.Direction) " +
 							" where TransitRouteStopDirections.RouteNumber = " + routeNumber.ToString() + 
 							" And TransitStops.DeleteDate is null" +
 							" And TimePoint = 1 And ServiceLevelID = " + serviceLevel.ToString() +
 					        " And  TransitRouteStopDirections.Direction = '" + EscapeSql(direction) + "' and TransitDepartures.RouteNumber = " 
                             + routeNumber.ToString()+" Order by StopOrder";
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -1025,7 +1023,7 @@ using Norbevik.Core.DataManager;
 							rsRecord.StopDescription = description;
 							rsRecord.PublishedYN = System.Convert.ToBoolean(dr["TimePoint"]);
 							rsRecord.Directional = dr["Direction"].ToString();
-							rsRecord.ID = System.Convert.ToInt16(dr["ID"].ToString());
+							rsRecord.ID = System.Convert.ToInt32(dr["ID"].ToString());
 							rsRecord.ServiceLevelDescription = dr["ServiceLevelDescription"].ToString();
 							rsRecord.ServiceLevelID = System.Convert.ToInt16(dr["ServiceLevelID"]);
 							routeStops.Add(rsRecord);
@@ -1086,7 +1084,7 @@ using Norbevik.Core.DataManager;
 						queryStatement = "Select TransitRouteStopDirections.ID, TransitRouteStopDirections.RouteNumber, TransitRouteStopDirections.StopID,TransitRouteStopDirections.Direction,ServiceLevelID,serviceLevelDescription,TimePoint,TransitStops.Description,convert(datetime, ScheduledTime1,108)  as scheduleTimeOrdered " +
 							" from TransitRouteStopDirections " +
 							" Inner Join TransitStops on TransitStops.StopID = TransitRouteStopDirections.StopID " +
-                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID " +
+                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID And TransitDepartures.Direction = TransitRouteStopDirections.Direction And TransitDepartures.ScheduledTime1 = (Select Min(d.ScheduledTime1) From TransitDepartures d Where d.StopID = TransitDepartures.StopID And d.RouteNumber = TransitDepartures.RouteNumber And d.Direction = TransitDepartures.Direction) " +
 							" where TransitRouteStopDirections.RouteNumber = " + routeNumber.ToString() + 
 							" And TransitStops.DeleteDate is null" +
 							" And TimePoint = 1 And ServiceLevelID = " + serviceLevel.ToString() +
@@ -1096,14 +1094,14 @@ using Norbevik.Core.DataManager;
 						queryStatement = "Select TransitRouteStopDirections.ID, TransitRouteStopDirections.RouteNumber, TransitRouteStopDirections.StopID,TransitRouteStopDirections.Direction,ServiceLevelID,serviceLevelDescription,TimePoint,TransitStops.Description,convert(datetime, ScheduledTime1,108)  as scheduleTimeOrdered " +
 							" from TransitRouteStopDirections " +
 							" Inner Join TransitStops on TransitStops.StopID = TransitRouteStopDirections.StopID " +
-                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID " +
+                            "Inner Join TransitDepartures on TransitDepartures.StopID = transitRouteStopDirections.STopID And TransitDepartures.Direction = TransitRouteStopDirections.Direction And TransitDepartures.ScheduledTime1 = (Select Min(d.ScheduledTime1) From TransitDepartures d Where d.StopID = TransitDepartures.StopID And d.RouteNumber = TransitDepartures.RouteNumber And d.Direction = TransitDepartures.Direction) " +
 							" where TransitRouteStopDirections.RouteNumber = " + routeNumber.ToString() + 
 							" And TransitStops.DeleteDate is null " +
 							" And ServiceLevelID = " + serviceLevel.ToString() +
 					        " And  TransitRouteStopDirections.Direction = '" + EscapeSql(direction) + "' and TransitDepartures.RouteNumber = " 
                             + routeNumber.ToString() + " Order by StopOrder";
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -1124,7 +1122,7 @@ using Norbevik.Core.DataManager;
 							rsRecord.StopDescription = description;
 							rsRecord.PublishedYN = System.Convert.ToBoolean(dr["TimePoint"]);
 							rsRecord.Directional = dr["Direction"].ToString();
-							rsRecord.ID = System.Convert.ToInt16(dr["ID"].ToString());
+							rsRecord.ID = System.Convert.ToInt32(dr["ID"].ToString());
 							rsRecord.ServiceLevelDescription = dr["ServiceLevelDescription"].ToString();
 							rsRecord.ServiceLevelID = System.Convert.ToInt16(dr["ServiceLevelID"]);
 							routeStops.Add(rsRecord);
@@ -1187,7 +1185,7 @@ using Norbevik.Core.DataManager;
 						" And RouteNumber = "+ routeNumber.ToString() + " And DeleteDate is null";
 					
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -1217,7 +1215,7 @@ using Norbevik.Core.DataManager;
 								System.Threading.Thread.Sleep(7000);
 
 								// Try again
-								base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "RouteStops", out mRetValDM);
+								base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsDataSet, "RouteStops", out mRetValDM);
 								if (mRetValDM == DataMain.dmEnumReturn.NoError)
 								{
 									if (base.DataSetOut.Tables.Count > 0)
@@ -1302,7 +1300,7 @@ using Norbevik.Core.DataManager;
 						" Where RouteNumber = " + routeNumber.ToString();
                         
 					// Process the request (does SQL Server)
-					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.DataTable, "ServiceLevels", out mRetValDM) )
+					if (!base.ProcessSQLRequest(queryStatement, DataMain.DataReturn.AsNonQuery, "ServiceLevels", out mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						blnRet = false;
@@ -1457,7 +1455,7 @@ using Norbevik.Core.DataManager;
 					// table only ever holds the current feed. The result of the truncate is not
 					// checked.
 					string sqlStatement = "Truncate Table TransitServiceDates";
-					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "ServiceDates", out mRetValDM);
+					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "ServiceDates", out mRetValDM);
                     
                         
 					while (qIterator.MoveNext())
@@ -1497,7 +1495,7 @@ using Norbevik.Core.DataManager;
 								iSLID.ToString() + ",'" + dtSL.ToShortDateString() + "') ";
 
 							// Process the request (does SQL Server)
-							if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Test", out mRetValDM) )
+							if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Test", out mRetValDM) )
 							{
 								retVal = enumReturn.ProcessRequestFailed;
 								blnRet = false;
@@ -1576,7 +1574,7 @@ using Norbevik.Core.DataManager;
 					// The table is emptied before the feed is reloaded. The result of the truncate
 					// is not checked, so the inserts that follow run even if it failed.
 					string sqlStatement = "Truncate Table TransitRouteStopDirections";
-					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Stops", out mRetValDM);
+					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Stops", out mRetValDM);
                     
                         
 					while (qIterator.MoveNext())
@@ -1652,7 +1650,7 @@ using Norbevik.Core.DataManager;
 								",'" + EscapeSql(sServiceLevelDescription) + "'," + iTimePoint.ToString() + "," + iStopOrder.ToString() + ")" ;
 
 							// Process the request (does SQL Server)
-							if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Test", out mRetValDM) )
+							if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Test", out mRetValDM) )
 							{
 								retVal = enumReturn.ProcessRequestFailed;
 								blnRet = false;
@@ -1870,7 +1868,7 @@ using Norbevik.Core.DataManager;
 					// Departures are replaced wholesale. The table is emptied before the feed is
 					// read, and the result of the truncate is ignored.
 					string sqlStatement = "Truncate Table TransitDepartures";
-					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Departures", out mRetValDM);
+					base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Departures", out mRetValDM);
                     
 					bool insertStatement = false;                        
 					while (qIterator.MoveNext())
@@ -1891,10 +1889,7 @@ using Norbevik.Core.DataManager;
 								switch (currentNode.Name)
 								{
 									case "id":
-										// The stop id is converted to Int16 here, but to Int32
-										// elsewhere. An id above 32767 throws, and the whole load
-										// ends with Unknown.
-										depStopID = System.Convert.ToInt16(currentNode.Value);
+										depStopID = System.Convert.ToInt32(currentNode.Value);
 										break;
 									case "departure":
 										checkForEDT = false;
@@ -1982,7 +1977,7 @@ using Norbevik.Core.DataManager;
 													"','" + EscapeSql(depSDT1) + "','" + EscapeSql(depSDT2) + "','" + EscapeSql(depSDT3) + "')";
 
 																						
-												if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Departures", out mRetValDM) )
+												if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Departures", out mRetValDM) )
 												{
 													retVal = enumReturn.ProcessRequestFailed;
 													blnRet = false;
@@ -2105,7 +2100,7 @@ using Norbevik.Core.DataManager;
 								string sqlStatement = "Select 1 from TransitRoutes Where RouteNumber = " + rRouteNum.ToString();
 
 								// Process the request (does SQL Server)
-								if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Routes", out mRetValDM) )
+								if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsDataSet, "Routes", out mRetValDM) )
 								{
 									retVal = enumReturn.ProcessRequestFailed;
 									blnRet = false;
@@ -2119,11 +2114,11 @@ using Norbevik.Core.DataManager;
 									// inserts are ignored.
 									sqlStatement = "Insert into TransitDataDiff(RouteNumber) Values (" +
 										rRouteNum.ToString() + ")";
-									base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Routes", out mRetValDM);
+									base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Routes", out mRetValDM);
 									// No route exists, must insert it
 									sqlStatement = "Insert into TransitRoutes(RouteNumber, ShortName, LongName) Values(" + rRouteNum.ToString() +
 										",'" + EscapeSql(rShortName) + "','" + EscapeSql(rLongName) + "')";
-									base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.DataTable, "Routes", out mRetValDM);
+									base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Routes", out mRetValDM);
 
 									// A return value of false also means that at least one new
 									// route was found and inserted, not only that an error
