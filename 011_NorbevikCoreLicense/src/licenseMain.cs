@@ -49,15 +49,15 @@ namespace Norbevik.Core.License
 				else
 				{
 					this.mSessionID = sessionID;
-					this.mLog = new Log(ref this.mLogRet);
+					this.mLog = new Log(out this.mLogRet);
 					this.mLog.SessionID = this.mSessionID;
 					this.mLog.Source = "cybeZo";
 					this.mLog.ServiceType = "Core";
 					bool success = this.GetLicense(0, out retVal);
 					if(!success && retVal != enumReturn.LicenseNotImported)
 					{
-						this.mLog.AddValue("cybeZo", "Could not load license into object", ref this.mLogRet);
-						this.mLog.LogDebug(Log.LogDebugEnum.LogDebug_ERROR_AND_DEBUG, ref this.mLogRet);
+						this.mLog.AddValue("cybeZo", "Could not load license into object", out this.mLogRet);
+						this.mLog.LogDebug(Log.LogDebugEnum.Error, out this.mLogRet);
 						retVal = enumReturn.UnableToLoadLicense;
 					}
 				}
@@ -293,7 +293,7 @@ namespace Norbevik.Core.License
 			bool isLicensed = false;
 			try
 			{
-				ServiceType objELLEDORServiceType1 = this.mLicenseObject.GetMachine(machine).GetPortal (portal).GetServiceType (serviceType);
+				ServiceType objELLEDORServiceType1 = IsLicensed(machine, portal, out retValLic) ? this.mLicenseObject.GetMachine(machine).GetPortal (portal).GetServiceType (serviceType) : null;
 				if (!(objELLEDORServiceType1 == null))
 				{
 					Module objELLEDORModule = objELLEDORServiceType1.GetModule (module);
@@ -349,7 +349,7 @@ namespace Norbevik.Core.License
 			languages = new SortedList();
 			try
 			{
-				ServiceType objELLEDORServiceType1 = this.mLicenseObject.GetMachine(machine).GetPortal (portal).GetServiceType (serviceType);
+				ServiceType objELLEDORServiceType1 = IsLicensed(machine, portal, out retValLic) ? this.mLicenseObject.GetMachine(machine).GetPortal (portal).GetServiceType (serviceType) : null;
 				if (!(objELLEDORServiceType1 == null))
 				{
 					Module objELLEDORModule = objELLEDORServiceType1.GetModule ("Languages");
@@ -400,7 +400,7 @@ namespace Norbevik.Core.License
 		public bool DisableLicense(int licenseID, out enumReturn retVal)
 		{
 			retVal = enumReturn.NoError ; 
-			this.mRetValDM = DataMain.dmEnumReturn.dmEnumReturn_NoError ; 
+			this.mRetValDM = DataMain.dmEnumReturn.NoError ; 
 			
 			bool returnValue = true;
 			System.Collections.SortedList SLStoredProcIn = new System.Collections.SortedList();
@@ -408,7 +408,7 @@ namespace Norbevik.Core.License
 			
 			try
 			{		
-				if (!this.Connect(ref this.mRetValDM))
+				if (!this.Connect(out this.mRetValDM))
 				{
 					returnValue = false;
 					retVal = enumReturn.ConnectFailed;
@@ -416,12 +416,12 @@ namespace Norbevik.Core.License
 				else
 				{
 					SLStoredProcIn.Add("licenseID", licenseID);
-					if( !this.ProcessRequest("DisableLicense", SLStoredProcIn, DataMain.DataReturn.dmDataReturn_NoData, "", ref keyPropertiesOut, ref this.mRetValDM) )
+					if( !this.ProcessRequest("DisableLicense", SLStoredProcIn, DataMain.DataReturn.AsNonQuery, "", ref keyPropertiesOut, out this.mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						returnValue = false;
 					}
-					else if(this.mRetValDM == dmEnumReturn.dmEnumReturn_NoError)
+					else if(this.mRetValDM == dmEnumReturn.NoError)
 					{
 						returnValue = true;
 					}
@@ -434,7 +434,7 @@ namespace Norbevik.Core.License
 			}
 			catch (Exception e)
 			{
-				this.mLog.LogDebug(e, ref this.mLogRet);
+				this.mLog.LogDebug(e, out this.mLogRet);
 				retVal = enumReturn.Unknown ; 
 				returnValue = false;
 			}
@@ -442,7 +442,7 @@ namespace Norbevik.Core.License
 			finally
 			{
 				// Disconnect
-				if (!this.Disconnect(ref this.mRetValDM))
+				if (!this.Disconnect(out this.mRetValDM))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					returnValue = false;
@@ -468,7 +468,7 @@ namespace Norbevik.Core.License
 		public bool GetLicense(int licenseID, out enumReturn retVal)
 		{
 			retVal = enumReturn.NoError ; 
-			this.mRetValDM = DataMain.dmEnumReturn.dmEnumReturn_NoError ; 
+			this.mRetValDM = DataMain.dmEnumReturn.NoError ; 
 			
 			bool returnValue = true;
 			System.Collections.SortedList SLStoredProcIn = new System.Collections.SortedList();
@@ -478,7 +478,7 @@ namespace Norbevik.Core.License
 
 			try
 			{		
-				if (!this.Connect(ref this.mRetValDM))
+				if (!this.Connect(out this.mRetValDM))
 				{
 					returnValue = false;
 					retVal = enumReturn.ConnectFailed;
@@ -488,7 +488,7 @@ namespace Norbevik.Core.License
 					SLStoredProcIn.Add("licenseID", licenseID);
 					SLStoredProcIn.Add("licensedMachinesYN", 1);
 
-					if( !this.ProcessRequest("LicenseGetItem", SLStoredProcIn, DataMain.DataReturn.dmDataReturn_DataSetOut, "License", ref keyPropertiesOut, ref this.mRetValDM) )
+					if( !this.ProcessRequest("LicenseGetItem", SLStoredProcIn, DataMain.DataReturn.AsDataSet, "License", ref keyPropertiesOut, out this.mRetValDM) )
 					{
 						retVal = enumReturn.ProcessRequestFailed;
 						returnValue = false;
@@ -556,7 +556,7 @@ namespace Norbevik.Core.License
 											}
 											else
 											{
-												objPortal.AddServiceType(serviceTypeRow["ServiceType"].ToString(), serviceTypeRow["ServiceTypeDisplayName"].ToString(), Convert.ToInt16(serviceTypeRow["PortCount"]), serviceTypePropertyDT, Convert.ToBoolean(serviceTypeRow["MultiDepartmentYN"]));
+												objPortal.AddServiceType(serviceTypeRow["ServiceType"].ToString(), serviceTypeRow["ServiceTypeDisplayName"].ToString(), Convert.ToInt16(serviceTypeRow["PortCount"]), new DataView(serviceTypePropertyDT, "ServiceType = '" + serviceTypeRow["ServiceType"].ToString().Replace("'", "''") + "'", "", DataViewRowState.CurrentRows).ToTable(), Convert.ToBoolean(serviceTypeRow["MultiDepartmentYN"]));
 											}
 										}
 									}
@@ -617,7 +617,7 @@ namespace Norbevik.Core.License
 			}
 			catch (Exception e)
 			{
-				this.mLog.LogDebug(e, ref this.mLogRet);
+				this.mLog.LogDebug(e, out this.mLogRet);
 				retVal = enumReturn.Unknown ; 
 				returnValue = false;
 			}
@@ -625,7 +625,7 @@ namespace Norbevik.Core.License
 			finally
 			{
 				// Disconnect
-				if (!this.Disconnect(ref this.mRetValDM))
+				if (!this.Disconnect(out this.mRetValDM))
 				{
 					retVal = enumReturn.DisconnectFailed;
 					returnValue = false;
@@ -639,17 +639,18 @@ namespace Norbevik.Core.License
 		{
 			PortalDS = null;
 			bool returnValue = true;
-			this.mRetValDM = DataMain.dmEnumReturn.dmEnumReturn_NoError ; 
+			this.mRetValDM = DataMain.dmEnumReturn.NoError ; 
 
-			this.Reset(ref this.mRetValDM);
+			this.Reset(out this.mRetValDM);
 
 			System.Collections.SortedList SLStoredProcIn = new System.Collections.SortedList();
 			System.Collections.SortedList keyPropertiesOut = new System.Collections.SortedList(new CaseInsensitiveComparer());
 
+			SLStoredProcIn.Add("licenseID", licenseID);
 			SLStoredProcIn.Add("licensedMachinesYN", 1);
 			SLStoredProcIn.Add("licensedPortalsYN", 1);
 
-			if( !this.ProcessRequest("LicenseGetItem", SLStoredProcIn, DataMain.DataReturn.dmDataReturn_DataSetOut, "License", ref keyPropertiesOut, ref this.mRetValDM) )
+			if( !this.ProcessRequest("LicenseGetItem", SLStoredProcIn, DataMain.DataReturn.AsDataSet, "License", ref keyPropertiesOut, out this.mRetValDM) )
 			{
 				returnValue = false;
 			}
@@ -665,19 +666,20 @@ namespace Norbevik.Core.License
 		{
 			ModulesDS = null ;
 			bool returnValue = true;
-			this.mRetValDM = DataMain.dmEnumReturn.dmEnumReturn_NoError ; 
+			this.mRetValDM = DataMain.dmEnumReturn.NoError ; 
 
-			this.Reset(ref this.mRetValDM);
+			this.Reset(out this.mRetValDM);
 
 			System.Collections.SortedList SLStoredProcIn = new System.Collections.SortedList();
 			System.Collections.SortedList keyPropertiesOut = new System.Collections.SortedList(new CaseInsensitiveComparer());
 
+			SLStoredProcIn.Add("licenseID", licenseID);
 			SLStoredProcIn.Add("licensedMachinesYN", 1);
 			SLStoredProcIn.Add("licensedPortalsYN", 1);
 			SLStoredProcIn.Add("licensedServiceTypesYN", 1);
 			SLStoredProcIn.Add("licensedModulesYN", 1);
 
-			if( !this.ProcessRequest("LicenseGetItem", SLStoredProcIn, DataMain.DataReturn.dmDataReturn_DataSetOut, "License", ref keyPropertiesOut, ref this.mRetValDM) )
+			if( !this.ProcessRequest("LicenseGetItem", SLStoredProcIn, DataMain.DataReturn.AsDataSet, "License", ref keyPropertiesOut, out this.mRetValDM) )
 			{
 				returnValue = false;
 			}
@@ -692,18 +694,19 @@ namespace Norbevik.Core.License
 		{
 			ServiceTypeDS = null;
 			bool returnValue = true;
-			this.mRetValDM = DataMain.dmEnumReturn.dmEnumReturn_NoError ; 
+			this.mRetValDM = DataMain.dmEnumReturn.NoError ; 
 
-			this.Reset(ref this.mRetValDM);
+			this.Reset(out this.mRetValDM);
 
 			System.Collections.SortedList SLStoredProcIn = new System.Collections.SortedList();
 			System.Collections.SortedList keyPropertiesOut = new System.Collections.SortedList(new CaseInsensitiveComparer());
 
+			SLStoredProcIn.Add("licenseID", licenseID);
 			SLStoredProcIn.Add("licensedMachinesYN", 1);
 			SLStoredProcIn.Add("licensedPortalsYN", 1);
 			SLStoredProcIn.Add("licensedServiceTypesYN", 1);
 
-			if( !this.ProcessRequest("LicenseGetItem", SLStoredProcIn, DataMain.DataReturn.dmDataReturn_DataSetOut, "License", ref keyPropertiesOut, ref this.mRetValDM) )
+			if( !this.ProcessRequest("LicenseGetItem", SLStoredProcIn, DataMain.DataReturn.AsDataSet, "License", ref keyPropertiesOut, out this.mRetValDM) )
 			{
 				returnValue = false;
 			}
