@@ -131,9 +131,9 @@ namespace Norbevik.Core.Security
 						SortedList OutParams = new SortedList( new CaseInsensitiveComparer());
 						if (ProcessRequest("GetUser", 
 							InParams, 
-							DataReturn.ReadOnly, 
+							DataReturn.AsDataRows, 
 							null,
-							out OutParams, 
+							ref OutParams, 
 							out dmRet) == false)
 						{
 							retValSecurity = enumReturn.DBStoredProcFailed;
@@ -234,7 +234,7 @@ namespace Norbevik.Core.Security
 
 					InParams.Add("userName", userName);
 					InParams.Add("serviceType", serviceType);
-					if (ProcessRequest("UserGetItem", InParams, DataReturn.DataSet, "User", out OutParams, out dmRet) == false)
+					if (ProcessRequest("UserGetItem", InParams, DataReturn.AsDataSet, "User", ref OutParams, out dmRet) == false)
 					{
 						functionReturn = enumReturn.Unknown;
 						mLog.LogEvent("GetUsers Failed ", out mLogRet);
@@ -285,7 +285,7 @@ namespace Norbevik.Core.Security
 					SortedList OutParams =  new SortedList( new CaseInsensitiveComparer());
 					SortedList InParams = new SortedList();
 
-					if (ProcessRequest("UserGroupGetItem", InParams, DataReturn.DataSet, "User", out OutParams, out dmRet) == false)
+					if (ProcessRequest("UserGroupGetItem", InParams, DataReturn.AsDataSet, "User", ref OutParams, out dmRet) == false)
 					{
 						functionReturn = enumReturn.Unknown;
 						mLog.LogEvent("GetUserGroups Failed ", out mLogRet);

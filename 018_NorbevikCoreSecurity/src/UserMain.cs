@@ -87,15 +87,15 @@ namespace Norbevik.Core.Security
 				{
 					retValUser = enumReturn.DBConnectionFailed;
 					mLog.LogEvent("Unable to Open Database", out mLogRet);
-					functionReturn = false;
+					return false;
 				}
 				InParams.Clear();
 				InParams.Add("userID", userID);
-				if (ProcessRequest("UserGetItem", InParams, DataReturn.ReadOnly, null, out OutParams, out dmRet) == false)
+				if (ProcessRequest("UserGetItem", InParams, DataReturn.AsDataRows, null, ref OutParams, out dmRet) == false)
 				{
 					retValUser = enumReturn.DBStoredProcFailed;
 					mLog.LogEvent("UserGetItem Failed for User: " + userID.ToString(), out mLogRet);
-					functionReturn = false; 
+					return false; 
 				}
 				System.Data.DataRowCollection drc = DataRowsOut;
 				if (drc.Count  > 0)
@@ -149,11 +149,11 @@ namespace Norbevik.Core.Security
 				{
 					retValUser = enumReturn.DBConnectionFailed;
 					mLog.LogEvent("Unable to Open Database", out mLogRet);
-					functionReturn = false;
+					return false;
 				}
 				InParams.Clear();
 				InParams.Add("accessControlID", accessControlID.ToString());
-				if (ProcessRequest("AccessControlDeleteItem", InParams, DataReturn.Int32, null, out OutParams, out dmRet) == false)
+				if (ProcessRequest("AccessControlDeleteItem", InParams, DataReturn.AsNonQuery, null, ref OutParams, out dmRet) == false)
 				{
 					int sqlRetValue = Convert.ToInt32(OutParams["RETURN_VALUE"].ToString());
 					if (sqlRetValue == -101)
@@ -244,8 +244,8 @@ namespace Norbevik.Core.Security
 						SortedList OutParams = new SortedList( new CaseInsensitiveComparer());				
 						if (ProcessRequest("UserAddItem", 
 							InParams, 
-							DataReturn.Int32, null,
-							out OutParams,
+							DataReturn.AsNonQuery, null,
+							ref OutParams,
 							out dmRet) == false)
 						{
 							int sqlRetValue = Convert.ToInt32(OutParams["RETURN_VALUE"].ToString());
@@ -308,8 +308,8 @@ namespace Norbevik.Core.Security
 					InParams.Add("userName", userName);
 					if (ProcessRequest("DisableUser", 
 						InParams,
-						DataReturn.Int32, null,
-						out OutParams,
+						DataReturn.AsNonQuery, null,
+						ref OutParams,
 						out dmRet) == false)
 					{
 						int sqlRetValue = Convert.ToInt32(OutParams["RETURN_VALUE"].ToString());
@@ -400,8 +400,8 @@ namespace Norbevik.Core.Security
 						InParams.Add("password", accountHash);
 						if (ProcessRequest("GetUser", 
 							InParams, 
-							DataReturn.ReadOnly, 
-							null, out OutParams, out dmRet) == false)
+							DataReturn.AsDataRows, 
+							null, ref OutParams, out dmRet) == false)
 						{
 							retValUser = enumReturn.DBStoredProcFailed;
 							mLog.LogEvent("GetUser Failed for user " + userName, out mLogRet);
@@ -440,7 +440,7 @@ namespace Norbevik.Core.Security
 						InParams.Add("userName", userName);
 						InParams.Add("password", accountHash);
 						OutParams.Clear();
-						if (ProcessRequest("UserLoginUpdate", InParams, DataReturn.Int32, null, out OutParams, out dmRet) == false)
+						if (ProcessRequest("UserLoginUpdate", InParams, DataReturn.AsNonQuery, null, ref OutParams, out dmRet) == false)
 						{
 							int sqlRetValue = Convert.ToInt32(OutParams["RETURN_VALUE"].ToString());
 							switch (sqlRetValue)
@@ -520,9 +520,9 @@ namespace Norbevik.Core.Security
 						InParams.Add("userName", authUserName);
 						if (ProcessRequest("UserGroupGetItem", 
 							InParams, 
-							DataReturn.ReadOnly, 
+							DataReturn.AsDataRows, 
 							null, 
-							out OutParams, 
+							ref OutParams, 
 							out dmRet) == false)
 						{
 							retValUser = enumReturn.DBStoredProcFailed;
@@ -569,7 +569,7 @@ namespace Norbevik.Core.Security
 						InParams.Add("userName", userName);
 						InParams.Add("password", accountHash);
 						OutParams.Clear();
-						if (ProcessRequest("UserLoginUpdate", InParams, DataReturn.Int32, null, out OutParams, out dmRet) == false)
+						if (ProcessRequest("UserLoginUpdate", InParams, DataReturn.AsNonQuery, null, ref OutParams, out dmRet) == false)
 						{
 							int sqlRetValue = Convert.ToInt32(OutParams["RETURN_VALUE"].ToString());
 							switch (sqlRetValue)
