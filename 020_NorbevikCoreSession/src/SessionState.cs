@@ -199,7 +199,7 @@ namespace Norbevik.Core.Session
 					list.Add("application", application);
 
 					// Process the Request
-					if (this.ProcessRequest("SessionStateAdd", list, (DataReturn)DataReturn.nonQuery, string.Empty, ref outParams, out ret))
+					if (this.ProcessRequest("SessionStateAdd", list, (DataReturn)DataReturn.AsNonQuery, string.Empty, ref outParams, out ret))
 					{
 						// NonQueryOut is the number of rows the procedure affected. Zero rows
 						// counts as failure, so a call that finds no matching record returns
@@ -267,10 +267,10 @@ namespace Norbevik.Core.Session
 					list.Add("sessionID", this.mSessionID.ToString());
 
 					// Process the Request
-					if (this.ProcessRequest("SessionStateEnd", list, (DataReturn)DataReturn.nonQuery, string.Empty, ref outParams, out ret))
+					if (this.ProcessRequest("SessionStateEnd", list, (DataReturn)DataReturn.AsNonQuery, string.Empty, ref outParams, out ret))
 					{
 						// Zero affected rows, for example when the row was already removed, gives
-						// false here. End does not pass this on to its caller.
+						// false here.
 						int count = this.NonQueryOut;
 						if (count > 0)
 							myReturn = true;
@@ -362,7 +362,7 @@ namespace Norbevik.Core.Session
 					
 
 					// Process the Request
-					if (this.ProcessRequest("SessionStateUpdate", list, (DataReturn)DataReturn.nonQuery, string.Empty, ref outParams, out ret))
+					if (this.ProcessRequest("SessionStateUpdate", list, (DataReturn)DataReturn.AsNonQuery, string.Empty, ref outParams, out ret))
 					{
 						int count = this.NonQueryOut;
 						if (count > 0)
@@ -428,9 +428,8 @@ namespace Norbevik.Core.Session
 				// This overload has no line, so -1 is sent in its place.
 				if (AddSessionStateItem(processName, portalType, machine, -1, application))
 				{
-					// The machine is kept only here, on success. GetSessionState without a machine
-					// argument depends on it and uses an empty string if the session was started
-					// through the line overload.
+					// The machine is kept on success. GetSessionState without a machine
+					// argument depends on it.
 					this.mMachine = machine;
 					myReturn = true;
 				}
@@ -471,6 +470,7 @@ namespace Norbevik.Core.Session
 				// No application is given here, so an empty string is sent rather than "-1".
 				if (AddSessionStateItem(processName, portalType, machine, line, string.Empty))
 				{
+					this.mMachine = machine;
 					myReturn = true;
 				}
 				else
@@ -759,11 +759,8 @@ namespace Norbevik.Core.Session
 			// =============================================================================
 			try
 			{
-				// The result of EndSessionStateItem is ignored. End returns true unless an
-				// exception reaches this catch, even when no row was removed or the session ID is
-				// 0.
-				this.EndSessionStateItem();
-				myReturn = true;
+				myReturn = this.EndSessionStateItem();
+				if (!myReturn) ret = enumReturn.UnableToProcessRequest;
 			}
 			catch (Exception e)
 			{
@@ -787,8 +784,7 @@ namespace Norbevik.Core.Session
 		/// <returns>True or false</returns>
 		public bool GetSessionState(out DataSet sessions, out enumReturn ret)
 		{
-			// This uses the machine stored by Start. It stays empty until the application overload
-			// of Start succeeds.
+			// This uses the machine stored by Start. It stays empty until Start succeeds.
 			return this.GetSessionState(this.mMachine, out sessions, out ret);
 		}
 
@@ -833,7 +829,7 @@ namespace Norbevik.Core.Session
 					list.Add("sessionStateID", 0);
 
 					// Process the Request
-					if (!this.ProcessRequest("SessionStateGetItem", list, (DataReturn)DataReturn.dataSet, "SessionStates", ref inParams, out retVal))
+					if (!this.ProcessRequest("SessionStateGetItem", list, (DataReturn)DataReturn.AsDataSet, "SessionStates", ref inParams, out retVal))
 					{
 						myReturn = false;
 						ret = enumReturn.UnableToProcessRequest;
@@ -911,7 +907,7 @@ namespace Norbevik.Core.Session
 					list.Add("maxRecords", maxRecords);
 
 					// Process the Request
-					if (!this.ProcessRequest("SessionStateGetDebug", list, (DataReturn)DataReturn.dataSet, "SessionStateDebug", ref inParams, out retVal))
+					if (!this.ProcessRequest("SessionStateGetDebug", list, (DataReturn)DataReturn.AsDataSet, "SessionStateDebug", ref inParams, out retVal))
 					{
 						myReturn = false;
 						ret = enumReturn.UnableToProcessRequest;
