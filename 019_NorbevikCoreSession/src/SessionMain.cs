@@ -180,7 +180,7 @@ namespace Norbevik.Core.Session
                         retValSession = enumReturn.ConnectionFailed;
                         returnValue = false;
                     }
-                    else
+                    else if (passed)
                     {
                         #region Source Portal ID Identification
 
@@ -188,8 +188,8 @@ namespace Norbevik.Core.Session
                         input.Add("description", portalType);
                         output.Clear();
                         //Get Portal ID
-                        if (!ProcessRequest("PortalGetItem", input, DataReturn.SPReturnCodeOutputsData,
-                            null, out output, out dmRet))
+                        if (!ProcessRequest("PortalGetItem", input, DataReturn.AsDataRows,
+                            null, ref output, out dmRet))
                         {
                             mLog.LogEvent("PortalGetItem Failed Error: " + dmRet + "SPReturn: " + output["RETURN_VALUE"], out mLogRet);
                             retValSession = enumReturn.DBStoredProcFailed;
@@ -239,7 +239,7 @@ namespace Norbevik.Core.Session
                             input.Add("ivrLine", Convert.ToString(ivrLine));
                             input.Add("hostName", mHostName);
                             output.Clear();
-                            if (!ProcessRequest("SessionAddItem", input, DataReturn.SPReturnCodeOutputsMsg, null, out output, out dmRet))
+                            if (!ProcessRequest("SessionAddItem", input, DataReturn.AsNonQuery, null, ref output, out dmRet))
                             {
                                 switch (Convert.ToInt32(output["RETURN_VALUE"].ToString()))
                                 {
@@ -265,6 +265,8 @@ namespace Norbevik.Core.Session
                             else
                             {
                                 mSessionID = Convert.ToInt32(output["sessionID"].ToString());
+                                mServiceType = serviceType;
+                                mIvrLine = Convert.ToString(ivrLine);
                                 returnValue = true;
                             }
                         }
@@ -296,7 +298,7 @@ namespace Norbevik.Core.Session
 
         public bool EndSession(out enumReturn retValSession)
         {
-            return EndSession(0, out retValSession);
+            return EndSession(mSessionID, out retValSession);
         }
 
         public bool EndSession(int sessionID, out enumReturn retValSession)
@@ -321,7 +323,7 @@ namespace Norbevik.Core.Session
                 }
                 else if (mSessionID == 0 && sessionID != 0)
                 {
-                    mSessionID = sessionID;
+                    passed = BuildUpSession(sessionID);
                 }
 
                 if (passed && !Connect(out dmRet))
@@ -337,8 +339,8 @@ namespace Norbevik.Core.Session
                     input.Add("securityHash", mSecurityHash);
                     input.Add("serviceType", mServiceType);
                     output.Clear();
-                    if (!ProcessRequest("KillSession", input, DataReturn.SPReturnCodeOutputsMsg,
-                                         null, out output, out dmRet))
+                    if (!ProcessRequest("KillSession", input, DataReturn.AsNonQuery,
+                                         null, ref output, out dmRet))
                     {
                         switch (Convert.ToInt32(output["RETURN_VALUE"].ToString()))
                         {
@@ -434,8 +436,8 @@ namespace Norbevik.Core.Session
                     input.Add("ivrLine", ivrLine);
                     input.Add("description", Convert.ToString(description));
                     output.Clear();
-                    if (!ProcessRequest("SessionDetailAddItem", input, DataReturn.SPReturnCodeOutputsMsg,
-                                        null, out output, out dmRet))
+                    if (!ProcessRequest("SessionDetailAddItem", input, DataReturn.AsNonQuery,
+                                        null, ref output, out dmRet))
                     {
                         switch (Convert.ToInt32(output["RETURN_VALUE"].ToString()))
                         {
@@ -504,8 +506,8 @@ namespace Norbevik.Core.Session
                 {
                     input.Clear();
                     input.Add("securityHash", securityHash);
-                    if (!ProcessRequest("ValidateSession", input, DataReturn.SPReturnCodeOutputsData,
-                                        null, out output, out dmRet))
+                    if (!ProcessRequest("ValidateSession", input, DataReturn.AsDataRows,
+                                        null, ref output, out dmRet))
                     {
                         retValSession = enumReturn.DBStoredProcFailed;
                         passed = false;
@@ -524,6 +526,11 @@ namespace Norbevik.Core.Session
                             passed = false;
                             returnValue = false;
                         }
+                    }
+                    else
+                    {
+                        retValSession = enumReturn.InvalidSession;
+                        passed = false;
                     }
                 }
                 if (passed)
@@ -574,8 +581,8 @@ namespace Norbevik.Core.Session
                     input.Clear();
                     input.Add("historyYN", "0");
 
-                    if (!ProcessRequest("ActiveSession", input, DataReturn.SPReturnCodeOutputsNone,
-                                        null, out output, out dmRet))
+                    if (!ProcessRequest("ActiveSession", input, DataReturn.AsXml,
+                                        null, ref output, out dmRet))
                     {
                         retValSession = enumReturn.DBStoredProcFailed;
                         returnValue = false;
@@ -632,8 +639,8 @@ namespace Norbevik.Core.Session
                     input.Add("historyYN", "0");
                     input.Add("displayLevel", displayLevel);
 
-                    if (!ProcessRequest("ActiveSessionDS", input, DataReturn.SPReturnCodeOutputsDataSet,
-                                        null, out output, out dmRet))
+                    if (!ProcessRequest("ActiveSessionDS", input, DataReturn.AsDataSet,
+                                        null, ref output, out dmRet))
                     {
                         retValSession = enumReturn.DBStoredProcFailed;
                         returnValue = false;
@@ -828,7 +835,7 @@ namespace Norbevik.Core.Session
 
                     if (!securityObj.AuthenticateUser(userName, password, ip, out authRet))
                     {
-                        if (authRet == AuthenticationMain.enumReturn.ConnectionFailed)
+                        if (authRet == AuthenticationMain.enumReturn.DBConnectionFailed)
                         {
                             retValSession = enumReturn.ConnectionFailed;
                         }
@@ -893,8 +900,8 @@ namespace Norbevik.Core.Session
                     input.Add("minLineNumber", minLineNumber);
                     input.Add("maxLineNumber", maxLineNumber);
 
-                    if (!ProcessRequest("GetNextWebSessionLine", input, DataReturn.SPReturnCodeOutputsDataSet,
-                                        null, out output, out dmRet))
+                    if (!ProcessRequest("GetNextWebSessionLine", input, DataReturn.AsDataSet,
+                                        null, ref output, out dmRet))
                     {
                         int returnCode = Convert.ToInt32(output["RETURN_VALUE"].ToString());
                         if (returnCode == (int)SPReturn.Invalid_ServiceTypeID)
@@ -946,7 +953,8 @@ namespace Norbevik.Core.Session
         {
             SessionDetails sessionDetails;
             dmEnumReturn dmRet;
-            AuthenticationMain.enumReturn authRet;
+            UserMain.enumReturn userRet;
+            User user;
 
             bool returnValue = false;
 
@@ -956,7 +964,6 @@ namespace Norbevik.Core.Session
                 if (GetSession(sessionID, out sessionDetails))
                 {
                     // Set Session Variables
-                    mIsAuthenticated = true;
                     mSessionID = sessionDetails.SessionID;
                     mPortalID = sessionDetails.PortalID;
                     mUserID = sessionDetails.UserID;
@@ -968,12 +975,13 @@ namespace Norbevik.Core.Session
                     mIvrLine = sessionDetails.IVRLine.ToString();
                     mIPAddress = sessionDetails.IPAddress;
 
-                    AuthenticationMain securityObj = new AuthenticationMain(out authRet);
+                    UserMain securityObj = new UserMain(out userRet);
 
-                    // AuthenticateUser 
-                    if (securityObj.AuthenticateUser(sessionDetails.UserName, sessionDetails.Password, sessionDetails.IPAddress, out authRet))
+                    // The stored Password is already the hash: read the user's group by ID
+                    if (securityObj.GetUserByID(sessionDetails.UserID, out user, out userRet) && user != null)
                     {
-                        mGroupID = securityObj.GroupID;
+                        mIsAuthenticated = true;
+                        mGroupID = user.GroupID;
                         returnValue = true;
                     }
                 }
@@ -1015,7 +1023,7 @@ namespace Norbevik.Core.Session
                 input.Add("sessionID", sessionID); 
                 output.Clear();
 
-                if (!ProcessRequest("SessionGetDetails", input, DataReturn.SPReturnCodeOutputsData, null, out output, out dmRet))
+                if (!ProcessRequest("SessionGetDetails", input, DataReturn.AsDataRows, null, ref output, out dmRet))
                 {
                     mLog.LogEvent("SessionGetDetails Failed Error: " + dmRet + "SPReturn: " + output["RETURN_VALUE"], out mLogRet);
                     returnValue = false;
@@ -1083,7 +1091,7 @@ namespace Norbevik.Core.Session
                 }
                 else
                 {
-                    if (!ProcessRequest("SessionGetUniqueHostNames", input, DataReturn.SPReturnCodeOutputsDataSet, "Machine", out output, out dmRet))
+                    if (!ProcessRequest("SessionGetUniqueHostNames", input, DataReturn.AsDataSet, "Machine", ref output, out dmRet))
                     {
                         retVal = enumReturn.DBStoredProcFailed;
                     }
