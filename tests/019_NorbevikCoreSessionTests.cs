@@ -10,11 +10,14 @@ namespace Norbevik.Tests
 	// Users come from 018 (SecurityRows), the portal row is this test's own row in 002's PortalType.
 	public class Part019SessionTests
 	{
-		static string NewPortal()
+		// A user (password "pw") in `group`, and a portal of its own.
+		static string NewUser(string prefix, string group, int weight, out string portal)
 		{
-			string portal = SecurityRows.Name("P");
+			string name = SecurityRows.Name(prefix);
+			SecurityRows.NewUser(name, "pw", group, weight);
+			portal = SecurityRows.Name("P");
 			SecurityRows.Sql("INSERT INTO PortalType (Description) VALUES (@p0)", portal);
-			return portal;
+			return name;
 		}
 
 		static SessionMain LoggedIn(string name, string password)
@@ -28,8 +31,7 @@ namespace Norbevik.Tests
 		[Fact]
 		public void LoginStartValidateUpdateEnd()
 		{
-			string name = SecurityRows.Name("U"), portal = NewPortal();
-			SecurityRows.NewUser(name, "pw", SecurityRows.Name("G"), 3);
+			string portal, name = NewUser("U", SecurityRows.Name("G"), 3, out portal);
 			SessionMain.enumReturn ret;
 			using (var s = new SessionMain(out ret))
 			{
@@ -78,8 +80,7 @@ namespace Norbevik.Tests
 		[Fact]
 		public void RebuildFromIdAndEndById()
 		{
-			string name = SecurityRows.Name("U"), portal = NewPortal(), group = SecurityRows.Name("G");
-			SecurityRows.NewUser(name, "pw", group, 0);
+			string portal, group = SecurityRows.Name("G"), name = NewUser("U", group, 0, out portal);
 			int id;
 			SessionMain.enumReturn ret;
 			using (var s = LoggedIn(name, "pw"))
@@ -111,8 +112,7 @@ namespace Norbevik.Tests
 		[Fact]
 		public void SystemLoginStateListingsAndHostNames()
 		{
-			string component = SecurityRows.Name("SYS_"), portal = NewPortal();
-			SecurityRows.NewUser(component, "ignored", SecurityRows.Name("G"), 0);
+			string portal, component = NewUser("SYS_", SecurityRows.Name("G"), 0, out portal);
 			SessionMain.enumReturn ret;
 			using (var s = new SessionMain(out ret))
 			{
@@ -135,8 +135,7 @@ namespace Norbevik.Tests
 		[Fact]
 		public void UserGroupAndWebLines()
 		{
-			string name = SecurityRows.Name("U"), portal = NewPortal(), group = SecurityRows.Name("G");
-			SecurityRows.NewUser(name, "pw", group, 8);
+			string portal, group = SecurityRows.Name("G"), name = NewUser("U", group, 8, out portal);
 			SessionMain.enumReturn ret;
 			using (var s = LoggedIn(name, "pw"))
 			{
