@@ -111,7 +111,7 @@ BEGIN
   CALL ActiveSession(historyYN);
 END$$
 
--- The lowest line in [minLineNumber, maxLineNumber] that no active session of the service type holds.
+-- The lowest line in [minLineNumber, maxLineNumber] that no active session holds in its latest step of the service type.
 CREATE OR REPLACE PROCEDURE GetNextWebSessionLine(IN serviceType VARCHAR(50), IN minLineNumber INT, IN maxLineNumber INT,
   OUT RETURN_VALUE INT, OUT messageOut VARCHAR(255))
 BEGIN
@@ -124,7 +124,8 @@ BEGIN
   ELSE
     WITH RECURSIVE seq(n) AS (SELECT minLineNumber UNION ALL SELECT n + 1 FROM seq WHERE n < maxLineNumber)
     SELECT MIN(seq.n) INTO freeLine FROM seq
-     WHERE seq.n NOT IN (SELECT d.IVRLine FROM SessionDetail d JOIN SessionLog s ON s.SessionID = d.SessionID
+     WHERE seq.n NOT IN (SELECT d.IVRLine FROM SessionLog s
+                          JOIN SessionDetail d ON d.SessionDetailID = (SELECT MAX(d2.SessionDetailID) FROM SessionDetail d2 WHERE d2.SessionID = s.SessionID)
                           WHERE s.ActiveYN = 1 AND d.ServiceTypeID = stID);
     IF freeLine IS NULL THEN
       SET RETURN_VALUE = -1, messageOut = 'No free web line';
