@@ -28,12 +28,7 @@ CREATE OR REPLACE TABLE ReportDelivered (
   DeliveredDate DATETIME NOT NULL DEFAULT NOW()
 );
 
--- PortalType is shared with 019/002 (PortalGetItem): made here only when absent, never dropped.
-CREATE TABLE IF NOT EXISTS PortalType (
-  PortalID INT AUTO_INCREMENT PRIMARY KEY,
-  Description VARCHAR(100) NOT NULL
-);
-
+-- PortalType comes from 002's file.
 CREATE OR REPLACE TABLE SelectedServiceTypes (
   SelectedServiceTypes TEXT NULL
 );
