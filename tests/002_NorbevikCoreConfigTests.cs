@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using MySqlConnector;
 using Norbevik.Core.Config;
 using Norbevik.Core.DataManager;
 using Xunit;
@@ -159,11 +158,7 @@ namespace Norbevik.Tests
 		public void ListsHoldMachinesScopesServiceTypesAndPortals()
 		{
 			string portal = Unique("p"), system = Unique("p");
-			using (var db = new MySqlConnection("Server=127.0.0.1;Database=norbevik;User ID=norbevik"))
-			{
-				db.Open();
-				new MySqlCommand("INSERT INTO PortalType (Description, SystemYN) VALUES ('" + portal + "', 0), ('" + system + "', 1)", db).ExecuteNonQuery();
-			}
+			Db.Sql("INSERT INTO PortalType (Description, SystemYN) VALUES (@p0, 0), (@p1, 1)", portal, system);
 			using (var cfg = NewConfig())
 			{
 				string machine = Unique("m"), scope = NewScope(cfg);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using MySqlConnector;
 using Norbevik.Core.Config;
 using Xunit;
 
@@ -9,20 +8,11 @@ namespace Norbevik.Tests
 {
 	public class Part004CustomDataTests
 	{
-		static void Sql(string text)
-		{
-			using (var db = new MySqlConnection("Server=127.0.0.1;Database=norbevik;User ID=norbevik"))
-			{
-				db.Open();
-				new MySqlCommand(text, db).ExecuteNonQuery();
-			}
-		}
-
 		[Fact]
 		public void RowsAreInsertedReadUpdatedAndDeleted()
 		{
 			string table = "t004_" + Guid.NewGuid().ToString("N").Substring(0, 12);
-			Sql("CREATE TABLE " + table + " (ID INT AUTO_INCREMENT PRIMARY KEY, Name VARCHAR(50), Note TEXT)");
+			Db.Sql("CREATE TABLE " + table + " (ID INT AUTO_INCREMENT PRIMARY KEY, Name VARCHAR(50), Note TEXT)");
 			try
 			{
 				CustomDataMain.enumReturn ret;
@@ -57,7 +47,7 @@ namespace Norbevik.Tests
 			}
 			finally
 			{
-				Sql("DROP TABLE " + table);
+				Db.Sql("DROP TABLE " + table);
 			}
 		}
 	}

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using MySqlConnector;
 using Norbevik.Core.Department;
 using Xunit;
 
@@ -55,11 +54,7 @@ namespace Norbevik.Tests
 		// Rows no call of this part makes: holidays, and a user of part 018's SecurityUser.
 		internal static int Sql(string sql)
 		{
-			using (var c = new MySqlConnection("Server=127.0.0.1;Database=norbevik;User ID=norbevik"))
-			{
-				c.Open();
-				return Convert.ToInt32(new MySqlCommand(sql + "; SELECT LAST_INSERT_ID()", c).ExecuteScalar());
-			}
+			return Convert.ToInt32(Db.Sql(sql + "; SELECT LAST_INSERT_ID()"));
 		}
 
 		[Fact]

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
-using MySqlConnector;
 using Norbevik.Tools;
 using Xunit;
 
@@ -37,17 +36,8 @@ namespace Norbevik.Tests
 		// The billing rows of this test's customer: Data1, Data2 of each.
 		List<string> Billed()
 		{
-			var rows = new List<string>();
-			using (var db = new MySqlConnection("Server=127.0.0.1;Database=norbevik;User ID=norbevik"))
-			using (var cmd = new MySqlCommand("SELECT CONCAT_WS('|', InlineEmailType, Data1, Data2) FROM InlineEmailLog WHERE CustomerID = @c", db))
-			{
-				db.Open();
-				cmd.Parameters.AddWithValue("@c", customer);
-				using (var r = cmd.ExecuteReader())
-					while (r.Read())
-						rows.Add(r.GetString(0));
-			}
-			return rows;
+			object rows = Db.Sql("SELECT GROUP_CONCAT(CONCAT_WS('|', InlineEmailType, Data1, Data2) SEPARATOR '\n') FROM InlineEmailLog WHERE CustomerID = @p0", customer);
+			return rows is string ? new List<string>(((string)rows).Split('\n')) : new List<string>();
 		}
 
 		// Debian's aiosmtpd on 127.0.0.1:25; its default handler prints each message it receives.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.Linq;
-using MySqlConnector;
 using Norbevik.Core.LimitInspectionScheduling;
 using Xunit;
 
@@ -114,24 +113,20 @@ namespace Norbevik.Tests
 		public void PermitTypesOfTheCodesAreListed()
 		{
 			string permit = Unique();
-			using (var db = new MySqlConnection("Server=127.0.0.1;Database=norbevik;User ID=norbevik"))
+			Db.Sql("INSERT INTO Codes (ServiceTypeID, PermitType) VALUES (1, @p0), (1, @p0)", permit);
+			try
 			{
-				db.Open();
-				new MySqlCommand("INSERT INTO Codes (ServiceTypeID, PermitType) VALUES (1, '" + permit + "'), (1, '" + permit + "')", db).ExecuteNonQuery();
-				try
+				using (var main = NewMain())
 				{
-					using (var main = NewMain())
-					{
-						ArrayList types;
-						LimitInspectionSchedulingMain.enumReturn ret;
-						Assert.True(main.GetDistinctPermitTypes(out types, out ret));
-						Assert.Single(types.Cast<string>(), t => t == permit);
-					}
+					ArrayList types;
+					LimitInspectionSchedulingMain.enumReturn ret;
+					Assert.True(main.GetDistinctPermitTypes(out types, out ret));
+					Assert.Single(types.Cast<string>(), t => t == permit);
 				}
-				finally
-				{
-					new MySqlCommand("DELETE FROM Codes WHERE PermitType = '" + permit + "'", db).ExecuteNonQuery();
-				}
+			}
+			finally
+			{
+				Db.Sql("DELETE FROM Codes WHERE PermitType = @p0", permit);
 			}
 		}
 	}

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Data;
 using System.IO;
 using System.Linq;
-using MySqlConnector;
 using Norbevik.Core.Config;
 using Norbevik.Core.Prompt;
 using Xunit;
@@ -140,13 +139,7 @@ namespace Norbevik.Tests
 		public void DisPromptResolvesToItsNumbers()
 		{
 			string dis = Guid.NewGuid().ToString("N").Substring(0, 16);
-			using (var c = new MySqlConnection("Server=127.0.0.1;Database=norbevik;User ID=norbevik"))
-			{
-				c.Open();
-				var cmd = new MySqlCommand("INSERT INTO PromptDIS VALUES (@d, 1, '101'), (@d, 2, '102')", c);
-				cmd.Parameters.AddWithValue("@d", dis);
-				cmd.ExecuteNonQuery();
-			}
+			Db.Sql("INSERT INTO PromptDIS VALUES (@p0, 1, '101'), (@p0, 2, '102')", dis);
 			using (var data = New())
 			{
 				string[] numbers; PromptData.enumReturn ret;

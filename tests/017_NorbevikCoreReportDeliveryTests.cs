@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Linq;
-using MySqlConnector;
 using Norbevik.Core.ReportDelivery;
 using Xunit;
 
@@ -10,25 +9,12 @@ namespace Norbevik.Tests
 {
 	public class Part017ReportDeliveryTests
 	{
-		// Runs one statement on the test database (also used by the part 023 tests).
-		internal static object Sql(string text, params object[] args)
-		{
-			using (var c = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=norbevik;User ID=norbevik;AllowUserVariables=true"))
-			{
-				c.Open();
-				var cmd = new MySqlCommand(text, c);
-				for (int i = 0; i < args.Length; i++)
-					cmd.Parameters.AddWithValue("@p" + i, args[i]);
-				return cmd.ExecuteScalar();
-			}
-		}
-
 		static string Unique() { return Guid.NewGuid().ToString("N").Substring(0, 12); }
 
 		// A report of service type Core with a unique name; returns its ID.
 		static int NewReport(string name)
 		{
-			return Convert.ToInt32(Sql("INSERT INTO Report (Name, ServiceType, Description, SelectedServiceTypes) VALUES (@p0, 'Core', @p1, '<x/>'); SELECT LAST_INSERT_ID();", name, "Desc " + name));
+			return Convert.ToInt32(Db.Sql("INSERT INTO Report (Name, ServiceType, Description, SelectedServiceTypes) VALUES (@p0, 'Core', @p1, '<x/>'); SELECT LAST_INSERT_ID();", name, "Desc " + name));
 		}
 
 		static ReportDeliveryItem Item(int id, string user, int reportID)
@@ -50,7 +36,7 @@ namespace Norbevik.Tests
 			ReportDeliveryMain.enumReturn ret;
 			Assert.True(m.AddReportScheduledItem(Item(0, user, reportID), out ret));
 			Assert.Equal(ReportDeliveryMain.enumReturn.NoError, ret);
-			return Convert.ToInt32(Sql("SELECT MAX(ReportDeliveryScheduleID) FROM ReportDeliverySchedule WHERE UserName = @p0", user));
+			return Convert.ToInt32(Db.Sql("SELECT MAX(ReportDeliveryScheduleID) FROM ReportDeliverySchedule WHERE UserName = @p0", user));
 		}
 
 		[Fact]
@@ -114,7 +100,7 @@ namespace Norbevik.Tests
 				i.WeeklyYN = true;
 				return i;
 			};
-			Func<string, int, object> column = (col, id) => Sql("SELECT " + col + " FROM ReportDeliverySchedule WHERE ReportDeliveryScheduleID = @p0", id);
+			Func<string, int, object> column = (col, id) => Db.Sql("SELECT " + col + " FROM ReportDeliverySchedule WHERE ReportDeliveryScheduleID = @p0", id);
 
 			Assert.True(m.UpdateScheduledItemByUser(new ArrayList { weekly(a), weekly(b), weekly(c) }, out ret));
 			Assert.Equal(ReportDeliveryMain.enumReturn.NoError, ret);
@@ -152,15 +138,15 @@ namespace Norbevik.Tests
 
 			int id = Add(m, user, reportID);
 			Assert.True(m.LogReportAsDelivered(id, "x@y.z;w@y.z", out ret));
-			Assert.Equal("x@y.z;w@y.z", Sql("SELECT EmailAddressList FROM ReportDelivered WHERE ReportDeliveryScheduleID = @p0", id));
+			Assert.Equal("x@y.z;w@y.z", Db.Sql("SELECT EmailAddressList FROM ReportDelivered WHERE ReportDeliveryScheduleID = @p0", id));
 		}
 
 		[Fact]
 		public void ApplicationDetailsAndSelectedServiceTypes()
 		{
 			string portal = "p" + Unique();
-			int portalID = Convert.ToInt32(Sql("INSERT INTO PortalType (Description) VALUES (@p0); SELECT LAST_INSERT_ID();", portal));
-			string coreID = Sql("SELECT ServiceTypeID FROM ServiceType WHERE Description = 'Core'").ToString();
+			int portalID = Convert.ToInt32(Db.Sql("INSERT INTO PortalType (Description) VALUES (@p0); SELECT LAST_INSERT_ID();", portal));
+			string coreID = Db.Sql("SELECT ServiceTypeID FROM ServiceType WHERE Description = 'Core'").ToString();
 			ReportDeliveryMain m = Main();
 			ReportDeliveryMain.enumReturn ret;
 			string portalDesc, serviceType;
@@ -173,10 +159,10 @@ namespace Norbevik.Tests
 
 			// Only this part reads SelectedServiceTypes.
 			string selected;
-			Sql("DELETE FROM SelectedServiceTypes");
+			Db.Sql("DELETE FROM SelectedServiceTypes");
 			Assert.True(m.GetSelectedServiceTypes(out selected, out ret));
 			Assert.Equal("", selected);
-			Sql("INSERT INTO SelectedServiceTypes VALUES ('<types><t>Core</t></types>')");
+			Db.Sql("INSERT INTO SelectedServiceTypes VALUES ('<types><t>Core</t></types>')");
 			Assert.True(m.GetSelectedServiceTypes(out selected, out ret));
 			Assert.Equal("<types><t>Core</t></types>", selected);
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using MySqlConnector;
 using Norbevik.Core.Security;
 using Xunit;
 
@@ -10,17 +9,6 @@ namespace Norbevik.Tests
 	// are put in directly; users are made through UserMain so the stored hash is the code's own.
 	internal static class SecurityRows
 	{
-		public static object Sql(string sql, params object[] args)
-		{
-			using (var c = new MySqlConnection("Server=127.0.0.1;Database=norbevik;User ID=norbevik;"))
-			using (var cmd = new MySqlCommand(sql, c))
-			{
-				c.Open();
-				for (int i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
-				return cmd.ExecuteScalar();
-			}
-		}
-
 		public static string Name(string prefix) { return (prefix + Guid.NewGuid().ToString("N").Substring(0, 12)).ToUpper(); }
 
 		// A new user in group `group` (made with `weight` if missing), with that group for service type Core.
@@ -30,9 +18,9 @@ namespace Norbevik.Tests
 			int id = 0;
 			using (var users = new UserMain(out ret))
 				Assert.True(users.CreateUser(ref id, name, password, "<user/>", out ret), ret.ToString());
-			Sql("INSERT IGNORE INTO SecurityGroup (GroupName, Weight) VALUES (@p0, @p1)", group, weight);
-			Sql("UPDATE SecurityUser SET GroupID = (SELECT GroupID FROM SecurityGroup WHERE GroupName = @p0) WHERE UserID = @p1", group, id);
-			Sql("INSERT INTO SecurityUserServiceType SELECT @p1, s.ServiceTypeID, g.GroupID FROM ServiceType s, SecurityGroup g WHERE s.Description = 'Core' AND g.GroupName = @p0", group, id);
+			Db.Sql("INSERT IGNORE INTO SecurityGroup (GroupName, Weight) VALUES (@p0, @p1)", group, weight);
+			Db.Sql("UPDATE SecurityUser SET GroupID = (SELECT GroupID FROM SecurityGroup WHERE GroupName = @p0) WHERE UserID = @p1", group, id);
+			Db.Sql("INSERT INTO SecurityUserServiceType SELECT @p1, s.ServiceTypeID, g.GroupID FROM ServiceType s, SecurityGroup g WHERE s.Description = 'Core' AND g.GroupName = @p0", group, id);
 			return id;
 		}
 	}
@@ -68,7 +56,7 @@ namespace Norbevik.Tests
 				Assert.True(auth.IsAuthenticated);
 				Assert.Equal(name, auth.UserName);
 				Assert.Equal(id, auth.UserID);
-				Assert.Equal(Convert.ToInt32(SecurityRows.Sql("SELECT GroupID FROM SecurityGroup WHERE GroupName = @p0", group)), auth.GroupID);
+				Assert.Equal(Convert.ToInt32(Db.Sql("SELECT GroupID FROM SecurityGroup WHERE GroupName = @p0", group)), auth.GroupID);
 				Assert.Equal(22, auth.SecurityHash.Length);
 
 				Assert.False(auth.AuthenticateUser(name, "wrong", "10.0.0.1", out ret));
@@ -93,7 +81,7 @@ namespace Norbevik.Tests
 				int same = id;
 				Assert.True(users.CreateUser(ref same, name, "ignored", "<b/>", out ret));
 				Assert.Equal(id, same);
-				Assert.Equal("<b/>", SecurityRows.Sql("SELECT XmlText FROM SecurityUser WHERE UserID = @p0", id));
+				Assert.Equal("<b/>", Db.Sql("SELECT XmlText FROM SecurityUser WHERE UserID = @p0", id));
 			}
 			AuthenticationMain.enumReturn aret;
 			using (var auth = Auth())
@@ -202,8 +190,8 @@ namespace Norbevik.Tests
 		[Fact]
 		public void DeleteAccessControlEntry()
 		{
-			SecurityRows.Sql("INSERT INTO AccessControl () VALUES ()");
-			int id = Convert.ToInt32(SecurityRows.Sql("SELECT MAX(AccessControlID) FROM AccessControl"));
+			Db.Sql("INSERT INTO AccessControl () VALUES ()");
+			int id = Convert.ToInt32(Db.Sql("SELECT MAX(AccessControlID) FROM AccessControl"));
 			UserMain.enumReturn ret;
 			using (var users = Users())
 			{

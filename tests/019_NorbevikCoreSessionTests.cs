@@ -16,7 +16,7 @@ namespace Norbevik.Tests
 			string name = SecurityRows.Name(prefix);
 			SecurityRows.NewUser(name, "pw", group, weight);
 			portal = SecurityRows.Name("P");
-			SecurityRows.Sql("INSERT INTO PortalType (Description) VALUES (@p0)", portal);
+			Db.Sql("INSERT INTO PortalType (Description) VALUES (@p0)", portal);
 			return name;
 		}
 
@@ -53,7 +53,7 @@ namespace Norbevik.Tests
 
 				Assert.True(s.StartSession(portal, "Core", "first", 4, out ret), ret.ToString());
 				Assert.True(s.SessionID > 0);
-				Assert.Equal(Convert.ToInt32(SecurityRows.Sql("SELECT PortalID FROM PortalType WHERE Description = @p0", portal)), s.PortalID);
+				Assert.Equal(Convert.ToInt32(Db.Sql("SELECT PortalID FROM PortalType WHERE Description = @p0", portal)), s.PortalID);
 				Assert.Equal(22, s.SecurityHash.Length);
 				Assert.Equal("Core", s.ServiceType);
 				Assert.Equal("4", s.IvrLine);
@@ -95,7 +95,7 @@ namespace Norbevik.Tests
 				Assert.True(s.IsAuthenticated);
 				Assert.Equal(name, s.UserName);
 				Assert.Equal("9", s.IvrLine);
-				Assert.Equal(Convert.ToInt32(SecurityRows.Sql("SELECT GroupID FROM SecurityGroup WHERE GroupName = @p0", group)), s.GroupID);
+				Assert.Equal(Convert.ToInt32(Db.Sql("SELECT GroupID FROM SecurityGroup WHERE GroupName = @p0", group)), s.GroupID);
 			}
 			using (var s = new SessionMain(out ret))
 			{
@@ -144,7 +144,7 @@ namespace Norbevik.Tests
 				Assert.Equal(group, s.Group);
 				Assert.Equal(8, s.Weight);
 				Assert.True(s.UserGroup(name, "Core", out ret));
-				Assert.Equal(Convert.ToInt32(SecurityRows.Sql("SELECT GroupID FROM SecurityGroup WHERE GroupName = @p0", group)), s.GroupID);
+				Assert.Equal(Convert.ToInt32(Db.Sql("SELECT GroupID FROM SecurityGroup WHERE GroupName = @p0", group)), s.GroupID);
 				Assert.False(s.UserGroup(name, "NoSuchService", out ret));
 				Assert.Equal(SessionMain.enumReturn.NotAuthenticated, ret);
 

@@ -21,7 +21,6 @@ namespace Norbevik.Tests
 			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
 		}
 
-		static object Sql(string text, params object[] args) { return Part017ReportDeliveryTests.Sql(text, args); }
 
 		static TransitDataMain Main()
 		{
@@ -35,7 +34,7 @@ namespace Norbevik.Tests
 		static int NewRoute()
 		{
 			int r = Rnd.Next(1000, 9999);
-			Sql("DELETE FROM TransitRoutes WHERE RouteNumber = @p0", r);
+			Db.Sql("DELETE FROM TransitRoutes WHERE RouteNumber = @p0", r);
 			return r;
 		}
 
@@ -73,7 +72,7 @@ namespace Norbevik.Tests
 
 			var info = new TransitInfo { RouteID = Convert.ToInt32(route["RouteID"]), ActiveMessageYN = true, TrolleyYN = true, RouteType = "Bus" };
 			Assert.True(m.UpdateRouteInformation(info, out ret));
-			Assert.Equal("Bus", Sql("SELECT RouteType FROM TransitRoutes WHERE RouteNumber = @p0 AND TrolleyYN = 1 AND RouteMessageActiveYN = 1", r));
+			Assert.Equal("Bus", Db.Sql("SELECT RouteType FROM TransitRoutes WHERE RouteNumber = @p0 AND TrolleyYN = 1 AND RouteMessageActiveYN = 1", r));
 			info.RouteID = -1;
 			Assert.False(m.UpdateRouteInformation(info, out ret));
 			Assert.Equal(TransitDataMain.enumReturn.ProcessRequestFailed, ret);
@@ -87,7 +86,7 @@ namespace Norbevik.Tests
 		public void StopsAddCheckLoadAndLinkToRoute()
 		{
 			int known = Rnd.Next(100000, 900000), unknown = known + 1;
-			Sql("DELETE FROM TransitStops WHERE StopID IN (@p0, @p1)", known, unknown);
+			Db.Sql("DELETE FROM TransitStops WHERE StopID IN (@p0, @p1)", known, unknown);
 			TransitDataMain m = Main();
 			TransitDataMain.enumReturn ret;
 			Assert.True(m.AddStop("Main St", "Main St Outbd", known, 47.6, -122.3, true, out ret));
@@ -101,22 +100,22 @@ namespace Norbevik.Tests
 			bool clean;
 			Assert.True(m.LoadAllStopsFromXML(file, true, out clean, out ret));
 			Assert.False(clean);
-			Assert.Null(Sql("SELECT Name FROM TransitStops WHERE StopID = @p0", unknown));
+			Assert.Null(Db.Sql("SELECT Name FROM TransitStops WHERE StopID = @p0", unknown));
 			Assert.True(m.LoadAllStopsFromXML(file, false, out clean, out ret));
 			Assert.True(clean);
-			Assert.Equal("Main St & 1st", Sql("SELECT Name FROM TransitStops WHERE StopID = @p0 AND Latitude = 47.5", known));
-			Assert.Equal(2.5, Sql("SELECT Longitude FROM TransitStops WHERE StopID = @p0", unknown));
+			Assert.Equal("Main St & 1st", Db.Sql("SELECT Name FROM TransitStops WHERE StopID = @p0 AND Latitude = 47.5", known));
+			Assert.Equal(2.5, Db.Sql("SELECT Longitude FROM TransitStops WHERE StopID = @p0", unknown));
 
 			int r = NewRoute();
 			Assert.True(m.AddStopForRoute(r, known, "Northbound", 3, out ret));
-			Assert.Equal(3, Sql("SELECT StopSequence FROM TransitRouteStops WHERE RouteNumber = @p0 AND StopID = @p1 AND Directional = 'Northbound'", r, known));
+			Assert.Equal(3, Db.Sql("SELECT StopSequence FROM TransitRouteStops WHERE RouteNumber = @p0 AND StopID = @p1 AND Directional = 'Northbound'", r, known));
 		}
 
 		[Fact]
 		public void FeedsLoadThenLevelsStopListsPublishAndDepartures()
 		{
 			int r = NewRoute(), s1 = Rnd.Next(100000, 900000), s2 = s1 + 1, s3 = s1 + 2;
-			Sql("DELETE FROM TransitStops WHERE StopID IN (@p0, @p1, @p2)", s1, s2, s3);
+			Db.Sql("DELETE FROM TransitStops WHERE StopID IN (@p0, @p1, @p2)", s1, s2, s3);
 			TransitDataMain m = Main();
 			TransitDataMain.enumReturn ret;
 			Assert.True(m.AddStop("A", "First Outbd", s1, 1, 1, false, out ret));
@@ -170,7 +169,7 @@ namespace Norbevik.Tests
 				"<stop><id>" + s2 + "</id>" + Departure(r, "Northbound", "9:51", "9:50") + Departure(r, "Northbound", "10:21", "10:20") +
 				Departure(r, "Northbound", "10:51", "10:50") + "</stop></departures>");
 			Assert.True(m.LoadDepartureInformation(feed, out ret));
-			Assert.Equal(4, Convert.ToInt32(Sql("SELECT COUNT(*) FROM TransitDepartures WHERE RouteNumber = @p0", r)));
+			Assert.Equal(4, Convert.ToInt32(Db.Sql("SELECT COUNT(*) FROM TransitDepartures WHERE RouteNumber = @p0", r)));
 
 			string t1, t2, t3;
 			Assert.True(m.GetDepartureTimesForStop(r, s2, out t1, out t2, out t3, out ret));
