@@ -526,8 +526,9 @@ namespace Norbevik.Core.DataManager
 							{
 								// The logID returned here is carried into the next element's
 								// request through resZero. This is what chains all elements under
-								// one log entry.
+								// one log entry, whose ID is kept in LogIdentifier.
 								resZero = (String)userData["logID"];
+								this.mLogID = int.Parse(resZero);
 							}
 
 							if (userData.ContainsKey("RETURN_VALUE") == true)
