@@ -1,5 +1,7 @@
--- Shared by every part: the T-SQL GETDATE() that given SQL calls, and the service types (006, 002, 015).
+-- Shared by every part: the T-SQL GETDATE() that given SQL calls, HOST_NAME() (the client's machine, which the
+-- SqlClient stand-in sets on opening), and the service types (006, 002, 015).
 CREATE OR REPLACE FUNCTION GetDate() RETURNS DATETIME RETURN NOW();
+CREATE OR REPLACE FUNCTION HOST_NAME() RETURNS VARCHAR(100) RETURN @HostName;
 
 CREATE OR REPLACE TABLE ServiceType (
   ServiceTypeID INT AUTO_INCREMENT PRIMARY KEY,

@@ -59,8 +59,8 @@ proc: BEGIN
     SET RETURN_VALUE = -106; LEAVE proc;
   END IF;
   IF logID = 0 THEN
-    INSERT INTO LogDebug (SessionID, LogType, Source, ServiceType, LogDate)
-      VALUES (sessionID, logType, source, serviceType, NOW());
+    INSERT INTO LogDebug (SessionID, LogType, Source, ServiceType, MachineName, LogDate)
+      VALUES (sessionID, logType, source, serviceType, HOST_NAME(), NOW());
     SET logID = LAST_INSERT_ID();
   ELSEIF NOT EXISTS (SELECT 1 FROM LogDebug d WHERE d.LogID = logID) THEN
     SET RETURN_VALUE = -104; LEAVE proc;

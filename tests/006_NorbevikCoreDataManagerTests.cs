@@ -146,6 +146,40 @@ namespace Norbevik.Tests
 		}
 
 		[Fact]
+		public void DetailAppendedAfterAnExceptionJoinsTheExceptionRecord()
+		{
+			string name = Unique();
+			using (var log = NewLog())
+			{
+				Log.enumReturn ret;
+				Assert.True(log.LogDebug(Log.LogDebugEnum.Information, out ret));
+				try { throw new InvalidOperationException("boom " + name); }
+				catch (InvalidOperationException e) { Assert.True(log.LogDebug(e, out ret)); }
+				Assert.True(log.LogDebugAppend(log.LogIdentifier, Log.LogDebugEnum.Information, name, "after", out ret));
+			}
+			Assert.Equal("boom " + name, Db.Sql("SELECT m.DataValue FROM LogDebugDetail d JOIN LogDebugDetail m ON m.LogID = d.LogID AND m.DataName = 'Message' WHERE d.DataName = @p0", name));
+		}
+
+		[Fact]
+		public void DebugLogIsReadByTheMachineThatWroteIt()
+		{
+			string name = Unique();
+			using (var log = NewLog())
+			{
+				Log.enumReturn ret;
+				log.AddValue(name, "here", out ret);
+				Assert.True(log.LogDebug(Log.LogDebugEnum.Information, out ret));
+			}
+			LogData.enumReturn dret;
+			using (var data = new LogData(out dret))
+			{
+				Func<string, int> found = machine => data.LogDebugGetItem(machine, "Core", 0, out dret).Tables[0].Select("DataName = '" + name + "'").Length;
+				Assert.Equal(1, found(Environment.MachineName));
+				Assert.Equal(0, found("other" + name));
+			}
+		}
+
+		[Fact]
 		public void ActivityLogIsReadBackByConfirmationNumber()
 		{
 			using (var log = NewLog())

@@ -24,7 +24,7 @@ namespace System.Data.SqlClient
 				if (eq > 0)
 					keys[pair.Substring(0, eq).Trim()] = pair.Substring(eq + 1).Trim();
 			}
-			var builder = new MySqlConnectionStringBuilder();
+			var builder = new MySqlConnectionStringBuilder { AllowUserVariables = true };
 			foreach (KeyValuePair<string, string> key in keys)
 			{
 				switch (key.Key.ToLowerInvariant())
@@ -46,9 +46,15 @@ namespace System.Data.SqlClient
 			get { return Inner.State; }
 		}
 
+		// As SQL Server knows the client's workstation (HOST_NAME()), the session's @HostName holds this machine's name.
 		public void Open()
 		{
 			Inner.Open();
+			using (var host = new MySqlCommand("SET @HostName = @machineName", Inner))
+			{
+				host.Parameters.AddWithValue("@machineName", Environment.MachineName);
+				host.ExecuteNonQuery();
+			}
 		}
 
 		public void Close()
