@@ -34,7 +34,7 @@ namespace Norbevik.Tests
 				Assert.False(lic.GetLicense(0, out ret)); Assert.Equal(LicenseMain.enumReturn.LicenseNotImported, ret);
 				Assert.False(lic.GetLicense(int.MaxValue, out ret)); Assert.Equal(LicenseMain.enumReturn.LicenseNotImported, ret);
 
-				Assert.True(lic.ValidateLicense(out ret)); Assert.Equal(LicenseMain.enumReturn.NoError, ret);
+				Assert.False(lic.ValidateLicense(out ret)); Assert.Equal(LicenseMain.enumReturn.LicenseNotImported, ret);
 				// Disabling a licence that does not exist is refused by the procedure (-1).
 				Assert.False(lic.DisableLicense(int.MaxValue, out ret)); Assert.Equal(LicenseMain.enumReturn.ProcessRequestFailed, ret);
 			}

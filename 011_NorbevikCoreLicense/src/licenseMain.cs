@@ -456,6 +456,11 @@ namespace Norbevik.Core.License
 			retValLic = enumReturn.NoError ; 
 			try
 			{
+				if (this.mLicenseObject == null || this.mLicenseObject.CheckSum == "")
+				{
+					retValLic = enumReturn.LicenseNotImported ; 
+					return false;
+				}
 				return true;
 			}
 			catch(Exception exc)
