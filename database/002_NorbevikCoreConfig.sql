@@ -87,7 +87,7 @@ BEGIN
   DECLARE cfgID, code INT;
   CALL ConfigFindHeader(serviceType, appScope, machineName, FALSE, cfgID, code);
   SELECT d.DataValue INTO dataValue FROM ConfigDetails d WHERE d.ConfigID = cfgID AND d.DataName = dataName;
-  SET RETURN_VALUE = IF(dataValue IS NULL, -104, 0);
+  SET RETURN_VALUE = IF(code < 0, code, IF(dataValue IS NULL, -104, 0));
 END$$
 
 CREATE OR REPLACE PROCEDURE ConfigUpdateSingleItem(IN serviceType VARCHAR(50), IN appScope VARCHAR(100),

@@ -28,10 +28,10 @@ BEGIN
   FROM LimitInspectionGroup g WHERE g.GroupName = InspectionGroup;
 END$$
 
--- The permit types of 001's code rows.
+-- The permit types of 001's code rows that are not deleted.
 CREATE OR REPLACE PROCEDURE CodeGetDistinctPermitTypes()
 BEGIN
-  SELECT DISTINCT c.PermitType FROM Codes c ORDER BY c.PermitType;
+  SELECT DISTINCT c.PermitType FROM Codes c WHERE c.DeleteDate IS NULL ORDER BY c.PermitType;
 END$$
 
 -- GroupID 0 (or unknown) adds a group; an existing GroupID is updated.

@@ -41,7 +41,7 @@ CREATE OR REPLACE PROCEDURE ReportDeliveryScheduleAddItem(IN userName VARCHAR(10
   IN miscParameters1 TEXT, IN miscParameters2 TEXT, IN miscParameters3 TEXT, OUT RETURN_VALUE INT)
 proc: BEGIN
   SET RETURN_VALUE = 0;
-  IF IFNULL(userName, '') = '' THEN SET RETURN_VALUE = -101; LEAVE proc; END IF;
+  IF NOT EXISTS (SELECT 1 FROM SecurityUser u WHERE u.UserName = userName) THEN SET RETURN_VALUE = -101; LEAVE proc; END IF;
   IF EXISTS (SELECT 1 FROM ReportDeliverySchedule s WHERE s.ReportDeliveryScheduleID = scheduleID) THEN
     IF NOT EXISTS (SELECT 1 FROM ReportDeliverySchedule s WHERE s.ReportDeliveryScheduleID = scheduleID
                    AND s.UserName = userName) THEN

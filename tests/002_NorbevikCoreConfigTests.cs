@@ -151,6 +151,9 @@ namespace Norbevik.Tests
 				Assert.True(cfg.GetConfig(machine, "Core", scope, "nothing", out value, out ret));
 				Assert.Equal(ConfigMain.enumReturn.NoItems, ret);
 				Assert.Equal("", value);
+				// a service type that does not exist fails the call
+				Assert.False(cfg.GetConfig(machine, "NoSuchService", scope, "SMTP", out value, out ret));
+				Assert.Equal(ConfigMain.enumReturn.ProcessRequestFailed, ret);
 			}
 		}
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.Linq;
+using Norbevik.Core.Codes;
 using Norbevik.Core.LimitInspectionScheduling;
 using Xunit;
 
@@ -127,6 +128,24 @@ namespace Norbevik.Tests
 			finally
 			{
 				Db.Sql("DELETE FROM Codes WHERE PermitType = @p0", permit);
+			}
+		}
+
+		[Fact]
+		public void PermitTypeOfDeletedCodesIsNotListed()
+		{
+			string permit = Unique(), id = null;
+			ConfigRows.Set("*Global", "Core", "Codes", "CodeFileRoot", "/srv/codes");
+			CodeTranslation.enumReturn codeRet;
+			using (var codes = new CodeTranslation(1, out codeRet))
+			using (var main = NewMain())
+			{
+				ArrayList types;
+				LimitInspectionSchedulingMain.enumReturn ret;
+				Assert.True(codes.UpdateCode("Core", permit, permit, "C", "T", "1", "d", "f", "c.wav", ref id, out codeRet));
+				Assert.True(codes.DeleteCode(int.Parse(id), out codeRet));
+				Assert.True(main.GetDistinctPermitTypes(out types, out ret));
+				Assert.DoesNotContain(permit, types.Cast<string>());
 			}
 		}
 	}

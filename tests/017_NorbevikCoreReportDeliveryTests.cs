@@ -30,10 +30,11 @@ namespace Norbevik.Tests
 			return m;
 		}
 
-		// Adds a schedule for user and report; returns its ID.
+		// Adds a schedule for user (made a user of part 018 first) and report; returns its ID.
 		static int Add(ReportDeliveryMain m, string user, int reportID)
 		{
 			ReportDeliveryMain.enumReturn ret;
+			Db.Sql("INSERT IGNORE INTO SecurityUser (UserName, Password) VALUES (@p0, 'x')", user);
 			Assert.True(m.AddReportScheduledItem(Item(0, user, reportID), out ret));
 			Assert.Equal(ReportDeliveryMain.enumReturn.NoError, ret);
 			return Convert.ToInt32(Db.Sql("SELECT MAX(ReportDeliveryScheduleID) FROM ReportDeliverySchedule WHERE UserName = @p0", user));
@@ -80,7 +81,7 @@ namespace Norbevik.Tests
 			Add(m, user, reportID);
 			Assert.False(m.AddReportScheduledItem(Item(0, user, reportID), out ret));
 			Assert.Equal(ReportDeliveryMain.enumReturn.DuplicateScheduleFound, ret);
-			Assert.False(m.AddReportScheduledItem(Item(0, "", reportID), out ret));
+			Assert.False(m.AddReportScheduledItem(Item(0, "n" + Unique(), reportID), out ret));
 			Assert.Equal(ReportDeliveryMain.enumReturn.UserNotFound, ret);
 			Assert.False(m.AddReportScheduledItem(Item(0, user, -1), out ret));
 			Assert.Equal(ReportDeliveryMain.enumReturn.InsertFailed, ret);
@@ -106,6 +107,7 @@ namespace Norbevik.Tests
 			Assert.Equal(ReportDeliveryMain.enumReturn.NoError, ret);
 			Assert.Equal(new[] { true, true, true }, new[] { a, b, c }.Select(id => Convert.ToBoolean(column("WeeklyYN", id))).ToArray());
 			Assert.Equal("m1", column("MiscParameters1", c));
+			Db.Sql("INSERT INTO SecurityUser (UserName, Password) VALUES (@p0, 'x')", "other" + user);
 			Assert.False(m.UpdateScheduledItemByUser(new ArrayList { Item(a, "other" + user, r1) }, out ret));
 			Assert.Equal(ReportDeliveryMain.enumReturn.UpdateFailed, ret);
 
