@@ -110,6 +110,24 @@ namespace Norbevik.Tests
 		}
 
 		[Fact]
+		public void EndByIdFromAnObjectHoldingAnotherSession()
+		{
+			string portal, name = NewUser("U", SecurityRows.Name("G"), 0, out portal);
+			SessionMain.enumReturn ret;
+			using (var other = LoggedIn(name, "pw"))
+			using (var s = LoggedIn(name, "pw"))
+			{
+				Assert.True(other.StartSession(portal, "Core", out ret));
+				Assert.True(s.StartSession(portal, "Core", out ret));
+				int own = s.SessionID;
+				Assert.True(s.EndSession(other.SessionID, out ret), ret.ToString());
+				Assert.False(s.ValidateSession(other.SecurityHash, out ret));
+				Assert.Equal(own, s.SessionID);
+				Assert.True(s.ValidateSession(s.SecurityHash, out ret));
+			}
+		}
+
+		[Fact]
 		public void SystemLoginStateListingsAndHostNames()
 		{
 			string portal, component = NewUser("SYS_", SecurityRows.Name("G"), 0, out portal);

@@ -325,6 +325,14 @@ namespace Norbevik.Core.Session
                 {
                     passed = BuildUpSession(sessionID);
                 }
+                else if (mSessionID != sessionID)
+                {
+                    // Another session is ended through its own object; the one held here stays.
+                    SessionMain other = new SessionMain(sessionID, out retValSession);
+                    passed = false;
+                    returnValue = retValSession == enumReturn.NoError && other.EndSession(out retValSession);
+                    other.Dispose();
+                }
 
                 if (passed && !Connect(out dmRet))
                 {
