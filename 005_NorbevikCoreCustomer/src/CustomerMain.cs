@@ -197,7 +197,10 @@ namespace Norbevik.Core.Customer
 			{
 				// mLog is only set by the session-ID constructor. This object must be built that
 				// way for this handler to log.
-				this.mLog?.LogDebug(ex, out this.mLogRet);
+				if (this.mLog != null)
+				{
+					this.mLog.LogDebug(ex, out this.mLogRet);
+				}
 				retVal = enumReturn.Unknown;
 				gResetOK = false;
 			}
@@ -236,10 +239,22 @@ namespace Norbevik.Core.Customer
 			{
 				// Ensure no trailing spaces
 				Account = Account.Trim();
-				CustomerPIN = CustomerPIN?.Trim();
-				POCode = POCode?.Trim();
-				POBox = POBox?.Trim();
-				CustomerPhone = CustomerPhone?.Trim();
+				if (CustomerPIN != null)
+				{
+					CustomerPIN = CustomerPIN.Trim();
+				}
+				if (POCode != null)
+				{
+					POCode = POCode.Trim();
+				}
+				if (POBox != null)
+				{
+					POBox = POBox.Trim();
+				}
+				if (CustomerPhone != null)
+				{
+					CustomerPhone = CustomerPhone.Trim();
+				}
 
 				// Check mandatory items
 				if (Account == string.Empty)
@@ -353,7 +368,10 @@ namespace Norbevik.Core.Customer
 			}
 			catch (Exception ex)
 			{
-				this.mLog?.LogDebug(ex, out this.mLogRet);
+				if (this.mLog != null)
+				{
+					this.mLog.LogDebug(ex, out this.mLogRet);
+				}
 				retVal = enumReturn.Unknown;
 				gResetOK = false;
 			}
@@ -468,7 +486,10 @@ namespace Norbevik.Core.Customer
 			}
 			catch (Exception ex)
 			{
-				this.mLog?.LogDebug(ex, out this.mLogRet);
+				if (this.mLog != null)
+				{
+					this.mLog.LogDebug(ex, out this.mLogRet);
+				}
 				retVal = enumReturn.Unknown;
 				gResetOK = false;
 			}

@@ -207,7 +207,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (System.SystemException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "OpenQueue", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -247,7 +249,9 @@ namespace Norbevik.Core.QueueManager
 					}
 					catch (System.SystemException e) {
 						if (mSessionID != NO_SESSION) {
-							mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+							if (mQueue != null) {
+								mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+							}
 							mLog.AddValue("location", "CreateQueue", out mLogRet);
 							mLog.LogDebug(e, out mLogRet);
 						}
@@ -287,7 +291,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (System.SystemException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "CreateQueue", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -321,7 +327,9 @@ namespace Norbevik.Core.QueueManager
 			catch (MessageQueueException e) {
 				queueError = enumReturn.Unknown;
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "CloseQueue", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -329,7 +337,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (Exception e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "CloseQueue", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -358,7 +368,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (Exception e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "DeleteQueue", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -380,11 +392,11 @@ namespace Norbevik.Core.QueueManager
 			bool aDeleted = false;
 			
 			try {
-				if (queuePath == mQueue?.Path) {
+				if ((mQueue != null) && (queuePath == mQueue.Path)) {
 					CloseQueue(out queueError);
 				}
 				MessageQueue.Delete(queuePath);
-				if (queuePath == mQueue?.Path) {
+				if ((mQueue != null) && (queuePath == mQueue.Path)) {
 					QueueState = enumQueueState.Deleted;
 				}
 				queueError = enumReturn.NoError;
@@ -395,7 +407,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (MessageQueueException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "DeleteQueue", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -404,7 +418,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (System.SystemException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "DeleteQueue", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -435,7 +451,9 @@ namespace Norbevik.Core.QueueManager
 			catch (MessageQueueException e) {
 				queueError = enumReturn.Unknown;
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "PurgeQueue", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -443,7 +461,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (Exception e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "PurgeQueue", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -616,7 +636,9 @@ namespace Norbevik.Core.QueueManager
 				if (e.MessageQueueErrorCode == MessageQueueErrorCode.TransactionUsage) {
 					queueError = enumReturn.TransactionFailed;
 					if (mSessionID != NO_SESSION) {
-						mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+						if (mQueue != null) {
+							mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+						}
 						mLog.AddValue("Error:", "Queue is not transactional.", out mLogRet);
 						mLog.AddValue("location", "ReadFromQueue", out mLogRet);
 						mLog.LogDebug(e, out mLogRet);
@@ -628,7 +650,9 @@ namespace Norbevik.Core.QueueManager
 				else {
 					queueError = enumReturn.Unknown;
 					if (mSessionID != NO_SESSION) {
-						mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+						if (mQueue != null) {
+							mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+						}
 						mLog.AddValue("location", "ReadFromQueue", out mLogRet);
 						mLog.LogDebug(e, out mLogRet);
 					}
@@ -639,7 +663,9 @@ namespace Norbevik.Core.QueueManager
 					aTrans.Abort();
 				}
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "ReadFromQueue", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -788,7 +814,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (System.SystemException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "SubmitToQueue", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -862,7 +890,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (System.SystemException e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "SendResponse", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
@@ -909,7 +939,9 @@ namespace Norbevik.Core.QueueManager
 				if (e.MessageQueueErrorCode != MessageQueueErrorCode.IOTimeout) {
 					if ((e.Message != null) && (mLog != null)) {
 						try {
-							mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+							if (mQueue != null) {
+								mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+							}
 							mLog.AddValue("location", "AsyncPeekHandler", out mLogRet);
 							mLog.LogDebug(e, out mLogRet);
 						}
@@ -920,7 +952,9 @@ namespace Norbevik.Core.QueueManager
 			}
 			catch (System.Exception e) {
 				if (mSessionID != NO_SESSION) {
-					mLog.AddValue("Queue", mQueue?.Path, out mLogRet);
+					if (mQueue != null) {
+						mLog.AddValue("Queue", mQueue.Path, out mLogRet);
+					}
 					mLog.AddValue("location", "AsyncPeekHandler", out mLogRet);
 					mLog.LogDebug(e, out mLogRet);
 				}
