@@ -611,8 +611,6 @@ namespace Norbevik.Core.QueueManager
 							break;
 						case enumQueueAction.ResubmitToQueue:
 							if (Transactional) {
-								aTrans.Commit();
-								aTrans.Begin();
 								mQueue.Send(mMessage, aTrans);
 								aTrans.Commit();
 							}
