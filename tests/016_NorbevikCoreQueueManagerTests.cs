@@ -104,6 +104,8 @@ namespace Norbevik.Tests
 				Ret ret;
 				QueueMain queue = Created(kind, NewName());
 				Send(queue, "kept");
+				Assert.Null(Read(queue, out ret, "no such id"));
+				Assert.Equal(Ret.WrongId, ret);
 				Assert.True(queue.ReadFromQueue(Doing(Act.LeaveOnQueue), out ret));
 				Assert.True(queue.ReadFromQueue(Doing(Act.ResubmitToQueue), out ret));
 				Assert.Equal("kept", Read(queue, out ret));
@@ -170,6 +172,9 @@ namespace Norbevik.Tests
 			Assert.Equal(Ret.TransactionFailed, ret);
 			Assert.False(Opened(Kind.Command, NewName()).SubmitToQueue(new Part016Body(), out ret));
 			Assert.Equal(Ret.QueueNotFound, ret);
+			// With a session, a queue that cannot be created is a code, not a throw.
+			Assert.False(new QueueMain(Kind.Custom, 16, out ret).CreateQueue("elsewhere", NewName(), null, false, out ret));
+			Assert.Equal(Ret.CreateFailed, ret);
 			request.QueueState = QueueMain.enumQueueState.Paused;
 			Assert.Null(Read(request, out ret));
 			Assert.Equal(Ret.QueueNotOpen, ret);
