@@ -179,12 +179,12 @@ namespace Norbevik.Core.Config
 									}
 									else
 									{
-										rows = DataRowsOut;
-										if (rows.Count !=0)
+										System.Data.DataRowCollection detailRows = DataRowsOut;
+										if (detailRows.Count !=0)
 										{
-											for (i=0; i<rows.Count;i++)
+											for (int j=0; j<detailRows.Count;j++)
 											{
-												row = rows[i];
+												row = detailRows[j];
 												cfgData.Add((string)row["DataName"],(string)row["DataValue"]);
 											}
 										}
@@ -323,12 +323,12 @@ namespace Norbevik.Core.Config
                                     }
                                     else
                                     {
-                                        rows = DataRowsOut;
-                                        if (rows.Count != 0)
+                                        System.Data.DataRowCollection detailRows = DataRowsOut;
+                                        if (detailRows.Count != 0)
                                         {
-                                            for (i = 0; i < rows.Count; i++)
+                                            for (int j = 0; j < detailRows.Count; j++)
                                             {
-                                                row = rows[i];
+                                                row = detailRows[j];
                                                 cfgData.Add((string)row["DataName"], (string)row["DataValue"]);
                                             }
                                         }
@@ -399,12 +399,12 @@ namespace Norbevik.Core.Config
                                     }
                                     else
                                     {
-                                        rows = DataRowsOut;
-                                        if (rows.Count != 0)
+                                        System.Data.DataRowCollection detailRows = DataRowsOut;
+                                        if (detailRows.Count != 0)
                                         {
-                                            for (i = 0; i < rows.Count; i++)
+                                            for (int j = 0; j < detailRows.Count; j++)
                                             {
-                                                row = rows[i];
+                                                row = detailRows[j];
                                                 cfgDataOverlay.Add((string)row["DataName"], (string)row["DataValue"]);
                                             }
                                         }
