@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Linq;
+using System.Reflection;
+using Norbevik.Core.DataManager;
 using Norbevik.Core.ReportDelivery;
 using Xunit;
 
@@ -28,6 +30,12 @@ namespace Norbevik.Tests
 			var m = new ReportDeliveryMain(1, out ret);
 			Assert.Equal(ReportDeliveryMain.enumReturn.NoError, ret);
 			return m;
+		}
+
+		// DataMain's connection: null once Disconnect has run.
+		static object Connection(ReportDeliveryMain m)
+		{
+			return typeof(DataMain).GetField("mConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m);
 		}
 
 		// Adds a schedule for user (made a user of part 018 first) and report; returns its ID.
@@ -69,6 +77,26 @@ namespace Norbevik.Tests
 			Assert.Equal(id, Convert.ToInt32(Assert.Single(ds.Tables[0].Rows.Cast<DataRow>())["ReportDeliveryScheduleID"]));
 			Assert.True(m.GetScheduledReportsForUserAndReport(user, reportID + 100000, out ds, out ret));
 			Assert.Equal(0, ds.Tables[0].Rows.Count);
+		}
+
+		[Fact]
+		public void ListingsTakeIDsAbove32767()
+		{
+			Db.Sql("ALTER TABLE Report AUTO_INCREMENT = 40000");
+			Db.Sql("ALTER TABLE ReportDeliverySchedule AUTO_INCREMENT = 40000");
+			string user = "u" + Unique();
+			int reportID = NewReport("r" + Unique());
+			ReportDeliveryMain m = Main();
+			ReportDeliveryMain.enumReturn ret;
+			int id = Add(m, user, reportID);
+			Assert.True(id > 32767 && reportID > 32767);
+
+			ArrayList list;
+			Assert.True(m.GetScheduledReportsForUser(user, out list, out ret));
+			var item = (ReportDeliveryItem)Assert.Single(list);
+			Assert.Equal(new[] { id, reportID }, new[] { item.ReportDeliveryScheduleID, item.ReportID });
+			Assert.True(m.GetScheduledReports(out list, out ret));
+			Assert.Contains(list.ToArray(), o => ((ReportDeliveryItem)o).ReportDeliveryScheduleID == id);
 		}
 
 		[Fact]
@@ -154,10 +182,12 @@ namespace Norbevik.Tests
 			string portalDesc, serviceType;
 			Assert.True(m.GetApplicationDetails(portalID.ToString(), coreID, out portalDesc, out serviceType, out ret));
 			Assert.Equal(new[] { portal, "Core" }, new[] { portalDesc, serviceType });
+			Assert.Null(Connection(m));
 			Assert.False(m.GetApplicationDetails("x", coreID, out portalDesc, out serviceType, out ret));
 			Assert.Equal(ReportDeliveryMain.enumReturn.NoError, ret);
 			Assert.False(m.GetApplicationDetails("-5", coreID, out portalDesc, out serviceType, out ret));
 			Assert.Equal(ReportDeliveryMain.enumReturn.Unknown, ret);
+			Assert.Null(Connection(m));
 
 			// Only this part reads SelectedServiceTypes.
 			string selected;
@@ -167,6 +197,7 @@ namespace Norbevik.Tests
 			Db.Sql("INSERT INTO SelectedServiceTypes VALUES ('<types><t>Core</t></types>')");
 			Assert.True(m.GetSelectedServiceTypes(out selected, out ret));
 			Assert.Equal("<types><t>Core</t></types>", selected);
+			Assert.Null(Connection(m));
 		}
 	}
 }

@@ -1013,8 +1013,6 @@ namespace Norbevik.Core.ReportDelivery
                             "PortalType Where PortalType.PortalID =" + portalNumber.ToString() + " And " +
                             "ServiceType.ServiceTypeID =" + serviceTypeNumber.ToString();
 
-                // This method has no finally block, so on success the connection is not closed
-                // here.
                 if (!ProcessSQLRequest(sqlText, DataReturn.AsDataSet,
                     "Data", out dmRet))
                 {
@@ -1041,8 +1039,8 @@ namespace Norbevik.Core.ReportDelivery
                 val = false;
             }
 
-            // No Disconnect runs on the success path or after an exception, so the connection
-            // stays open once this returns.
+            // Disconnect here as well, so the success and exception paths close the connection.
+            Disconnect(out dmRet);
             return val;
         }
 
@@ -1096,8 +1094,8 @@ namespace Norbevik.Core.ReportDelivery
                 val = false;
             }
 
-            // As in GetApplicationDetails, the exception path never disconnects because there is
-            // no finally block.
+            // As in GetApplicationDetails, the success and exception paths disconnect here.
+            Disconnect(out dmRet);
             return val;
         }
         public bool LogReportAsDelivered(int reportDeliveryScheduleID, string emailAddressList,out enumReturn ret)
