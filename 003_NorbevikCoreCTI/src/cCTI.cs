@@ -174,7 +174,10 @@ namespace Norbevik.Core.CTI
 			catch (Exception Ex)
 			{
 				//*******************************************************************
-				_log.LogDebug(Ex, out logmethodRetVal);
+				if (_log != null)
+				{
+					_log.LogDebug(Ex, out logmethodRetVal);
+				}
 				retVal = enumReturn.Unknown;
 				return;
 				//*******************************************************************

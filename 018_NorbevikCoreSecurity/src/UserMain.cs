@@ -17,7 +17,10 @@ namespace Norbevik.Core.Security
 			}
 			catch (Exception exp)
 			{
-				mLog.LogEvent(exp, out mLogRet);
+				if (mLog != null)
+				{
+					mLog.LogEvent(exp, out mLogRet);
+				}
 				retValUser = enumReturn.InitFailed;
 			}
 		}
