@@ -100,6 +100,20 @@ namespace Norbevik.Tests
 		}
 
 		[Fact]
+		public void TemporaryFilePathLeavesNoConnectionOpen()
+		{
+			using (DocMain docs = New())
+			{
+				string path;
+				Assert.True(docs.GetTempFileName("pdf", out path, out ret));
+				// DataMain keeps its connection here until Disconnect releases it.
+				var connection = typeof(Norbevik.Core.DataManager.DataMain).GetField("mConnection",
+					System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				Assert.Null(connection.GetValue(docs));
+			}
+		}
+
+		[Fact]
 		public void RefusesEmptyOrNullInputsWithTheLastCheckThatFails()
 		{
 			using (DocMain docs = New())

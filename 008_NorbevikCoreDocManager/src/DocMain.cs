@@ -528,8 +528,9 @@ namespace Norbevik.Core.DocManager
 				// Retrieve a unique temporary file name from the database.
 				spIn.Clear();
 				spOutResult.Clear();
-				// The connection opened here is not closed in this method.
-				Connect (out dbRetVal);
+				// The connection opened here is closed in the finally block below.
+				if (!Connect (out dbRetVal))
+				{ retValMsg = enumReturn.ConnectFailed; return false; }
 				bool bRes = ProcessRequest("GetUniqueFileName", spIn,
 					DataMain.DataReturn.AsDataRows, "none", ref spOutResult, out dbRetVal);
 				if (bRes)
@@ -563,6 +564,15 @@ namespace Norbevik.Core.DocManager
 				mLog.LogEvent(ex, out mLogRet);
 				retValMsg = enumReturn.Unknown;
 				result = false;
+			}
+			finally
+			{
+				// Disconnect object.
+				if (!Disconnect (out dbRetVal))
+				{
+					retValMsg = enumReturn.DisconnectFailed;
+					result = false;
+				}
 			}
 
 			// Return the result of the function call.
