@@ -25,6 +25,17 @@ namespace Norbevik.Tests
 		}
 	}
 
+	// A UserMain whose database cannot be reached.
+	class UnreachableUsers : UserMain
+	{
+		public UnreachableUsers(out UserMain.enumReturn ret) : base(out ret) { }
+		protected override bool Connect(out Norbevik.Core.DataManager.DataMain.dmEnumReturn ret)
+		{
+			ret = Norbevik.Core.DataManager.DataMain.dmEnumReturn.ConnectionFailed;
+			return false;
+		}
+	}
+
 	public class Part018SecurityTests
 	{
 		static AuthenticationMain Auth()
@@ -116,6 +127,21 @@ namespace Norbevik.Tests
 				Assert.True(users.GetUserByID(int.MaxValue, out user, out uret));
 				Assert.Equal(UserMain.enumReturn.UserNotFound, uret);
 				Assert.Null(user);
+			}
+		}
+
+		[Fact]
+		public void FailedConnectIsReportedAsSuch()
+		{
+			UserMain.enumReturn ret;
+			User user;
+			using (var users = new UnreachableUsers(out ret))
+			{
+				Assert.False(users.GetUserByID(1, out user, out ret));
+				Assert.Equal(UserMain.enumReturn.DBConnectionFailed, ret);
+				Assert.Null(user);
+				Assert.False(users.DeleteAccessControl(1, out ret));
+				Assert.Equal(UserMain.enumReturn.DBConnectionFailed, ret);
 			}
 		}
 
