@@ -187,6 +187,55 @@ namespace Norbevik.Tests
 		}
 
 		[Fact]
+		public void ServiceDatesLoadTheSameUnderADayFirstCulture()
+		{
+			Feed(Feeds + "servicedates.xml", "<serviceDates><serviceDates><SL_Id>3</SL_Id><SL_Date>2024-05-01</SL_Date></serviceDates></serviceDates>");
+			TransitDataMain m = Main();
+			TransitDataMain.enumReturn ret;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
+			try { Assert.True(m.LoadServiceDates(out ret)); }
+			finally { Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US"); }
+			int level;
+			Assert.True(m.GetServiceLevelID("2024-05-01", out level, out ret));
+			Assert.Equal(3, level);
+		}
+
+		[Fact]
+		public void RouteStopIDsAbove32767AreRead()
+		{
+			int r = NewRoute(), s = Rnd.Next(100000, 900000);
+			Db.Sql("DELETE FROM TransitStops WHERE StopID = @p0", s);
+			TransitDataMain m = Main();
+			TransitDataMain.enumReturn ret;
+			Assert.True(m.AddStop("A", "First", s, 1, 1, false, out ret));
+			Db.Sql("DELETE FROM TransitRouteStopDirections WHERE ID = 40000");
+			Db.Sql("INSERT INTO TransitRouteStopDirections (ID, RouteNumber, StopID, Direction, ServiceLevelID, ServiceLevelDescription, TimePoint, StopOrder) " +
+				"VALUES (40000, @p0, @p1, 'Northbound', 1, 'Weekday', 1, 1)", r, s);
+			List<RouteStopRecord> stops;
+			Assert.True(m.GetRoutesWithStops(r, true, out stops, out ret));
+			Assert.Equal(40000, Assert.Single(stops).ID);
+		}
+
+		[Fact]
+		public void DeparturesOfRoutesSharingAStopAreStoredPerRoute()
+		{
+			int a = NewRoute(), b = a + 1, s = Rnd.Next(100000, 900000);
+			TransitDataMain m = Main();
+			TransitDataMain.enumReturn ret;
+			// The stop's departures come in time order, the two routes taking turns.
+			string feed = Feed(Path.Combine(Path.GetTempPath(), "departures" + s + ".xml"), "<departures><stop><id>" + s + "</id>" +
+				Departure(a, "Northbound", "10:01", "10:00") + Departure(b, "Eastbound", "10:06", "10:05") + Departure(a, "Northbound", "10:31", "10:30") +
+				Departure(b, "Eastbound", "10:36", "10:35") + Departure(a, "Northbound", "11:01", "11:00") + Departure(b, "Eastbound", "11:06", "11:05") +
+				"</stop></departures>");
+			Assert.True(m.LoadDepartureInformation(feed, out ret));
+			string t1, t2, t3;
+			Assert.True(m.GetDepartureTimesForStop(a, s, out t1, out t2, out t3, out ret));
+			Assert.Equal(new[] { "10:01", "10:30", "11:00" }, new[] { t1, t2, t3 });
+			Assert.True(m.GetDepartureTimesForStop(b, s, out t1, out t2, out t3, out ret));
+			Assert.Equal(new[] { "10:06", "10:35", "11:05" }, new[] { t1, t2, t3 });
+		}
+
+		[Fact]
 		public void DeparturesOfAStopWithNoneRetryOnceThenFail()
 		{
 			TransitDataMain m = Main();

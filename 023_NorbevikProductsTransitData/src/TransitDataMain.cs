@@ -1488,11 +1488,10 @@ using Norbevik.Core.DataManager;
 							}
 
 
-							// ToShortDateString uses the current culture's date format, so SQL
-							// Server has to read the text in that same format. For example, 03/04
-							// can be taken as either day/month or month/day.
+							// The date is written as yyyyMMdd, which SQL Server reads the same
+							// under any language or culture, so day and month cannot swap.
 							sqlStatement = "Insert into TransitServiceDates(ServiceLevelID, ServiceDate) Values (" +
-								iSLID.ToString() + ",'" + dtSL.ToShortDateString() + "') ";
+								iSLID.ToString() + ",'" + dtSL.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture) + "') ";
 
 							// Process the request (does SQL Server)
 							if (!base.ProcessSQLRequest(sqlStatement, DataMain.DataReturn.AsNonQuery, "Test", out mRetValDM) )
@@ -1822,8 +1821,8 @@ using Norbevik.Core.DataManager;
 		}
 
 		/// <summary>
-		/// Reads the departures feed into TransitDepartures, writing one row per stop that has
-		/// three timed departures.
+		/// Reads the departures feed into TransitDepartures, writing one row for each three timed
+		/// departures of a route at a stop.
 		/// </summary>
 		public bool LoadDepartureInformation (string xmlFile, out enumReturn retVal)
 		{
@@ -1876,12 +1875,16 @@ using Norbevik.Core.DataManager;
 						if (qIterator.Current.HasChildren) 
                         {
 							XPathNavigator navigator = qIterator.Current;
-							XPathNodeIterator elementIterator = navigator.SelectChildren(XPathNodeType.Element);
+							// The stop's children are read ordered by route number (the stop id,
+							// having none, comes first; ties keep the feed's order), so the
+							// departures of each route come together.
+							XPathExpression childrenByRoute = navigator.Compile("*");
+							childrenByRoute.AddSort("route/id", XmlSortOrder.Ascending, XmlCaseOrder.None, "", XmlDataType.Number);
+							XPathNodeIterator elementIterator = navigator.Select(childrenByRoute);
 							XPathNavigator currentNode = null;
 							// Counts the departures in this stop for which both an edt and an sdt
-							// have been read. It starts at 0 for each stop, so the first three
-							// complete departures fill slots 1, 2 and 3, and later departures fall
-							// through the default cases.
+							// have been read. It starts at 0 for each stop and for each route, so
+							// the first three complete departures of a route fill slots 1, 2 and 3.
 							int innerNodeKey = 0;
 							while (elementIterator.MoveNext())
 							{
@@ -1944,10 +1947,16 @@ using Norbevik.Core.DataManager;
 													// route's id element. MoveToParent brings it back to
 													// the route element before the inner iterator
 													// carries on. If route has no id child, the route
-													// number from the previous departure is kept.
+													// number from the previous departure is kept. A new
+													// route starts its own row, so slots already filled
+													// for the previous route are not mixed into it.
 													bool temp = currentInnerNode.MoveToChild("id", "");
 													if (temp)
 													{
+														if (depRouteNum != System.Convert.ToInt16(currentInnerNode.Value))
+														{
+															innerNodeKey = 0;
+														}
 														depRouteNum = System.Convert.ToInt16(currentInnerNode.Value);
 														temp = currentInnerNode.MoveToParent();
 													}
@@ -1965,9 +1974,9 @@ using Norbevik.Core.DataManager;
 													checkForSDT = false;
 												}
 											}
-											// A row is written only once the third sdt of a stop
-											// has been read. A stop with fewer than three timed
-											// departures never writes a row in this loop.
+											// A row is written only once the third sdt of a route
+											// at a stop has been read. A route with fewer than three
+											// timed departures there never writes a row in this loop.
 											if (insertStatement)
 											{
 												// TABLOCK takes a table-level lock for each
