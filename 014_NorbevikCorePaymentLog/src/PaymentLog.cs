@@ -486,9 +486,9 @@ namespace Norbevik.Core.PaymentLog
                                 foreach (DataRow row in foundRows)
                                 {
                                     // Each row is converted inside its own try. A row with a bad
-                                    // or missing column is silently dropped and the loop goes on,
-                                    // so retVal can be NoError while Payments holds fewer items
-                                    // than the table.
+                                    // or missing column is left out and the loop goes on, and
+                                    // retVal becomes DataError, so a list shorter than the table
+                                    // (whose rows the read may have flagged) is never NoError.
                                     try
                                     {
                                         PaymentItem Item = new PaymentItem();
@@ -560,7 +560,7 @@ namespace Norbevik.Core.PaymentLog
 
                                         Payments.Add(Item);
                                     }
-                                    catch { }
+                                    catch { retVal = enumReturn.DataError; }
                                 }
                             }
                             else
@@ -787,7 +787,7 @@ namespace Norbevik.Core.PaymentLog
 
                                         Payments.Add(Item);
                                     }
-                                    catch { }
+                                    catch { retVal = enumReturn.DataError; }
                                 }
                             }
                             else
@@ -829,7 +829,7 @@ namespace Norbevik.Core.PaymentLog
         #region Get Payment Item
         /// <summary>
         /// Reads one payment by RecordID but returns it in a PaymentList. Callers read the first
-        /// item. An empty list with NoError means the row existed but failed to convert.
+        /// item. An empty list with DataError means the row existed but failed to convert.
         /// </summary>
         public bool GetPaymentItem(int RecordID, out PaymentList Payments, out enumReturn retVal)
         {
@@ -933,7 +933,7 @@ namespace Norbevik.Core.PaymentLog
 
                                         Payments.Add(Item);
                                     }
-                                    catch { }
+                                    catch { retVal = enumReturn.DataError; }
                                 }
                             }
                             else
@@ -1041,12 +1041,12 @@ namespace Norbevik.Core.PaymentLog
                                         // The three sums are added one after another in the same
                                         // try. If Surcharge or Total fails to convert, the row's
                                         // Amount has already been added, so the three totals can
-                                        // disagree by that row.
+                                        // disagree by that row; retVal then shows DataError.
                                         Amount = Amount + Convert.ToDouble(row["Amount"].ToString());
                                         Surcharge = Surcharge + Convert.ToDouble(row["Surcharge"].ToString());
                                         Total = Total + Convert.ToDouble(row["Total"].ToString());
                                     }
-                                    catch { }
+                                    catch { retVal = enumReturn.DataError; }
                                 }
                             }
                             else
