@@ -78,6 +78,11 @@ namespace Norbevik.Tests
 				Assert.Equal(CustomerMain.enumReturn.PINRequired, ret);
 				Assert.False(cm.UpdateCustomer(NewAccount(), "1", "2", "3", null, out sl, out ret));
 				Assert.Equal(CustomerMain.enumReturn.CustomerPhoneRequired, ret);
+				// Blank required fields are refused as missing ones.
+				Assert.False(cm.UpdateCustomer(NewAccount(), "1", " ", "3", "4", out sl, out ret));
+				Assert.Equal(CustomerMain.enumReturn.POCodeRequired, ret);
+				Assert.False(cm.UpdateCustomer(NewAccount(), "1", "2", "", "4", out sl, out ret));
+				Assert.Equal(CustomerMain.enumReturn.POBoxRequired, ret);
 			}
 			// Without a session there is no log: an error still comes back as Unknown.
 			using (var cm = new CustomerMain(0, out ret))

@@ -262,22 +262,22 @@ namespace Norbevik.Core.Customer
 					retVal = enumReturn.AccountRequired;
 					gResetOK = false;
 				}
-				else if (CustomerPIN == null)
+				else if (string.IsNullOrEmpty(CustomerPIN))
 				{
 					retVal = enumReturn.PINRequired;
 					gResetOK = false;
 				}
-				else if (POCode == null)
+				else if (string.IsNullOrEmpty(POCode))
 				{
 					retVal = enumReturn.POCodeRequired;
 					gResetOK = false;
 				}
-				else if (POBox == null)
+				else if (string.IsNullOrEmpty(POBox))
 				{
 					retVal = enumReturn.POBoxRequired;
 					gResetOK = false;
 				}
-				else if (CustomerPhone == null)
+				else if (string.IsNullOrEmpty(CustomerPhone))
 				{
 					retVal = enumReturn.CustomerPhoneRequired;
 					gResetOK = false;
