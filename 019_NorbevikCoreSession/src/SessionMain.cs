@@ -692,7 +692,7 @@ namespace Norbevik.Core.Session
                 System.Net.IPAddress[] addresslist = heserver.AddressList;
                 ip = addresslist[0].ToString();
 
-                if (!string.IsNullOrEmpty(mHostName))
+                if (string.IsNullOrEmpty(mHostName))
                 {
                     mHostName = hostName;
                 }
