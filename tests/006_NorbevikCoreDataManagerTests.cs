@@ -273,5 +273,22 @@ namespace Norbevik.Tests
 				Assert.False(string.IsNullOrEmpty(token));
 			}
 		}
+
+		[Fact]
+		public void PasswordHashTakesNonAsciiLettersAndKeepsAsciiHashes()
+		{
+			Crypto.enumReturn ret;
+			using (var crypto = new Crypto(out ret))
+			{
+				string hash;
+				Assert.True(crypto.GenPasswordHash("ann", "pw", out hash, out ret));
+				Assert.Equal("g8COYW2fbRRcnwPYQ243IA5NcGlbIQd9sozq93hWWshw/uOnuCU2+3Ow7EuKWH9xvg", hash);
+				Assert.True(crypto.GenPasswordHash("ann", "Secret-1!", out hash, out ret));
+				Assert.Equal("7gGYq/zQ1Ja5osuCmIbfag5NcGlbIQd9sozq93hWWshwlFGKlvpw7F7tEKowjVBozw", hash);
+				Assert.True(crypto.GenPasswordHash("jørn", "Grüße", out hash, out ret));
+				Assert.Equal(Crypto.enumReturn.NoError, ret);
+				Assert.False(string.IsNullOrEmpty(hash));
+			}
+		}
 	}
 }

@@ -258,7 +258,7 @@ namespace Norbevik.Core.DataManager
 					char[] cleanText = dataIn.ToCharArray();
 					for (int i=0; i < cleanText.Length; i++) 
 					{
-						if(!System.Char.IsLetterOrDigit(cleanText[i]))
+						if(cleanText[i] > 127 || !System.Char.IsLetterOrDigit(cleanText[i]))
 							cleanText[i] = System.Convert.ToChar("x");
 					}
 
