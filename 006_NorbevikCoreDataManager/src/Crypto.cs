@@ -158,7 +158,8 @@ namespace Norbevik.Core.DataManager
 			}
 			catch(System.Exception Ex)
 			{
-				mLog.LogEvent(Ex, out mLogRet);
+				if(mLog != null)
+					mLog.LogEvent(Ex, out mLogRet);
 				retValCrypto = enumReturn.Unknown;
 			}
 		}
@@ -314,10 +315,12 @@ namespace Norbevik.Core.DataManager
 						retValCrypto = enumReturn.NamePasswordToken;
 						retVal = false;
 					}
+					else
+					{
+						userHash = passToken + userToken + nameTokenKey;
 	
-					userHash = passToken + userToken + nameTokenKey;
-	
-					retVal = true;
+						retVal = true;
+					}
 				}
 			}
 			catch(System.SystemException Ex)

@@ -51,7 +51,8 @@ namespace Norbevik.Core.Inspector
             }
             catch (Exception e)
             {
-                _log.LogDebug(e, out retLog);
+                if (_log != null)
+                    _log.LogDebug(e, out retLog);
                 retVal = enumReturn.Unknown;
             }
         }
