@@ -101,6 +101,51 @@ namespace Norbevik.Tests
 			}
 		}
 
+
+		[Fact]
+		public void ProcedureInXmlModeFailsWhenNoDataComesBack()
+		{
+			using (var p = new Probe())
+			{
+				Assert.True(p.Open(false));
+				Assert.False(p.Run("NoSuchProcedure", Args(), "AsXml"));
+				Assert.Equal("UnableToProcessRequest", p.Ret);
+				Assert.Null(p.Xml);
+			}
+		}
+
+		[Fact]
+		public void SqlInXmlModeFailsWhenNoDataComesBack()
+		{
+			using (var p = new Probe())
+			{
+				Assert.True(p.Open(false));
+				Assert.False(p.Sql("SELECT * FROM NoSuchTable", "AsXml"));
+				Assert.Equal("UnableToProcessRequest", p.Ret);
+				Assert.Null(p.Xml);
+			}
+		}
+
+		[Fact]
+		public void SecondConfigFileKeepsNoKeyOfTheFirst()
+		{
+			string first = Path.Combine(Path.GetTempPath(), Unique() + ".xml");
+			string second = Path.Combine(Path.GetTempPath(), Unique() + ".xml");
+			File.WriteAllText(first, "<DataServerConfig><Server>127.0.0.1</Server><DataBase>norbevik_ihh</DataBase><UserName>norbevik</UserName></DataServerConfig>");
+			File.WriteAllText(second, "<DataServerConfig><Server>127.0.0.1</Server><UserName>norbevik</UserName></DataServerConfig>");
+			using (var p = new Probe())
+			{
+				Assert.True(p.Open(first));
+				Assert.True(p.Sql("SELECT DATABASE()", "AsDataSet"));
+				Assert.Equal("norbevik_ihh", p.Set.Tables[0].Rows[0][0]);
+				Assert.True(p.Open(second));
+				Assert.True(p.Sql("SELECT DATABASE()", "AsDataSet"));
+				Assert.Equal(DBNull.Value, p.Set.Tables[0].Rows[0][0]);
+			}
+			File.Delete(first);
+			File.Delete(second);
+		}
+
 		[Fact]
 		public void RawSqlAndTransactionsCommitOrRollBack()
 		{
@@ -160,6 +205,21 @@ namespace Norbevik.Tests
 			Assert.Equal("boom " + name, Db.Sql("SELECT m.DataValue FROM LogDebugDetail d JOIN LogDebugDetail m ON m.LogID = d.LogID AND m.DataName = 'Message' WHERE d.DataName = @p0", name));
 		}
 
+
+		[Fact]
+		public void ExceptionThatWasNeverThrownIsLogged()
+		{
+			string message = "unthrown " + Unique();
+			using (var log = NewLog())
+			{
+				Log.enumReturn ret;
+				var e = new InvalidOperationException(message);
+				Assert.True(log.LogEvent(e, out ret));
+				Assert.True(log.LogDebug(e, out ret));
+			}
+			Assert.Equal("Part006Tests", Db.Sql("SELECT l.Source FROM LogDebug l JOIN LogDebugDetail d ON d.LogID = l.LogID WHERE d.DataValue = @p0", message));
+		}
+
 		[Fact]
 		public void DebugLogIsReadByTheMachineThatWroteIt()
 		{
@@ -213,6 +273,7 @@ namespace Norbevik.Tests
 				}
 			}
 		}
+
 
 		[Fact]
 		public void HostExceptionsAreListedAndMarkedViewed()

@@ -1309,6 +1309,8 @@ namespace Norbevik.Core.DataManager
 
 			LogStackTrace = false;
 
+			this.mConnectionString = null;
+
 
 
 			retValDM = dmEnumReturn.NoError;
@@ -1791,6 +1793,10 @@ namespace Norbevik.Core.DataManager
 
 							this.mXmlOut = null;
 
+							retValDM =  dmEnumReturn.UnableToProcessRequest;
+
+							retVal = false;
+
 						}
 
 						this.mDataSetOut = null;
@@ -1967,6 +1973,10 @@ namespace Norbevik.Core.DataManager
 
 							this.mXmlOut = null;
 
+							retValDM =  dmEnumReturn.UnableToProcessRequest;
+
+							retVal = false;
+
 						}
 
 
@@ -2019,27 +2029,27 @@ namespace Norbevik.Core.DataManager
 
 
 
-			if (!System.Diagnostics.EventLog.SourceExists(this.Source))
+			try
 
 			{
 
-				try
+				if (!System.Diagnostics.EventLog.SourceExists(this.Source))
 
 				{
 
-                    System.Diagnostics.EventLog.CreateEventSource(applicationName, "Norbevik Technologies");
+					System.Diagnostics.EventLog.CreateEventSource(applicationName, "Norbevik Technologies");
 
 				}
 
-				catch (Exception)
+			}
 
-				{
+			catch (Exception)
 
-					applicationName = "Core Service";
+			{
 
-				}
+				applicationName = "Core Service";
 
-            }
+			}
 
 
 
@@ -2131,15 +2141,23 @@ namespace Norbevik.Core.DataManager
 
 			StringBuilder sb = null;
 
-			string applicationName = eIn.Source.ToString();
+			string applicationName = eIn.Source;
 
-
-
-			if (!System.Diagnostics.EventLog.SourceExists(applicationName))
+			if (applicationName == null)
 
 			{
 
-				try
+				applicationName = this.Source;
+
+			}
+
+
+
+			try
+
+			{
+
+				if (!System.Diagnostics.EventLog.SourceExists(applicationName))
 
 				{
 
@@ -2147,15 +2165,15 @@ namespace Norbevik.Core.DataManager
 
 				}
 
-				catch (Exception)
+			}
 
-				{
+			catch (Exception)
 
-					applicationName = "Core Service";
-				
-				}
-            
-            }
+			{
+
+				applicationName = "Core Service";
+
+			}
 
 
 

@@ -417,7 +417,11 @@ namespace Norbevik.Core.DataManager
 			DataMain.dmEnumReturn dbRetVal = DataMain.dmEnumReturn.NoError;
 			retValLog = Log.enumReturn.NoError;
 			String retVal;
-			String source = eIn.Source.ToString();
+			String source = eIn.Source;
+			if (source == null)
+			{
+				source = this.Source;
+			}
 
 			try
 			{

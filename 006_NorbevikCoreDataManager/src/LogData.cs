@@ -71,6 +71,7 @@ namespace Norbevik.Core.DataManager
 			catch(System.Exception Ex)
 			{
 				LogEvent(Ex);
+				logRet = enumReturn.Unknown;
 			}
 			
 		}
