@@ -207,6 +207,23 @@ namespace Norbevik.Tests
 
 
 		[Fact]
+		public void ExceptionLogReportsWhenNothingWasWritten()
+		{
+			using (var log = NewLog())
+			{
+				Log.enumReturn ret;
+				InvalidOperationException e;
+				try { throw new InvalidOperationException("boom"); }
+				catch (InvalidOperationException ex) { e = ex; }
+				log.ServiceType = "No" + Unique();
+				Assert.False(log.LogDebug(e, out ret));
+				Assert.Equal(Log.enumReturn.InvalidServiceType, ret);
+				log.ServiceType = "";
+				Assert.False(log.LogDebug(e, out ret));
+			}
+		}
+
+		[Fact]
 		public void ExceptionThatWasNeverThrownIsLogged()
 		{
 			string message = "unthrown " + Unique();
@@ -274,6 +291,21 @@ namespace Norbevik.Tests
 			}
 		}
 
+
+		[Fact]
+		public void FailedActivityLogDropsItsPendingDetails()
+		{
+			string name = Unique();
+			using (var log = NewLog())
+			{
+				Log.enumReturn ret;
+				log.AddValue(name, "pending", out ret);
+				Assert.False(log.LogStat(0, Log.LogStatEnum.Activity, "Core", "Payment", name, out ret));
+				Assert.Equal(Log.enumReturn.InvalidSessionID, ret);
+				Assert.True(log.LogStat(7, Log.LogStatEnum.Activity, "Core", "Payment", name, out ret));
+			}
+			Assert.Equal(0L, Convert.ToInt64(Db.Sql("SELECT COUNT(*) FROM LogMainDetail WHERE DataName = @p0", name)));
+		}
 
 		[Fact]
 		public void HostExceptionsAreListedAndMarkedViewed()
