@@ -2037,7 +2037,7 @@ namespace Norbevik.Core.DataManager
 
 				{
 
-					System.Diagnostics.EventLog.CreateEventSource(applicationName, "Norbevik Technologies");
+                    System.Diagnostics.EventLog.CreateEventSource(applicationName, "Norbevik Technologies");
 
 				}
 

@@ -207,7 +207,7 @@ namespace Norbevik.Core.StaffDirectory
                     bRet = false;
                 }
 
-                // The IHH keys were appended to the connection string: append the default ones
+                // The connection string now holds the IHH keys: load the default ones
                 // again, so later calls on this object reach the default database.
 
                 LoadConfig(null, out mRetValDM);
