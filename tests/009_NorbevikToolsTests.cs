@@ -116,5 +116,16 @@ namespace Norbevik.Tests
 				Assert.Equal(ralmefenInlineEmailLog.enumReturn.TooManyDataItems, ret);
 			}
 		}
+
+		[Fact]
+		public void NoItemListIsNotReportedAsBilled()
+		{
+			using (var log = new ralmefenInlineEmailLog())
+			{
+				Assert.False(log.LogInlineEmail(St, scope, customer, null, out ret));
+				Assert.Equal(ralmefenInlineEmailLog.enumReturn.Unknown, ret);
+			}
+			Assert.Empty(Billed());
+		}
 	}
 }

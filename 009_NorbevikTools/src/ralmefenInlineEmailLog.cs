@@ -89,7 +89,10 @@ namespace Norbevik.Tools
 				}
 			}
 			catch
-			{}
+			{
+				_return = false;
+				retVal = enumReturn.Unknown;
+			}
 			finally
 			{
 				// A failed disconnect makes the result false even if the insert succeeded. It does
