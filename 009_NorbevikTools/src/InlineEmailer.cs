@@ -222,8 +222,8 @@ namespace Norbevik.Tools
 		/// <param name="messageParams">The List of data to host the Config Tags and Data Values.</param>
 		public bool SendMail(string cusomerIdentifier, List<InlineEmailData> messageParams)
 		{
-			MailMessage _message;
-			SmtpClient _smtpClient;
+			MailMessage _message = null;
+			SmtpClient _smtpClient = null;
 
 			bool _return = false;
 
@@ -254,6 +254,17 @@ namespace Norbevik.Tools
 				// lost.
 				LogToELLEDOR("InlineEmailer - SendMailFailed: " + exc.Message);
 				_return = false;
+			}
+			finally
+			{
+				if (_smtpClient != null)
+				{
+					_smtpClient.Dispose();
+				}
+				if (_message != null)
+				{
+					_message.Dispose();
+				}
 			}
 
 			return _return;
