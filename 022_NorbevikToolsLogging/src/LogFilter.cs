@@ -38,6 +38,7 @@ namespace Norbevik.Tools.Logging
         {
             XmlDocument SetupDoc = null;
             XmlNode MainNode = null;
+            XmlTextReader SetupReader = null;
             string Categories = string.Empty;
             string[] Pieces = null;
 
@@ -46,7 +47,8 @@ namespace Norbevik.Tools.Logging
                 SetupDoc = new XmlDocument();
                 string Location = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
                 Location = Path.GetDirectoryName(Location);
-                SetupDoc.Load(new XmlTextReader(Location + "\\" + _Source + "Tracing.xml"));
+                SetupReader = new XmlTextReader(Location + "\\" + _Source + "Tracing.xml");
+                SetupDoc.Load(SetupReader);
                 MainNode = SetupDoc.SelectSingleNode("/tracing");
 
                 // Values are upper-cased before parsing, so "info" and "INFO" both work. A missing
@@ -84,6 +86,13 @@ namespace Norbevik.Tools.Logging
                 _Threshold = LogThreshold.EXCEPTION;
                 _AuditThreshold = LogAuditThreshold.OFF;
                 _AllowedCategories.Clear();
+            }
+            finally
+            {
+                if (SetupReader != null)
+                {
+                    SetupReader.Close();
+                }
             }
         }
 

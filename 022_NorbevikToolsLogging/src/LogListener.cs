@@ -98,8 +98,9 @@ namespace Norbevik.Tools.Logging
             string Location = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
             
             // Logs go to a "Logs" folder beside the folder that holds the assembly, one file per
-            // base name and day.
+            // base name and day. The folder is made when it is missing.
             Location = Directory.GetParent(Path.GetDirectoryName(Location)).FullName + "\\Logs\\";
+            Directory.CreateDirectory(Location);
 
 
             try
