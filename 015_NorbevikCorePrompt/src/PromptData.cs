@@ -907,10 +907,17 @@ namespace Norbevik.Core.Prompt
 
                                             // The root may not have loaded when this instance was
                                             // built; it is retried here while it is still the "-1"
-                                            // sentinel.
+                                            // sentinel. Without it no full path can be made, so the
+                                            // lookup fails instead of joining the path to "-1".
                                             if (mPromptFileRoot == "-1")
                                             {  
                                                 GetFileRoot();
+                                            }
+                                            if (mPromptFileRoot == "-1")
+                                            {
+                                                retValue = false;
+                                                functionReturn = enumReturn.ReqPropertyNotSet;
+                                                continue;
                                             }
 
                                             newPath = row["FilePath"].ToString();
@@ -1137,6 +1144,12 @@ namespace Norbevik.Core.Prompt
                                             {
                                                 GetFileRoot();
                                             }
+                                            if (mPromptFileRoot == "-1")
+                                            {
+                                                retValue = false;
+                                                functionReturn = enumReturn.ReqPropertyNotSet;
+                                                continue;
+                                            }
 											
                                             newPath = row["FilePath"].ToString();
 											if (newPath.StartsWith("\\"))
@@ -1269,6 +1282,12 @@ namespace Norbevik.Core.Prompt
                                             if (mPromptFileRoot == "-1")
                                             {
                                                 GetFileRoot();
+                                            }
+                                            if (mPromptFileRoot == "-1")
+                                            {
+                                                retValue = false;
+                                                functionReturn = enumReturn.ReqPropertyNotSet;
+                                                continue;
                                             }
 											
                                             patho = row["FilePath"].ToString();
