@@ -113,6 +113,27 @@ namespace Norbevik.Tests
 		}
 
 		[Fact]
+		public void AListWithAFailedPromptIsNotReportedAsAdded()
+		{
+			string svc = Svc();
+			using (var data = New())
+			{
+				PromptData.enumReturn ret;
+				P.PromptStruct gone = Struct(svc, "Gone", "20");
+				gone.PromptID = int.MaxValue;
+				Assert.False(data.AddPrompt(new ArrayList { gone, Struct(svc, "B", "21") }, out ret));
+				Assert.Equal(PromptData.enumReturn.InsertOfNewRecordFailed, ret);
+				P.PromptStruct noNumber = Struct(svc, "C", null);
+				Assert.False(data.AddPrompt(new ArrayList { noNumber, Struct(svc, "D", "22") }, out ret));
+				Assert.Equal(PromptData.enumReturn.Unknown, ret);
+
+				ArrayList prompts;
+				Assert.True(data.GetPromptsByCategory(svc, "en", "Menu", out prompts, out ret));
+				Assert.Equal(new[] { "B", "D" }, prompts.Cast<P.PromptStruct>().Select(p => p.Name).OrderBy(n => n));
+			}
+		}
+
+		[Fact]
 		public void RenameDeleteAndMissingFile()
 		{
 			string svc = Svc();

@@ -1478,9 +1478,10 @@ namespace Norbevik.Core.Prompt
 									if (affectedRows > 0)
 									{
 										// Disconnects after each add, and the finally block
-										// disconnects once more.
+										// disconnects once more. A prompt that failed earlier in
+										// the list keeps the result false.
 										Disconnect(out ret);
-										retValue = true;
+										retValue = (functionReturn == enumReturn.NoError);
 									}
 									else
 									{
@@ -1493,6 +1494,7 @@ namespace Norbevik.Core.Prompt
 								else
 								{
 									retValue = false;
+									functionReturn = enumReturn.DataMainError;
 									if (mSessionID > 0)
 									{
 										mLog.LogDebug(Log.LogDebugEnum.Error, out mLogRet);
@@ -1507,6 +1509,7 @@ namespace Norbevik.Core.Prompt
 							{
 								mLog.LogDebug(exc, out mLogRet);
 								retValue = false;
+								functionReturn = enumReturn.Unknown;
 							} 
 						}
 					}
