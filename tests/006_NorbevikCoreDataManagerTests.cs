@@ -101,7 +101,6 @@ namespace Norbevik.Tests
 			}
 		}
 
-
 		[Fact]
 		public void ProcedureInXmlModeFailsWhenNoDataComesBack()
 		{
@@ -205,7 +204,6 @@ namespace Norbevik.Tests
 			Assert.Equal("boom " + name, Db.Sql("SELECT m.DataValue FROM LogDebugDetail d JOIN LogDebugDetail m ON m.LogID = d.LogID AND m.DataName = 'Message' WHERE d.DataName = @p0", name));
 		}
 
-
 		[Fact]
 		public void ExceptionLogReportsWhenNothingWasWritten()
 		{
@@ -290,7 +288,6 @@ namespace Norbevik.Tests
 				}
 			}
 		}
-
 
 		[Fact]
 		public void FailedActivityLogDropsItsPendingDetails()
