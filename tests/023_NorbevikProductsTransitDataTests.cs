@@ -192,9 +192,10 @@ namespace Norbevik.Tests
 			Feed(Feeds + "servicedates.xml", "<serviceDates><serviceDates><SL_Id>3</SL_Id><SL_Date>2024-05-01</SL_Date></serviceDates></serviceDates>");
 			TransitDataMain m = Main();
 			TransitDataMain.enumReturn ret;
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
 			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
 			try { Assert.True(m.LoadServiceDates(out ret)); }
-			finally { Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US"); }
+			finally { Thread.CurrentThread.CurrentCulture = culture; }
 			int level;
 			Assert.True(m.GetServiceLevelID("2024-05-01", out level, out ret));
 			Assert.Equal(3, level);
