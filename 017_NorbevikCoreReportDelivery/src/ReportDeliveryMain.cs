@@ -1016,7 +1016,6 @@ namespace Norbevik.Core.ReportDelivery
                 if (!ProcessSQLRequest(sqlText, DataReturn.AsDataSet,
                     "Data", out dmRet))
                 {
-                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
@@ -1039,7 +1038,7 @@ namespace Norbevik.Core.ReportDelivery
                 val = false;
             }
 
-            // Disconnect here as well, so the success and exception paths close the connection.
+            // Disconnect here, so the success, failure and exception paths close the connection.
             Disconnect(out dmRet);
             return val;
         }
@@ -1070,7 +1069,6 @@ namespace Norbevik.Core.ReportDelivery
                 if (!ProcessSQLRequest(sqlText, DataReturn.AsDataSet,
                     "Data", out dmRet))
                 {
-                    Disconnect(out dmRet);
                     val = false;
                 }
                 else
@@ -1094,7 +1092,7 @@ namespace Norbevik.Core.ReportDelivery
                 val = false;
             }
 
-            // As in GetApplicationDetails, the success and exception paths disconnect here.
+            // As in GetApplicationDetails, the success, failure and exception paths disconnect here.
             Disconnect(out dmRet);
             return val;
         }
