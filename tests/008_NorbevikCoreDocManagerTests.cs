@@ -106,10 +106,7 @@ namespace Norbevik.Tests
 			{
 				string path;
 				Assert.True(docs.GetTempFileName("pdf", out path, out ret));
-				// DataMain keeps its connection here until Disconnect releases it.
-				var connection = typeof(Norbevik.Core.DataManager.DataMain).GetField("mConnection",
-					System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-				Assert.Null(connection.GetValue(docs));
+				Assert.Null(Part017ReportDeliveryTests.Connection(docs));
 			}
 		}
 

@@ -32,8 +32,8 @@ namespace Norbevik.Tests
 			return m;
 		}
 
-		// DataMain's connection: null once Disconnect has run.
-		static object Connection(ReportDeliveryMain m)
+		// DataMain's connection: null once Disconnect has run (also used by part 008's tests).
+		internal static object Connection(DataMain m)
 		{
 			return typeof(DataMain).GetField("mConnection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m);
 		}
