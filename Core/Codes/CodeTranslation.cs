@@ -156,8 +156,7 @@ namespace Norbevik.Core.Codes
 					}
 					else
 					{	
-						DataSet ds = new DataSet();
-						ds=(System.Data.DataSet)DataSetOut;						
+						DataSet ds = DataSetOut;
 						String filePath="";
 						// Only the last row is kept in item. Each row replaces the one before it,
 						// so with several matches the final row wins, and with no rows the caller
@@ -299,8 +298,7 @@ namespace Norbevik.Core.Codes
 					}
 					else
 					{
-						DataSet ds = new DataSet();
-						ds=(System.Data.DataSet)DataSetOut;						
+						DataSet ds = DataSetOut;
 						String filePath="";
 						foreach(System.Data.DataRow row in ds.Tables[0].Rows)
 						{	
@@ -416,8 +414,7 @@ namespace Norbevik.Core.Codes
 					}
 					else
 					{
-						DataSet ds = new DataSet();
-						ds=(System.Data.DataSet)DataSetOut;						
+						DataSet ds = DataSetOut;
 						String filePath="";
 						foreach(System.Data.DataRow row in ds.Tables[0].Rows)
 						{	
@@ -529,8 +526,7 @@ namespace Norbevik.Core.Codes
 					}
 					else
 					{	
-						DataSet ds = new DataSet();
-						ds=(System.Data.DataSet)DataSetOut;						
+						DataSet ds = DataSetOut;
 						String filePath="";
 						foreach(System.Data.DataRow row in ds.Tables[0].Rows)
 						{	
