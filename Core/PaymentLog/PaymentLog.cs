@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Collections;
 using Norbevik.Core.DataManager;
-using Norbevik.Core.PaymentLog;
 
 namespace Norbevik.Core.PaymentLog
 {
