@@ -537,11 +537,10 @@ namespace Norbevik.Core.Prompt
 
 							foreach (DataRow row in rows)
 							{
-								int retCode = 0;
 								// Column 0 carries a status code; a negative value marks the row
 								// as an error rather than a prompt. A non-numeric value throws and
 								// is caught below.
-								retCode = int.Parse(row[0].ToString());
+								int retCode = int.Parse(row[0].ToString());
 
 								if (retCode < 0)
 								{
@@ -767,8 +766,7 @@ namespace Norbevik.Core.Prompt
 								// nextNumber. A later negative status row still forces false.
 								foreach (DataRow row in rows)
 								{
-									int retCode = 0;
-									retCode = int.Parse(row[0].ToString());
+									int retCode = int.Parse(row[0].ToString());
 
 									if (retCode < 0)
 									{
@@ -852,7 +850,7 @@ namespace Norbevik.Core.Prompt
 			bool retValue = false;
             functionReturn = enumReturn.NoError;
 			string outPath = string.Empty;
-			prompt = new Norbevik.Core.Prompt.Prompt.PromptStruct();
+			prompt = new Prompt.PromptStruct();
 
 			try
 			{
@@ -893,8 +891,7 @@ namespace Norbevik.Core.Prompt
 								{
 									foreach (DataRow row in rows)
 									{
-										int retCode = 0;
-										retCode = int.Parse(row[0].ToString());
+										int retCode = int.Parse(row[0].ToString());
 
 										if (retCode < 0)
 										{
@@ -1128,8 +1125,7 @@ namespace Norbevik.Core.Prompt
 								{
 									foreach (DataRow row in rows)
 									{
-										int retCode = 0;
-										retCode = int.Parse(row[0].ToString());
+										int retCode = int.Parse(row[0].ToString());
 
 										if (retCode < 0)
 										{
@@ -1267,8 +1263,7 @@ namespace Norbevik.Core.Prompt
 								{
 									foreach (DataRow row in rows)
 									{
-										int retCode = 0;
-										retCode = int.Parse(row[0].ToString());
+										int retCode = int.Parse(row[0].ToString());
 
 										if (retCode < 0)
 										{
@@ -1277,7 +1272,7 @@ namespace Norbevik.Core.Prompt
 										}
 										else
 										{
-											string patho = string.Empty;
+											string newPath = string.Empty;
 
                                             if (mPromptFileRoot == "-1")
                                             {
@@ -1290,13 +1285,13 @@ namespace Norbevik.Core.Prompt
                                                 continue;
                                             }
 											
-                                            patho = row["FilePath"].ToString();
-											if (patho.StartsWith("\\"))
+                                            newPath = row["FilePath"].ToString();
+											if (newPath.StartsWith("\\"))
 											{
-												patho = patho.Substring(1);
+												newPath = newPath.Substring(1);
 											}
 
-											prompt.FilePath = Path.Combine(mPromptFileRoot, patho);
+											prompt.FilePath = Path.Combine(mPromptFileRoot, newPath);
 											prompt.Category = row["Category"].ToString();
 											prompt.Language = row["PromptLanguage"].ToString();
 											prompt.Name = row["PromptName"].ToString();
@@ -1858,10 +1853,10 @@ namespace Norbevik.Core.Prompt
         private bool FilenameIsValid(string TheName)
         {
             bool retVal = false;
-            char[] noSlash = {'\\', '/', ':', '"', '<', '>', '*', '?', '|'};
+            char[] invalidChars = {'\\', '/', ':', '"', '<', '>', '*', '?', '|'};
             try
             {
-                if (TheName.IndexOfAny(noSlash).Equals(-1))
+                if (TheName.IndexOfAny(invalidChars).Equals(-1))
                 {
                     retVal = true;
                 }
