@@ -120,7 +120,7 @@ namespace Norbevik.Core.StaffDirectory
         #endregion
 
         #region melleDexMain functions
-        /// Load the obnera list and cache it for this instance of the class.
+        /// Load the staff list and cache it for this instance of the class.
 
         bool GetStaffDirectoryInformation(out enumReturn retVal)
         {
@@ -154,7 +154,7 @@ namespace Norbevik.Core.StaffDirectory
                     }
                     else
                     {
-                        //save obnera recordset for future use.
+                        //save staff recordset for future use.
                         mStaffList = DataSetOut;
                         // With no tables or no rows the flag keeps its current value, false unless
                         // it was set earlier.
@@ -258,7 +258,7 @@ namespace Norbevik.Core.StaffDirectory
                     }
                     else
                     {
-                        //save obnera recordset for future use.
+                        //save staff recordset for future use.
                         mStaffList = DataSetOut;
 
 
@@ -331,7 +331,7 @@ namespace Norbevik.Core.StaffDirectory
                     }
                     else
                     {
-                        //save obnera recordset for future use.
+                        //save staff recordset for future use.
                         mStaffList = DataSetOut;
 
 

@@ -123,7 +123,7 @@ namespace Norbevik.Core.StaffDirectory
                     }
                     else
                     {
-                        //save obnera recordset for future use.
+                        //save staff recordset for future use.
                         mStaffList = DataSetOut;
 
 
