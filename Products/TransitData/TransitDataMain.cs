@@ -266,7 +266,7 @@ using Norbevik.Core.DataManager;
 					}				
 					else
 					{
-						blnRet = bool.Parse(bool.TrueString);
+						blnRet = true;
 						directionDS = base.DataSetOut;
 					}				
 				}
@@ -334,7 +334,7 @@ using Norbevik.Core.DataManager;
                                             if (outbSL["RETURN_VALUE"].ToString() == "-112")
                                             {
                                                 retVal = enumReturn.IDNotFound;
-                                                blnRet = bool.Parse(bool.TrueString);
+                                                blnRet = true;
                                             }
                                             else
                                             {
@@ -352,7 +352,7 @@ using Norbevik.Core.DataManager;
                                                 int rowsAffected = base.NonQueryOut;
                                                 if (rowsAffected > 0)
                                                 {
-                                                    blnRet = bool.Parse(bool.TrueString);
+                                                    blnRet = true;
 
                                                 }
                                                 else
@@ -369,7 +369,7 @@ using Norbevik.Core.DataManager;
                                                     // In check-only mode nothing is written. Any data
                                                     // manager code other than NoError makes the method
                                                     // return false.
-                                                    blnRet = bool.Parse(bool.TrueString);
+                                                    blnRet = true;
                                                 }
                                                 else
                                                 {
@@ -445,7 +445,7 @@ using Norbevik.Core.DataManager;
 						// nothing is reported as ProcessRequestFailed.
 						if (rowsAffected > 0)
 						{
-							blnRet = bool.Parse(bool.TrueString);
+							blnRet = true;
 						}
 						else
 						{
@@ -518,7 +518,7 @@ using Norbevik.Core.DataManager;
 						// is reported as ProcessRequestFailed.
 						if (rowsAffected > 0)
 						{
-							blnRet = bool.Parse(bool.TrueString);
+							blnRet = true;
 
 						}
 						else
@@ -592,7 +592,7 @@ using Norbevik.Core.DataManager;
 					}				
 					else
 					{
-						blnRet = bool.Parse(bool.TrueString);
+						blnRet = true;
 					}
 				}
 			}
@@ -1368,13 +1368,13 @@ using Norbevik.Core.DataManager;
 					// only when no departure for this route exists under the stop, or when the
 					// matching ones are empty. In that case the result is false and the out times
 					// stay empty.
-					if (timeElements.Elements().Count().ToString() == "0")
+					if (timeElements.Elements().Count() == 0)
                     {
-						blnRet = bool.Parse(bool.FalseString);
+						blnRet = false;
                     }
 					else
 					{
-						blnRet = bool.Parse(bool.TrueString);
+						blnRet = true;
 						int i = 0;
 						// The estimated time is taken from the first matching departure only.
 						foreach (XElement ielement in timeElements)
@@ -1411,7 +1411,7 @@ using Norbevik.Core.DataManager;
 			{
 				mLog.LogDebug(ex, out mLogRet);
 				retVal = enumReturn.Unknown;
-				blnRet = bool.Parse(bool.FalseString);
+				blnRet = false;
 			}
 
 			return blnRet;
@@ -1432,8 +1432,8 @@ using Norbevik.Core.DataManager;
 			// throws to the caller instead of returning Unknown.
 			XPathDocument docNav = new XPathDocument(@"C:\Program Files\Norbevik Technologies\DataFeeds\servicedates.xml");
             XPathNavigator nav = docNav.CreateNavigator();
-            XPathExpression routestopsxpath = nav.Compile("/serviceDates/serviceDates");
-            XPathNodeIterator qIterator = nav.Select(routestopsxpath);
+            XPathExpression servicedatesxpath = nav.Compile("/serviceDates/serviceDates");
+            XPathNodeIterator qIterator = nav.Select(servicedatesxpath);
 			int iSLID = 0;
                 
 			DateTime dtSL = DateTime.MinValue;
@@ -1593,12 +1593,12 @@ using Norbevik.Core.DataManager;
 										iRouteNum = System.Convert.ToInt16(currentNode.Value);
 										break;
 									case "StopId":
-										iStopID = System.Convert.ToInt32(currentNode.Value);;
+										iStopID = System.Convert.ToInt32(currentNode.Value);
 										if (iStopID == 107)
 											Console.WriteLine("got here");
 										break;
 									case "Direction":
-										sDirection = currentNode.Value.ToString();
+										sDirection = currentNode.Value;
 										// The direction keeps only its first word, lowercased and
 										// then capitalised. For example, "NORTHBOUND Route"
 										// becomes "Northbound".
@@ -1624,7 +1624,7 @@ using Norbevik.Core.DataManager;
 									// Both spellings of the element name are accepted and map to
 									// the same description.
 									case "Serive_Level_Description":
-										sServiceLevelDescription = currentNode.Value.ToString();
+										sServiceLevelDescription = currentNode.Value;
 										// Line breaks inside the description are removed, so the
 										// stored text is on a single line.
 										sServiceLevelDescription = sServiceLevelDescription.Replace(Environment.NewLine, "");
@@ -1838,8 +1838,8 @@ using Norbevik.Core.DataManager;
 			// the method before any table is touched.
 			XPathDocument docNav = new XPathDocument(xmlFile);
             XPathNavigator nav = docNav.CreateNavigator();
-            XPathExpression routestopsxpath = nav.Compile("/departures/stop");
-            XPathNodeIterator qIterator = nav.Select(routestopsxpath);
+            XPathExpression departuresxpath = nav.Compile("/departures/stop");
+            XPathNodeIterator qIterator = nav.Select(departuresxpath);
 			int depRouteNum = 0;
 			int depStopID = 0;
 			string depDirection = string.Empty;
@@ -2087,10 +2087,10 @@ using Norbevik.Core.DataManager;
 										rRouteNum = System.Convert.ToInt16(currentNode.Value);
 										break;
 									case "short_name":
-										rShortName = currentNode.Value.ToString();
+										rShortName = currentNode.Value;
 										break;
 									case "long_name":
-										rLongName = currentNode.Value.ToString();
+										rLongName = currentNode.Value;
 										break;
 									default:
 										break;
