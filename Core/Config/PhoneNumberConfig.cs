@@ -132,12 +132,12 @@ namespace Norbevik.Core.Config
 			string  scope = appScope;
 			ConfigMain.enumReturn sResult;
 			System.Reflection.PropertyInfo[] pi;
-			string outMachineName;
-			string outServiceType;
+			string configVersion;
+			string configType;
 			object configValues;
 			string machineName = System.Environment.MachineName;
 			
-			cfg.GetConfig(machineName, serviceType, scope, out outMachineName, out outServiceType, out configValues, out sResult);
+			cfg.GetConfig(machineName, serviceType, scope, out configVersion, out configType, out configValues, out sResult);
 			SortedList values = (SortedList)configValues;
 			// Adding a public property means adding a matching config key, or every load logs it
 			// as missing.

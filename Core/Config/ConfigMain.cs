@@ -847,7 +847,7 @@ namespace Norbevik.Core.Config
             string exVersion = string.Empty;
             string exObjType = string.Empty;
 
-            object algVersion;
+            object exObject;
 
             bool bRetVal = true;
             retVal = enumReturn.NoError;
@@ -920,8 +920,8 @@ namespace Norbevik.Core.Config
                                 // data
                                 bRetVal = this.GetConfig(machineName, serviceType,
                                     appScope, out exVersion, out exObjType,
-                                    out algVersion, out retVal);
-                                exCfgData = (System.Collections.SortedList)algVersion;
+                                    out exObject, out retVal);
+                                exCfgData = (System.Collections.SortedList)exObject;
                                 if (exCfgData == null)
                                 {
                                     exCfgData = new System.Collections.SortedList(new
@@ -954,10 +954,10 @@ namespace Norbevik.Core.Config
                                         bRetVal = true;
 
                                         // delete from ex record keep list
-                                        if (exCfgData.ContainsKey(((System.Collections.SortedList)configObject).GetKey(idx).ToString()) == true)
+                                        if (exCfgData.ContainsKey(cfgData.GetKey(idx).ToString()) == true)
                                         {
                                             exCfgData.Remove(
-                                                ((System.Collections.SortedList)configObject).GetKey(idx).ToString());
+                                                cfgData.GetKey(idx).ToString());
                                         }//if
                                     }
                                 }//for
@@ -1104,7 +1104,7 @@ namespace Norbevik.Core.Config
             System.Collections.SortedList returnInfo;
             bool bRetVal = true;
             string cfgVal = string.Empty;
-            enumReturn algRetVal = enumReturn.NoItems;
+            enumReturn machineRetVal = enumReturn.NoItems;
 			dataValue = string.Empty;
 			retVal = enumReturn.NoError;            
 
@@ -1189,16 +1189,16 @@ namespace Norbevik.Core.Config
 							string rVal = returnInfo["RETURN_VALUE"].ToString();
 							if(rVal == "-104")
 							{
-								algRetVal = enumReturn.NoItems;
+								machineRetVal = enumReturn.NoItems;
 							}
 							else
 							{
-								algRetVal = enumReturn.ProcessRequestFailed;
+								machineRetVal = enumReturn.ProcessRequestFailed;
 							}//if
 						}
 						else
 						{
-							algRetVal = enumReturn.ProcessRequestFailed;
+							machineRetVal = enumReturn.ProcessRequestFailed;
 						}//if
 					}
 					else
@@ -1206,11 +1206,11 @@ namespace Norbevik.Core.Config
 						if (returnInfo.ContainsKey("dataValue") == true)
 						{
 							cfgVal = returnInfo["dataValue"].ToString();
-                            algRetVal = enumReturn.NoError;
+                            machineRetVal = enumReturn.NoError;
 						}
                         else
                         {
-                            algRetVal = enumReturn.ProcessRequestFailed;
+                            machineRetVal = enumReturn.ProcessRequestFailed;
                         }
 					}//if
 
@@ -1220,16 +1220,16 @@ namespace Norbevik.Core.Config
                     {
                         // only if the machine has its own record, because the
                         // given instance should overide the '-Global' value
-                        if (algRetVal == enumReturn.NoError)
+                        if (machineRetVal == enumReturn.NoError)
                         {
                             dataValue = cfgVal;
-                            retVal = algRetVal;
+                            retVal = machineRetVal;
                         }//if
                     }
                     else
                     {
                         dataValue = cfgVal;
-                        retVal = algRetVal;
+                        retVal = machineRetVal;
                     }//if
                 }//if
 
@@ -1275,7 +1275,6 @@ namespace Norbevik.Core.Config
 			out enumReturn retVal)
 		{
 			DataMain.dmEnumReturn rc;
-			System.IO.MemoryStream stream = new System.IO.MemoryStream();
 			bool bRetVal = true;
 			retVal = enumReturn.NoError;
 
@@ -1327,7 +1326,6 @@ namespace Norbevik.Core.Config
 					retVal = enumReturn.DisconnectFailed;
 					bRetVal = false;
 				}
-				stream.Close();
 			}
 			return (bRetVal);
 		}
