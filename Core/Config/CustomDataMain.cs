@@ -171,7 +171,6 @@ namespace Norbevik.Core.Config
         public bool UpdateCustomData(string tableName, ref Column identity, List<Column> columnDataList, out enumReturn retVal)
         {
             DataMain.dmEnumReturn dmRet = new DataMain.dmEnumReturn();
-            MemoryStream strm = new MemoryStream();
             bool funcRet = true;
 
             retVal = enumReturn.NoError;
@@ -205,7 +204,7 @@ namespace Norbevik.Core.Config
                         pList.Add(String.Format("column{0}", (i + 1)), column.Name);
                         // Single quotes are doubled, so O'Neil is sent as O''Neil. A null Data
                         // throws here; the catch below then reports Unknown.
-                        pList.Add(String.Format("data{0}", (i + 1)), column.Data.ToString().Replace("'", "''"));
+                        pList.Add(String.Format("data{0}", (i + 1)), column.Data.Replace("'", "''"));
                     }
 
                     SortedList rList = new SortedList(new CaseInsensitiveComparer());
@@ -246,8 +245,6 @@ namespace Norbevik.Core.Config
                     retVal = enumReturn.DisconnectFailed;
                     funcRet = false;
                 }
-
-                strm.Close();
             }
 
             return funcRet;
