@@ -87,14 +87,14 @@ namespace Norbevik.Core.Customer
                                 out	SortedList customerSL,
 		                        out	enumReturn retVal) 
 		{
-			// Passed by ref through Connect, ProcessRequest and Disconnect, so it carries the data
+			// Passed as out to Connect, ProcessRequest and Disconnect, so it carries the data
 			// layer's status from the last of those calls.
 			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmConnectRetVal = default(Norbevik.Core.DataManager.DataMain.dmEnumReturn);
 
 			retVal = enumReturn.NoError;
 			bool gResetOK			= true;
 			customerSL				= null;
-			bool			lngRet;
+			bool			blnRet;
 			// Return Values.
 			int				intRetVal				= 0;
 			string			strErrMsg				= string.Empty;
@@ -134,7 +134,7 @@ namespace Norbevik.Core.Customer
 						sendSL.Add("ErrMsg",    strErrMsg);
 
 						// Set up before call.
-						lngRet = base.ProcessRequest("CustomerGetItem",
+						blnRet = base.ProcessRequest("CustomerGetItem",
 						                             sendSL,
 							                         DataReturn.AsDataSet,
 						                             null,
@@ -142,7 +142,7 @@ namespace Norbevik.Core.Customer
 						                             out dmConnectRetVal);
 
 						// Now check return processing.
-						if (lngRet == false)
+						if (blnRet == false)
 						{
 							// Get return value.
 							// Allow return from SQL Server.
@@ -230,7 +230,7 @@ namespace Norbevik.Core.Customer
 			retVal = enumReturn.NoError;
 			bool gResetOK			= true;
 			customerSL				= null;
-			bool			lngRet;
+			bool			blnRet;
 			// Return Values.
 			int				intRetVal				= 0;
 			string			strErrMsg				= string.Empty;
@@ -306,7 +306,7 @@ namespace Norbevik.Core.Customer
 						sendSL.Add("ErrMsg",    strErrMsg);
 
 						// Set up before call.
-						lngRet = base.ProcessRequest("CustomerUpdateItem",
+						blnRet = base.ProcessRequest("CustomerUpdateItem",
 							sendSL,
 							DataReturn.AsNonQuery,
 							null,
@@ -314,7 +314,7 @@ namespace Norbevik.Core.Customer
 							out dmConnectRetVal);
 
 						// Now check return processing.
-						if (lngRet == false)
+						if (blnRet == false)
 						{
 							retVal = enumReturn.ProcessRequestFailed;
 							gResetOK = false;
@@ -393,7 +393,7 @@ namespace Norbevik.Core.Customer
 
 			retVal = enumReturn.NoError;
 			bool gResetOK			= true;
-			bool			lngRet;
+			bool			blnRet;
 			// Return Values.
 			int				intRetVal				= 0;
 			string			strErrMsg				= string.Empty;
@@ -429,7 +429,7 @@ namespace Norbevik.Core.Customer
 						sendSL.Add("ErrMsg",    strErrMsg);
 
 						// Set up before call.
-						lngRet = base.ProcessRequest("CustomerDeleteItem",
+						blnRet = base.ProcessRequest("CustomerDeleteItem",
 							sendSL,
 							DataReturn.AsNonQuery,
 							null,
@@ -437,7 +437,7 @@ namespace Norbevik.Core.Customer
 							out dmConnectRetVal);
 
 						// Now check return processing.
-						if (lngRet == false)
+						if (blnRet == false)
 						{
 							// Process has failed.
 							retVal = enumReturn.ProcessRequestFailed;
