@@ -186,7 +186,6 @@ namespace Norbevik.Core.DataManager
 		{
 			try
 			{
-				DataMain.dmEnumReturn retVal = DataMain.dmEnumReturn.NoError;
 				retValLog = Log.enumReturn.NoError;
 
 				LogElementStruct logElement = new LogElementStruct();
@@ -495,10 +494,10 @@ namespace Norbevik.Core.DataManager
 					repositoryData.Add("dataValue", eIn.Message);
 					repositoryData.Add("serviceType", base.ServiceType);
 
-					String resZero = "0";
+					String currentLogID = "0";
 					// "0" asks for a new log record. After the first insert, the logID returned
 					// replaces it, so every later element is attached to that same record.
-					repositoryData.Add("logID", resZero);
+					repositoryData.Add("logID", currentLogID);
 
 					AddValue("Message", eIn.Message, out retValLog);
 
@@ -510,7 +509,7 @@ namespace Norbevik.Core.DataManager
 							logElement = (LogElementStruct)logElementItem;
 							repositoryData["dataName"] = logElement.DataName;
 							repositoryData["dataValue"] = logElement.DataValue;
-							repositoryData["logID"] = resZero;
+							repositoryData["logID"] = currentLogID;
 
 							SortedList userData = new SortedList(new CaseInsensitiveComparer());
 							if(ProcessRequest("LogDebugAddItem", repositoryData, DataMain.DataReturn.AsNonQuery, "Log", ref userData, out dbRetVal) == false)
@@ -529,10 +528,10 @@ namespace Norbevik.Core.DataManager
 							if (userData.Count > 0)
 							{
 								// The logID returned here is carried into the next element's
-								// request through resZero. This is what chains all elements under
+								// request through currentLogID. This is what chains all elements under
 								// one log entry, whose ID is kept in LogIdentifier.
-								resZero = (String)userData["logID"];
-								this.mLogID = int.Parse(resZero);
+								currentLogID = (String)userData["logID"];
+								this.mLogID = int.Parse(currentLogID);
 							}
 
 							if (userData.ContainsKey("RETURN_VALUE") == true)
@@ -593,7 +592,7 @@ namespace Norbevik.Core.DataManager
 					{
 						repositoryData["dataName"] = "";
 						repositoryData["dataValue"] = "";
-						repositoryData["logID"] = resZero;
+						repositoryData["logID"] = currentLogID;
 
 						SortedList userData = new SortedList(new CaseInsensitiveComparer());
 						if(ProcessRequest("LogDebugAddItem", repositoryData, DataMain.DataReturn.AsNonQuery, "Log", ref userData, out dbRetVal) == false)
@@ -755,8 +754,8 @@ namespace Norbevik.Core.DataManager
 					repositoryData.Add("dataValue", "Message");
 					repositoryData.Add("serviceType", base.ServiceType);
 
-					String resZero = "0";
-					repositoryData.Add("logID", resZero);
+					String currentLogID = "0";
+					repositoryData.Add("logID", currentLogID);
 
 					if (mLogElementArray.Count > 0)
 					{
@@ -766,7 +765,7 @@ namespace Norbevik.Core.DataManager
 							logElement = (LogElementStruct)logElementItem;
 							repositoryData["dataName"] = logElement.DataName;
 							repositoryData["dataValue"] = logElement.DataValue;
-							repositoryData["logID"] = resZero;
+							repositoryData["logID"] = currentLogID;
 
 							SortedList userData = new SortedList(new CaseInsensitiveComparer());
 							if(ProcessRequest("LogDebugAddItem", repositoryData, DataMain.DataReturn.AsNonQuery, "Log", ref userData, out retVal) == false)
@@ -787,10 +786,10 @@ namespace Norbevik.Core.DataManager
 
 							if (userData.Count > 0)
 							{
-								resZero = (String)userData["logID"];
+								currentLogID = (String)userData["logID"];
 								// The latest ID returned is kept in LogIdentifier, so after the
 								// loop it names the record that all the elements joined.
-								this.mLogID = int.Parse(resZero);
+								this.mLogID = int.Parse(currentLogID);
 							}
 
 							if (userData.ContainsKey("RETURN_VALUE") == true)
@@ -850,7 +849,7 @@ namespace Norbevik.Core.DataManager
 					{
 						repositoryData["dataName"] = "";
 						repositoryData["dataValue"] = "";
-						repositoryData["logID"] = resZero;
+						repositoryData["logID"] = currentLogID;
 
 						SortedList userData = new SortedList(new CaseInsensitiveComparer());
 						if(ProcessRequest("LogDebugAddItem", repositoryData, DataMain.DataReturn.AsNonQuery, "Log", ref userData, out retVal) == false)
@@ -868,8 +867,8 @@ namespace Norbevik.Core.DataManager
 
 						if (NonQueryOut > 0)
 						{
-							String qryZero = (String)userData["logID"];
-							this.mLogID = int.Parse(qryZero);
+							String logID = (String)userData["logID"];
+							this.mLogID = int.Parse(logID);
 						}
 
 						if (userData.ContainsKey("RETURN_VALUE") == true)
@@ -1124,8 +1123,8 @@ namespace Norbevik.Core.DataManager
 							{
 								// The returned ID chains the following elements onto the same main
 								// record and is exposed through LogIdentifier.
-								String resZero = (String)userData["logID"];
-								this.mLogID = int.Parse(resZero);
+								String logID = (String)userData["logID"];
+								this.mLogID = int.Parse(logID);
 							}
 
 							if (userData.ContainsKey("RETURN_VALUE") == true)
@@ -1206,8 +1205,8 @@ namespace Norbevik.Core.DataManager
 
 						if (userData.Count > 0)
 						{
-							String resZero = (String)userData["logID"];
-							this.mLogID = int.Parse(resZero);
+							String logID = (String)userData["logID"];
+							this.mLogID = int.Parse(logID);
 						}
 
 						if (userData.ContainsKey("RETURN_VALUE") == true)

@@ -238,7 +238,7 @@ namespace Norbevik.Core.DataManager
 			{
 				token = null;
 				retValToken = enumReturn.TokenError;
-				mLog.LogEvent((Exception)Ex, out mLogRet);
+				mLog.LogEvent(Ex, out mLogRet);
 				retVal = false;
 			}
 
@@ -278,7 +278,7 @@ namespace Norbevik.Core.DataManager
 			{
 				dataOut = null;
 				retValClean = enumReturn.Unknown;
-				mLog.LogEvent((Exception)Ex, out mLogRet);
+				mLog.LogEvent(Ex, out mLogRet);
 				retVal = false;
 			}
 
@@ -327,7 +327,7 @@ namespace Norbevik.Core.DataManager
 			{
 				userHash = null;
 				retValCrypto = enumReturn.Unknown;
-				mLog.LogEvent((Exception)Ex, out mLogRet);
+				mLog.LogEvent(Ex, out mLogRet);
 				retVal = false;
 			}
 

@@ -422,8 +422,6 @@ namespace Norbevik.Core.DataManager
 
 			{
 
-				int lSession = this.mSessionID;
-
 				this.LogEvent(Ex);
 
 			}
@@ -467,7 +465,7 @@ namespace Norbevik.Core.DataManager
 
 				dmEnumReturn retValDM;
 
-				bool ds = Disconnect(out retValDM);
+				Disconnect(out retValDM);
 
 				if (this.mDataSetOut != null)
 
@@ -2419,7 +2417,7 @@ namespace Norbevik.Core.DataManager
 
 					//Load Collection Of Parameters
 
-					object PD = string.Empty;
+					object defaultValue = string.Empty;
 
 					foreach (SqlParameter pm in params_cmd.Parameters)
 
@@ -2431,7 +2429,7 @@ namespace Norbevik.Core.DataManager
 
 						{
 
-							PD = "0";
+							defaultValue = "0";
 
 						}
 
@@ -2439,13 +2437,13 @@ namespace Norbevik.Core.DataManager
 
 						{
 
-							PD = System.DBNull.Value;
+							defaultValue = System.DBNull.Value;
 
 						}
 
 
 
-						AddParameter(pm.ParameterName,pm.SqlDbType,pm.Size,pm.Direction,PD);
+						AddParameter(pm.ParameterName,pm.SqlDbType,pm.Size,pm.Direction,defaultValue);
 
 					}
 
@@ -2931,7 +2929,7 @@ namespace Norbevik.Core.DataManager
 
 					{
 
-						outParams.Add(outPm.ParameterName.ToString().Remove(0,1), outPm.Value);
+						outParams.Add(outPm.ParameterName.Remove(0,1), outPm.Value);
 
 					}
 
@@ -3083,7 +3081,7 @@ namespace Norbevik.Core.DataManager
 
 					{
 
-						outParams.Add(outPm.ParameterName.ToString().Remove(0,1), outPm.Value);
+						outParams.Add(outPm.ParameterName.Remove(0,1), outPm.Value);
 
 					}
 
@@ -3203,7 +3201,7 @@ namespace Norbevik.Core.DataManager
 
 					{
 
-						outParams.Add(outPm.ParameterName.ToString().Remove(0,1), outPm.Value.ToString());
+						outParams.Add(outPm.ParameterName.Remove(0,1), outPm.Value.ToString());
 
 					}
 
