@@ -90,9 +90,9 @@ namespace Norbevik.Core.Inspector
             Log.enumReturn retLog;
             ret = enumReturn.NoError;
 
-            DataMain.dmEnumReturn retDM = new dmEnumReturn();
+            DataMain.dmEnumReturn retDM = DataMain.dmEnumReturn.NoError;
 
-            SortedList altKeyIndex = new SortedList(new CaseInsensitiveComparer());
+            SortedList outParams = new SortedList(new CaseInsensitiveComparer());
 
             SortedList xParams = new SortedList();
             bool bRet = false;
@@ -117,11 +117,11 @@ namespace Norbevik.Core.Inspector
                 xParams.Add("hostPassword", Crypto.EncryptDES(_key, inspector.HostPassword));
                 xParams.Add("pin", Crypto.EncryptDES(_key, inspector.Pin));
 
-                if (!base.ProcessRequest("InspectorAddItem", xParams, DataReturn.AsNonQuery, "Holiday", ref altKeyIndex, out retDM))
+                if (!base.ProcessRequest("InspectorAddItem", xParams, DataReturn.AsNonQuery, "Holiday", ref outParams, out retDM))
                 {
                     ret = enumReturn.Unknown;
-                    if (altKeyIndex.Contains("RETURN_VALUE"))
-                        switch (altKeyIndex["RETURN_VALUE"].ToString())
+                    if (outParams.Contains("RETURN_VALUE"))
+                        switch (outParams["RETURN_VALUE"].ToString())
                         {
                             case "-104":
                                 ret = enumReturn.LastNameAlreadyExists;
@@ -140,9 +140,9 @@ namespace Norbevik.Core.Inspector
                 }
                 else
                 {
-                    int nInt = base.NonQueryOut;
+                    int recordsAffected = base.NonQueryOut;
 
-                    if (nInt > 0)
+                    if (recordsAffected > 0)
                     {
                         base.Disconnect(out retDM);
                         bRet = true;
@@ -181,8 +181,8 @@ namespace Norbevik.Core.Inspector
             ret = enumReturn.NoError;
 
             Log.enumReturn retLog;
-            DataMain.dmEnumReturn retDM = new dmEnumReturn();
-            SortedList altKeyIndex = new SortedList(new CaseInsensitiveComparer());
+            DataMain.dmEnumReturn retDM = DataMain.dmEnumReturn.NoError;
+            SortedList outParams = new SortedList(new CaseInsensitiveComparer());
 
             SortedList xParams = new SortedList();
 
@@ -202,7 +202,7 @@ namespace Norbevik.Core.Inspector
                 xParams.Add("serviceType", serviceType);
 
 
-                if (!base.ProcessRequest("InspectorGetItems", xParams, DataReturn.AsDataSet, "Holiday", ref altKeyIndex, out retDM))
+                if (!base.ProcessRequest("InspectorGetItems", xParams, DataReturn.AsDataSet, "Holiday", ref outParams, out retDM))
                 {
                     ret = enumReturn.Unknown;
                     _log.LogEvent("GetInspectors Failed ", out retLog);
@@ -294,8 +294,8 @@ namespace Norbevik.Core.Inspector
             ret = enumReturn.NoError;
             Log.enumReturn retLog;
 
-            DataMain.dmEnumReturn retDM = new dmEnumReturn();
-            SortedList altKeyIndex = new SortedList(new CaseInsensitiveComparer());
+            DataMain.dmEnumReturn retDM = DataMain.dmEnumReturn.NoError;
+            SortedList outParams = new SortedList(new CaseInsensitiveComparer());
 
             SortedList xParams = new SortedList();
             bool bRet = false;
@@ -311,7 +311,7 @@ namespace Norbevik.Core.Inspector
                 }
                 xParams.Add("inspectorID", inspectorID);
 
-                if (!base.ProcessRequest("InspectorDeleteItem", xParams, DataReturn.AsNonQuery, "Holiday", ref altKeyIndex, out retDM))
+                if (!base.ProcessRequest("InspectorDeleteItem", xParams, DataReturn.AsNonQuery, "Holiday", ref outParams, out retDM))
                 {
                     ret = enumReturn.Unknown;
                     _log.LogEvent("DeleteInspector Failed ", out retLog);
@@ -320,9 +320,9 @@ namespace Norbevik.Core.Inspector
                 }
                 else
                 {
-                    int nInt = base.NonQueryOut;
+                    int recordsAffected = base.NonQueryOut;
                      
-                    if (nInt > 0)
+                    if (recordsAffected > 0)
                     {
                         base.Disconnect(out retDM);
                         bRet = true;
