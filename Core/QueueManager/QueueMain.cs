@@ -155,7 +155,7 @@ namespace Norbevik.Core.QueueManager
 		public void Dispose()
 		{
 			try {
-				enumReturn aRet = 0;
+				enumReturn aRet;
 				CloseQueue(out aRet);
 				if (mLog != null) {
 					mLog.Dispose();
