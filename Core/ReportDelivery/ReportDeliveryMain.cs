@@ -683,7 +683,6 @@ namespace Norbevik.Core.ReportDelivery
         public bool GetScheduledReports(out ArrayList listOfScheduledReports, out enumReturn ret)
         {
             listOfScheduledReports = new ArrayList();
-            DataSet dsScheduledReports = new DataSet();
             ret = enumReturn.NoError;
             Log.enumReturn pLog = new Log.enumReturn();
             dmEnumReturn dmRet = new dmEnumReturn();
@@ -708,7 +707,7 @@ namespace Norbevik.Core.ReportDelivery
                 }
                 else
                 {
-                    dsScheduledReports = this.DataSetOut;
+                    DataSet dsScheduledReports = this.DataSetOut;
                     // Tables[0] is indexed without checking Tables.Count. A result with no tables
                     // throws, which is caught below and reported as Unknown.
                     if (dsScheduledReports.Tables[0].Rows.Count > 0)
@@ -752,7 +751,6 @@ namespace Norbevik.Core.ReportDelivery
         public bool GetScheduledReportsForUser(string userName, out ArrayList listOfScheduledReports, out enumReturn ret)
         {
             listOfScheduledReports = new ArrayList();
-            DataSet dsScheduledReports = new DataSet();
             ret = enumReturn.NoError;
             Log.enumReturn pLog = new Log.enumReturn();
             dmEnumReturn dmRet = new dmEnumReturn();
@@ -778,7 +776,7 @@ namespace Norbevik.Core.ReportDelivery
                 }
                 else
                 {
-                    dsScheduledReports = this.DataSetOut;
+                    DataSet dsScheduledReports = this.DataSetOut;
                     // Tables[0] is read without a table-count check, so a result without tables is
                     // reported as Unknown through the catch.
                     if (dsScheduledReports.Tables[0].Rows.Count > 0)
@@ -977,7 +975,6 @@ namespace Norbevik.Core.ReportDelivery
         public bool GetApplicationDetails(string portalID, string serviceTypeID, 
             out string portalDesc, out string serviceType, out enumReturn ret)
         {
-            DataSet dsScheduledReports = new DataSet();
             ret = enumReturn.NoError;
             Log.enumReturn pLog = new Log.enumReturn();
             dmEnumReturn dmRet = new dmEnumReturn();
