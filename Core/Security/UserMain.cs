@@ -80,10 +80,9 @@ namespace Norbevik.Core.Security
 			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet;
 			bool functionReturn = false;
 			retValUser = enumReturn.NoError;
-			dmRet = (Norbevik.Core.DataManager.DataMain.dmEnumReturn) 0;
+			dmRet = dmEnumReturn.NoError;
 			try
 			{
-				dmRet = (Norbevik.Core.DataManager.DataMain.dmEnumReturn) 0;
 				SortedList InParams = new SortedList();
 				SortedList OutParams = new SortedList( new CaseInsensitiveComparer());
 				if (Connect(out dmRet) == false)
@@ -142,10 +141,9 @@ namespace Norbevik.Core.Security
 			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet;
 			bool functionReturn = false;
 			retValUser = enumReturn.NoError;
-			dmRet = (Norbevik.Core.DataManager.DataMain.dmEnumReturn) 0;
+			dmRet = dmEnumReturn.NoError;
 			try
 			{
-				dmRet = (Norbevik.Core.DataManager.DataMain.dmEnumReturn) 0;
 				SortedList InParams = new SortedList();
 				SortedList OutParams = new SortedList( new CaseInsensitiveComparer());
 				if (Connect(out dmRet) == false)
@@ -197,7 +195,6 @@ namespace Norbevik.Core.Security
 			try
 			{
 				accountHash = string.Empty;
-				dmRet = (Norbevik.Core.DataManager.DataMain.dmEnumReturn) 0;
 
 				Norbevik.Core.DataManager.Crypto cryptoLib = new Norbevik.Core.DataManager.Crypto (out cryptoRet);
 				
@@ -290,7 +287,7 @@ namespace Norbevik.Core.Security
 		}
 		public bool DeleteUser(string userName, out enumReturn retValUser)
 		{
-			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet = (Norbevik.Core.DataManager.DataMain.dmEnumReturn) 0;
+			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet = dmEnumReturn.NoError;
 			bool functionReturn = false;
 			retValUser = enumReturn.NoError;
 			try
@@ -359,7 +356,6 @@ namespace Norbevik.Core.Security
 			try
 			{
 				accountHash = string.Empty;
-				dmRet = (Norbevik.Core.DataManager.DataMain.dmEnumReturn) 0;
 				InParams = new SortedList();
 				OutParams = new SortedList( new CaseInsensitiveComparer());
 				//  Generate the password hash.
@@ -493,7 +489,6 @@ namespace Norbevik.Core.Security
 			Norbevik.Core.DataManager.Crypto.enumReturn cryptoRet;
 			try
 			{
-				dmRet = (Norbevik.Core.DataManager.DataMain.dmEnumReturn) 0;
 				InParams = new SortedList();
 				OutParams = new SortedList( new CaseInsensitiveComparer());
 				//  Generate the password hash.

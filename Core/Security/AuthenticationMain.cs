@@ -93,7 +93,7 @@ namespace Norbevik.Core.Security
 		public bool AuthenticateUser(string userName, string password, string ip, out enumReturn retValSecurity)
 		{
 			bool functionReturn = false;
-			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet = (Norbevik.Core.DataManager.DataMain.dmEnumReturn) 0;
+			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet = dmEnumReturn.NoError;
 			string accountHash;
 			Norbevik.Core.DataManager.Crypto.enumReturn cryptoRet;
 			try
@@ -217,7 +217,7 @@ namespace Norbevik.Core.Security
 		public bool GetUserByServiceType(String userName, String serviceType, out DataSet User, out enumReturn functionReturn)
 		{
 			functionReturn = enumReturn.NoError;
-			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet = (Norbevik.Core.DataManager.DataMain.dmEnumReturn) 0;
+			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet = dmEnumReturn.NoError;
 
 			User = null;
 			bool functionReturnValue = false;
@@ -270,7 +270,7 @@ namespace Norbevik.Core.Security
 		public bool GetUserGroups(out DataSet userGroups, out enumReturn functionReturn)
 		{
 			functionReturn = enumReturn.NoError;
-			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet = (Norbevik.Core.DataManager.DataMain.dmEnumReturn) 0;
+			Norbevik.Core.DataManager.DataMain.dmEnumReturn dmRet = dmEnumReturn.NoError;
 			bool functionReturnValue = false;
 			userGroups = null;
 
