@@ -199,7 +199,7 @@ namespace Norbevik.Core.Session
 					list.Add("application", application);
 
 					// Process the Request
-					if (this.ProcessRequest("SessionStateAdd", list, (DataReturn)DataReturn.AsNonQuery, string.Empty, ref outParams, out ret))
+					if (this.ProcessRequest("SessionStateAdd", list, DataReturn.AsNonQuery, string.Empty, ref outParams, out ret))
 					{
 						// NonQueryOut is the number of rows the procedure affected. Zero rows
 						// counts as failure, so a call that finds no matching record returns
@@ -267,7 +267,7 @@ namespace Norbevik.Core.Session
 					list.Add("sessionID", this.mSessionID.ToString());
 
 					// Process the Request
-					if (this.ProcessRequest("SessionStateEnd", list, (DataReturn)DataReturn.AsNonQuery, string.Empty, ref outParams, out ret))
+					if (this.ProcessRequest("SessionStateEnd", list, DataReturn.AsNonQuery, string.Empty, ref outParams, out ret))
 					{
 						// Zero affected rows, for example when the row was already removed, gives
 						// false here.
@@ -362,7 +362,7 @@ namespace Norbevik.Core.Session
 					
 
 					// Process the Request
-					if (this.ProcessRequest("SessionStateUpdate", list, (DataReturn)DataReturn.AsNonQuery, string.Empty, ref outParams, out ret))
+					if (this.ProcessRequest("SessionStateUpdate", list, DataReturn.AsNonQuery, string.Empty, ref outParams, out ret))
 					{
 						int count = this.NonQueryOut;
 						if (count > 0)
@@ -802,7 +802,7 @@ namespace Norbevik.Core.Session
 			// SessionState - GetSessionState
 			// =============================================================================
 			ret = enumReturn.NoError;
-			dmEnumReturn retVal = (dmEnumReturn)0;
+			dmEnumReturn retVal = dmEnumReturn.NoError;
 			bool myReturn = false;
 			sessions = null;
 
@@ -823,13 +823,13 @@ namespace Norbevik.Core.Session
 
 					// Create List for Parameters
 					SortedList list = new SortedList();
-					SortedList inParams = new SortedList(new CaseInsensitiveComparer());
+					SortedList outParams = new SortedList(new CaseInsensitiveComparer());
 					list.Add("machine", machine);
 					// A sessionStateID of 0 is sent along with the machine for every call.
 					list.Add("sessionStateID", 0);
 
 					// Process the Request
-					if (!this.ProcessRequest("SessionStateGetItem", list, (DataReturn)DataReturn.AsDataSet, "SessionStates", ref inParams, out retVal))
+					if (!this.ProcessRequest("SessionStateGetItem", list, DataReturn.AsDataSet, "SessionStates", ref outParams, out retVal))
 					{
 						myReturn = false;
 						ret = enumReturn.UnableToProcessRequest;
@@ -881,7 +881,7 @@ namespace Norbevik.Core.Session
 			// SessionState - GetDebug
 			// =============================================================================
 			ret = enumReturn.NoError;
-			dmEnumReturn retVal = (dmEnumReturn)0;
+			dmEnumReturn retVal = dmEnumReturn.NoError;
 			bool myReturn = false;
 			sessions = null;
 
@@ -900,14 +900,14 @@ namespace Norbevik.Core.Session
 
 					// Create List for Parameters
 					SortedList list = new SortedList();
-					SortedList inParams = new SortedList(new CaseInsensitiveComparer());
+					SortedList outParams = new SortedList(new CaseInsensitiveComparer());
 					// The where clause is passed as a procedure parameter. How it is applied is
 					// decided by SessionStateGetDebug.
 					list.Add("whereClause", whereClause);
 					list.Add("maxRecords", maxRecords);
 
 					// Process the Request
-					if (!this.ProcessRequest("SessionStateGetDebug", list, (DataReturn)DataReturn.AsDataSet, "SessionStateDebug", ref inParams, out retVal))
+					if (!this.ProcessRequest("SessionStateGetDebug", list, DataReturn.AsDataSet, "SessionStateDebug", ref outParams, out retVal))
 					{
 						myReturn = false;
 						ret = enumReturn.UnableToProcessRequest;
