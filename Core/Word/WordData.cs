@@ -88,13 +88,13 @@ namespace Norbevik.Core.Word
 			{
 				try
 				{
-					if ((mWords != null))
+					if (mWords != null)
 					{
 						mWords.Dispose();
 						mWords = null;
 					}
 					
-					if ((mLog != null))
+					if (mLog != null)
 					{
 						mLog.Dispose();
 						mLog = null;
@@ -124,21 +124,19 @@ namespace Norbevik.Core.Word
 		private void GetFileRoot()
 		{
 			Config.ConfigMain cm = null;
-			string computerName, serviceType;
-			object object1 = null;
+			string version, objectType;
+			object configValue = null;
 			Config.ConfigMain.enumReturn ret = Config.ConfigMain.enumReturn.NoError;
 
 			try
 			{
-				computerName = string.Empty;
-				serviceType = string.Empty;
 				cm = new Config.ConfigMain(mSessionID, out ret);
 
-				// compID and svcType are ignored
-				cm.GetConfig(MACHINE_GLOBAL, "Core", "Words", out computerName, out serviceType, out object1, out ret);
+				// version and objectType are ignored
+				cm.GetConfig(MACHINE_GLOBAL, "Core", "Words", out version, out objectType, out configValue, out ret);
 				// The config value is expected to be a SortedList. A null or different type throws
 				// and is logged by the catch.
-				System.Collections.SortedList configParams = (System.Collections.SortedList)object1;
+				System.Collections.SortedList configParams = (System.Collections.SortedList)configValue;
 				
 				if (configParams.ContainsKey("WordFileRoot"))
 				{
@@ -151,7 +149,7 @@ namespace Norbevik.Core.Word
 			}
 			finally
 			{
-				if ((cm != null))
+				if (cm != null)
 				{
 					cm.Dispose();
 				}
@@ -188,7 +186,7 @@ namespace Norbevik.Core.Word
 			bool retVal = false;
 
 			// dmRet was just set to NoError, so this branch always runs.
-			if ((dmRet == dmEnumReturn.NoError))
+			if (dmRet == dmEnumReturn.NoError)
 			{
 				try
 				{
@@ -561,9 +559,9 @@ namespace Norbevik.Core.Word
 			
 			bool retVal = false;
 			
-			if (!(wordNumber == ""))
+			if (wordNumber != "")
 			{
-				if (!(mSessionID == 0))
+				if (mSessionID != 0)
 				{
 					try
 					{
@@ -594,11 +592,10 @@ namespace Norbevik.Core.Word
 								else
 									foreach (System.Data.DataRow row in rows)
 									{
-										System.Int32 retID = 0;
 										// Column 0 holds a status; a negative value marks failure.
 										// int.Parse throws on non-numeric text, which the catch
 										// turns into false.
-										retID = int.Parse(row[0].ToString());
+										int retID = int.Parse(row[0].ToString());
 
 										if (retID < 0)
 										{
@@ -607,7 +604,6 @@ namespace Norbevik.Core.Word
 										}
 										else
 										{
-											var tmpPath = string.Empty;
 											// "-1" is the unset marker left when the constructor
 											// could not read the config, so the root is fetched
 											// again on demand.
@@ -616,7 +612,7 @@ namespace Norbevik.Core.Word
 												GetFileRoot();
 											}
 
-											tmpPath = row["FilePath"].ToString();
+											var tmpPath = row["FilePath"].ToString();
 
 											// A leading backslash is stripped because Path.Combine
 											// would treat a rooted second part as absolute and
@@ -699,7 +695,7 @@ namespace Norbevik.Core.Word
 			
 			bool retVal = false;
 			
-			if (!(mSessionID == 0))
+			if (mSessionID != 0)
 			{
 				try
 				{
@@ -729,11 +725,9 @@ namespace Norbevik.Core.Word
 							else
 								foreach (System.Data.DataRow row in rows)
 								{
-									System.Int32 retID = 0;
-									
 									// Column 0 is a status checked before nextNum is read; a
 									// negative value means the procedure failed.
-									retID = int.Parse(row[0].ToString());
+									int retID = int.Parse(row[0].ToString());
 									
 									if (retID < 0)
 									{
@@ -951,9 +945,9 @@ namespace Norbevik.Core.Word
 			System.Collections.SortedList list;
 			var retVal = false;
 			
-			if (!(word == ""))
+			if (word != "")
 			{
-				if (!(mSessionID == 0))
+				if (mSessionID != 0)
 				{
 					try
 					{
@@ -985,11 +979,10 @@ namespace Norbevik.Core.Word
 								{
 									foreach (System.Data.DataRow row in rows)
 									{
-										System.Int32 retID = 0;
 										// Unlike GetWordByNumber, the status is read from the
 										// procedure's RETURN_VALUE output in list, not from the
 										// row, so a negative value marks every row as failed.
-										retID = int.Parse(list["RETURN_VALUE"].ToString());
+										int retID = int.Parse(list["RETURN_VALUE"].ToString());
 
 										if (retID < 0)
 										{
@@ -998,14 +991,12 @@ namespace Norbevik.Core.Word
 										}
 										else
 										{
-											var tmpPath = string.Empty;
-
 											if (mWordFileRoot == "-1")
 											{
 												GetFileRoot();
 											}
 
-											tmpPath = row["FilePath"].ToString();
+											var tmpPath = row["FilePath"].ToString();
 
 											if (tmpPath.StartsWith("\\")) 
 											{
@@ -1106,9 +1097,9 @@ namespace Norbevik.Core.Word
 
 			var retVal = false;
 			
-			if (!(word == ""))
+			if (word != "")
 			{
-				if (!(mSessionID == 0))
+				if (mSessionID != 0)
 				{
 					try
 					{
@@ -1141,11 +1132,10 @@ namespace Norbevik.Core.Word
 								{
 									foreach (System.Data.DataRow row in rows)
 									{
-										System.Int32 retID = 0;
 										// As in GetWordByName, the status comes from the
 										// procedure's RETURN_VALUE output, so every row gets the
 										// same verdict.
-										retID = int.Parse(list["RETURN_VALUE"].ToString());
+										int retID = int.Parse(list["RETURN_VALUE"].ToString());
 
 										if (retID < 0)
 										{
