@@ -603,7 +603,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 
 							}
 
-							bool overridenIndex = false;
+							bool groupOverridden = false;
 
 							// The result holds one entry per default group, in default order.
 							// Override rows whose GroupName matches no default group are dropped,
@@ -611,7 +611,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 							foreach (InspectionGroup _default in defaultGroups)
 							{
 
-								overridenIndex = false;
+								groupOverridden = false;
 								foreach (InspectionGroup _override in overrideGroups)
 								{
 									// Matching is by exact, case-sensitive GroupName, not by
@@ -624,7 +624,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 										// GroupData and Count all come from the override row
 										// rather than the default.
 										groups.Add(_override);
-										overridenIndex = true;
+										groupOverridden = true;
 										// This is set once any single group is overridden; it does
 										// not mean every group was overridden.
 										overriden = true;
@@ -633,7 +633,7 @@ namespace Norbevik.Core.LimitInspectionScheduling
 									}
 								}
 
-								if (!overridenIndex)
+								if (!groupOverridden)
 								{
 
 									groups.Add(_default);
@@ -728,12 +728,12 @@ namespace Norbevik.Core.LimitInspectionScheduling
 
 							}
 
-							bool overridenIndex = false;
+							bool groupOverridden = false;
 
 							foreach (InspectionGroup _default in defaultGroups)
 							{
 
-								overridenIndex = false;
+								groupOverridden = false;
 								foreach (InspectionGroup _override in overrideGroups)
 								{
 									// The comparison uses the GroupName from the rows, which is
@@ -742,14 +742,14 @@ namespace Norbevik.Core.LimitInspectionScheduling
 									{
 
 										groups.Add(_override);
-										overridenIndex = true;
+										groupOverridden = true;
 										overriden = true;
 
 										break;
 									}
 								}
 
-								if (!overridenIndex)
+								if (!groupOverridden)
 								{
 
 									groups.Add(_default);
