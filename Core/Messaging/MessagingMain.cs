@@ -83,7 +83,7 @@ namespace Norbevik.Core.Messaging
                             // Trailing backslashes and spaces are trimmed so that the paths built
                             // later add exactly one separator. The service type is set only when
                             // the root path is found, so a missing key leaves both fields empty.
-                            this.mRootDirectory       = System.Convert.ToString(sortedList["Message Root Path"]).TrimEnd(new char[]{'\\',' '});;
+                            this.mRootDirectory       = System.Convert.ToString(sortedList["Message Root Path"]).TrimEnd(new char[]{'\\',' '});
                             this.mServiceType         = serviceType;
                         }
                         else
@@ -468,7 +468,6 @@ namespace Norbevik.Core.Messaging
                         DataRow dr;
 
                         dr                 = drc[0];
-                        dr                 = drc[0];
                         // The name is taken from the first column of the first row. The folder
                         // itself is not created here.
                         filePathOut        = mRootDirectory+"\\"+serviceType+"\\"+messageType+"\\"+dr[0].ToString()+".wav";
@@ -694,7 +693,7 @@ namespace Norbevik.Core.Messaging
             string returnValueAsString;
             
             int i;
-            bool retVal2;
+            bool detailAppended;
 
             try
             {
@@ -791,13 +790,13 @@ namespace Norbevik.Core.Messaging
 					// SortedList returns them in key order, not in the order they were added.
 					if(returnValue==true)
 					{
-                        retVal2 = false;
+                        detailAppended = false;
 
                         if(mAddElementArray.Count>0)
                         {
 						    for(i=0;i<mAddElementArray.Count;i++)
 						    {
-							    retVal2 = MessageAppend(
+							    detailAppended = MessageAppend(
 															mMessageID
 														   ,mAddElementArray.GetKey(i).ToString()
 														   ,mAddElementArray.GetByIndex(i).ToString()
@@ -806,7 +805,7 @@ namespace Norbevik.Core.Messaging
                                 // Stops at the first detail that fails. Details already appended
                                 // stay stored, the queue is cleared, and retValMsg holds that
                                 // detail's status. The finally block still disconnects.
-                                if(!(retVal2))
+                                if(!(detailAppended))
                                 {
                                     mLog.Source        = "ralmefenMessage-AddMessage";
                                     mLog.ServiceType   = mServiceType;
