@@ -188,16 +188,16 @@ namespace Norbevik.Core.UtilNotify
                             // DBStoredProcFailed.
                             switch (Convert.ToInt32(paramListOut["RETURN_VALUE"].ToString()))
                             {
-                                case ((int)-101): //insert failed
+                                case -101: //insert failed
                                     retVal = enumReturn.InsertFailed;
                                     break;
-                                case ((int)-102): //call id not found
+                                case -102: //call id not found
                                     retVal = enumReturn.CallIDNotFound;
                                     break;
-                                case ((int)-103): //update failed
+                                case -103: //update failed
                                     retVal = enumReturn.UpdateFailed;
                                     break;
-                                case ((int)-104): //duplicate records 
+                                case -104: //duplicate records
                                     retVal = enumReturn.DuplicateRecord;
                                     break;
                                 default:
