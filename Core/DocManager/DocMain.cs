@@ -538,12 +538,10 @@ namespace Norbevik.Core.DocManager
 					DataRowCollection drcTemp = DataRowsOut;
 					if (drcTemp.Count > 0)
 					{
-						DataRow AssetRow;
-						AssetRow = drcTemp[0];
-						AssetRow = drcTemp[0];
+						DataRow nameRow = drcTemp[0];
 
 						// First field of the first row.
-						filePathOut = mBasePath +"\\Temp\\" + AssetRow[0] + extension;
+						filePathOut = mBasePath +"\\Temp\\" + nameRow[0] + extension;
 						result = true;
 					}
 					else
@@ -591,7 +589,7 @@ namespace Norbevik.Core.DocManager
 			Config.ConfigMain CM = null;
 			retVal = enumReturn.NoError;
 			string dontCare1, dontCare2;
-			object dontCare3;
+			object configItems;
 
 			try
 			{
@@ -608,11 +606,11 @@ namespace Norbevik.Core.DocManager
 					Config.ConfigMain.enumReturn CMReturn = 0;
 					CM = new Config.ConfigMain (mSessionID, out CMReturn);
 					if (CM.GetConfig (MACHINE_GLOBAL, "Core", "DocManager",
-						out dontCare1, out dontCare2, out dontCare3, out CMReturn))
+						out dontCare1, out dontCare2, out configItems, out CMReturn))
 					{
 						// Success.
 						// Get the Config items into variables.
-						SortedList configList = (SortedList) dontCare3;
+						SortedList configList = (SortedList) configItems;
 						if (configList.ContainsKey ("Document Root Path"))
 							this.mBasePath =
 								Convert.ToString (configList["Document Root Path"]).TrimEnd(new char[] {'\\', ' '});
