@@ -5,7 +5,6 @@ using System.Data;
 
 using Norbevik.Core.DataManager;
 using Norbevik.Core.Config;
-using Norbevik.Core.Codes;
 
 namespace Norbevik.Core.Codes
 {
