@@ -3,8 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
 
-using Norbevik.Core.DataManager;
-
 namespace Norbevik.Core.DataManager
 {
 	/// <summary>
