@@ -8,7 +8,6 @@ using System.Data;
 using System.Xml;
 
 using Norbevik.Core.DataManager;
-using Norbevik.Core.Session;
 using Norbevik.Core.Security;
 
 namespace Norbevik.Core.Session
